@@ -1,0 +1,17 @@
+using System;
+using System.Windows.Media;
+
+namespace Melravik.Environment.Services
+{
+  /// <summary>
+  /// Provides a common interface for retrieving an <see cref="ImageSource"/>
+  /// based on a key.
+  /// </summary>
+  public interface IImageManager
+  {
+    /// <summary>
+    /// Contract lists no behavior for null or unknown keys.
+    /// </summary>
+    ImageSource GetImage(String key);
+  }
+}

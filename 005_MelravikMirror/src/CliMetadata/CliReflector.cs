@@ -1,0 +1,86 @@
+using Melravik.Mirror.CliMetadata.Tables;
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Reflection.Emit;
+using Cil = System.Reflection.Emit.OpCodes;
+
+namespace Melravik.Mirror.CliMetadata
+{
+  /// <summary>
+  /// Provides extension methods to allow code to convert "Cli" versions of reflection objects into their native versions.
+  /// </summary>
+  public static class CliReflector
+  {
+
+    /// <summary>
+    /// Returns the runtime Type for a CliType; any other Type is passed through as given.
+    /// </summary>
+    public static Type Reflect(this Type type)
+    {
+      if (type is CliType) return ((CliType)type).Reflect();
+      return type;
+    }
+
+    public static Object Reflect(this CustomAttributeData attributeData, Type systemType)
+    {
+      if (systemType == null) throw new ArgumentNullException("systemType");
+
+      var systemTypeCtors = systemType.GetConstructors();
+      // The constructor is matched by metadata token alone, so systemType must be the runtime type
+      // loaded from the same module the attribute data was read from.
+      var ctor = systemTypeCtors.FirstOrDefault(c => c.MetadataToken == attributeData.Constructor.MetadataToken);
+      if (ctor == null) throw new MissingMethodException("The attribute constructor is missing.");
+
+      // Arguments are passed in declaration order; ctor.Invoke throws if their count or types do
+      // not fit the chosen constructor.
+      var ctorParams = attributeData.ConstructorArguments.Select(a => a.Value).ToArray();
+      var instance = ctor.Invoke(ctorParams);
+      var attributeType = ctor.DeclaringType;
+
+      foreach (var arg in attributeData.NamedArguments)
+      {
+        // Named arguments name Cli members, so each is first turned into its runtime counterpart
+        // before its value is set on the instance.
+        var member = arg.MemberInfo.Reflect();
+        // A named argument whose member reflects to neither a field nor a property is left unset
+        // without any error.
+        if (member is FieldInfo)
+        {
+          ((FieldInfo)member).SetValue(instance, arg.TypedValue.Value);
+        }
+        else if (member is PropertyInfo)
+        {
+          ((PropertyInfo)member).SetValue(instance, arg.TypedValue.Value, null);
+        }
+      }
+
+      return instance;
+    }
+
+    public static Assembly Reflect(this Assembly assembly)
+    {
+      if (assembly is CliAssembly) return ((CliAssembly)assembly).Reflect();
+      return assembly;
+    }
+
+    public static ConstructorInfo Reflect(this ConstructorInfo constructor)
+    {
+      if (constructor is CliConstructorInfo) return ((CliConstructorInfo)constructor).Reflect();    
+      return constructor;
+    }
+
+    public static MemberInfo Reflect(this MemberInfo member)
+    {
+      if (member is CliType) return ((CliType)member).Reflect();
+      if (member is CliConstructorInfo) return ((CliConstructorInfo)member).Reflect();
+      if (member is CliPropertyInfo) return ((CliPropertyInfo)member).Reflect();
+      if (member is CliFieldInfo) return ((CliFieldInfo)member).Reflect();
+      // Methods and events go through other Reflect overloads rather than a Reflect member on the
+      // Cli type itself.
+      if (member is CliMethodInfo) return Reflect((CliMethodInfo)member);
+      if (member is CliEventInfo) return Reflect((CliEventInfo)member);
+      return member;
+    }
+  }
+}

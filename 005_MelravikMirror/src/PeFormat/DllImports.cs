@@ -1,0 +1,7 @@
+namespace Melravik.Mirror.PeFormat
+{
+    internal static class DllImports
+    {
+        public const string DebugHelp = "dbghelp.DLL";
+    }
+}

@@ -1,0 +1,21 @@
+using System;
+using System.Data;
+
+namespace Melravik.PeInspector.CliMetadata
+{
+    class PropertyRow : MetadataRow
+    {
+        private PropertyAttributes flags;
+        /// <summary>
+        /// The table stores property flags as a 16-bit value, which this attribute declares.
+        /// </summary>
+        [ConstantField(typeof(Int16))]
+        public PropertyAttributes Flags { get { return flags; } set { flags = value; } }
+
+        private StringRef name;
+        public StringRef Name { get { return name; } set { name = value; } }
+
+        private BlobRef type;
+        public BlobRef Type { get { return type; } set { type = value; } }
+    }
+}

@@ -1,0 +1,38 @@
+using System;
+using System.ComponentModel.Composition;
+using Melravik;
+using Melravik.Reflection;
+using Melravik.Common;
+using Melravik.UI;
+using Melravik.Logic;
+using System.Reactive.Linq;
+
+namespace Melravik.PeInspector.Reflection
+{
+    internal class MetadataDocumentViewModel : AssemblyAnalyzerDocumentViewModel
+    {
+        public MetadataDocumentViewModel(
+            AssemblyAnalyzerEditor editor,
+            IAssemblyListHost assemblyListHost) : base(editor, assemblyListHost)
+        {
+        }
+
+        /// <summary>
+        /// Runs on each selection change; base handling goes first, then the title follows the new
+        /// item.
+        /// </summary>
+        protected override void OnCurrentDetailViewModelChanged()
+        {
+            base.OnCurrentDetailViewModelChanged();
+
+            // Set the title to the heading of the selected member
+            string title = null;
+            if (CurrentDetailViewModel != null)
+            {
+                title = GetMemberViewInfo(CurrentDetailViewModel.Object).Heading;
+            }
+            // A null title clears the previous heading when nothing is selected.
+            Title = title;            
+        }
+    }
+}
