@@ -1,7 +1,6 @@
 namespace Melravik.Controls {
     using System.Windows;
     using System.Windows.Controls;
-    using System.Windows.Automation.Peers;
 
     /// <summary>
     /// Stack panel for document tabs, set to lay its items out in a horizontal row.

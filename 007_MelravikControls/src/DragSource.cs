@@ -1,9 +1,7 @@
 using System;
-using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Melravik;
 
 namespace Melravik.Controls
 {

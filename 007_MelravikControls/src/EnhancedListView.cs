@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
 
 namespace Melravik.Controls {
     /// <summary>
@@ -26,6 +25,24 @@ namespace Melravik.Controls {
         public ICommand ItemActivatedCommand {
             get { return (ICommand)GetValue(ItemActivatedCommandProperty); }
             set { SetValue(ItemActivatedCommandProperty, value); }
+        }
+
+        protected override void OnMouseDoubleClick(MouseButtonEventArgs e) {
+            base.OnMouseDoubleClick(e);
+            if (ContainerFromElement((DependencyObject)e.OriginalSource) != null)
+                OnItemActivated();
+        }
+
+        protected override void OnKeyDown(KeyEventArgs e) {
+            base.OnKeyDown(e);
+            if (e.Key == Key.Enter)
+                OnItemActivated();
+        }
+
+        private void OnItemActivated() {
+            var command = ItemActivatedCommand;
+            if (SelectedItem != null && command != null && command.CanExecute(SelectedItem))
+                command.Execute(SelectedItem);
         }
     }
 }

@@ -1,9 +1,6 @@
 using System;
-using System.Diagnostics.CodeAnalysis;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Windows;
-using System.Windows.Automation.Peers;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
@@ -298,6 +295,7 @@ namespace Melravik.Controls
         protected virtual void OnItemActivated()
         {
             if (ItemActivated != null) ItemActivated(this, EventArgs.Empty);
+            EnhancedTreeView.OnItemActivated(this);
         }
         protected override void OnMouseDoubleClick(MouseButtonEventArgs e)
         {

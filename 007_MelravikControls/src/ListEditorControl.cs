@@ -5,7 +5,6 @@ namespace Melravik.Controls
     using System.Collections.Specialized;
     using System.Windows;
     using System.Windows.Controls;
-    using System.Windows.Controls.Primitives;
     using System.Windows.Documents;
     using System.Windows.Media;
     using Threading = System.Windows.Threading;

@@ -139,7 +139,9 @@ namespace Melravik.Controls
             // stays null.
             if (this.SelectedItem == null)
             {
-                this.SelectedItem = this.FindFirstContainer();
+                DocumentTab container = this.FindFirstContainer();
+                if (container != null)
+                    this.SelectedItem = this.ItemContainerGenerator.ItemFromContainer(container);
                 return true;
             }
             else

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
-using System.Windows.Automation.Peers;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
@@ -118,6 +117,9 @@ namespace Melravik.Controls
                             // Watch group membership or float changes!
                             container.GroupChanged += new EventHandler(Item_GroupChanged);
                             container.IsFloatingChanged += new EventHandler(Item_IsFloatingChanged);
+                            // A document that floats when shown leaves its tab at once.
+                            if (container.IsFloating)
+                                Item_IsFloatingChanged(container, EventArgs.Empty);
                         }
                     }
                     break;
@@ -135,14 +137,18 @@ namespace Melravik.Controls
 
         /// <summary>
         /// The tab is taken out of its group's list before the base clear, so it leaves the group
-        /// together with its item.
+        /// together with its item. A floating document's window closes with it.
         /// </summary>
         protected override void ClearContainerForItemOverride(DependencyObject element, object item)
         {
             DocumentItem container = (DocumentItem)element;
+            container.GroupChanged -= Item_GroupChanged;
+            container.IsFloatingChanged -= Item_IsFloatingChanged;
             IList<DocumentItem> source = this.GetGroupItemsSource(container.Group);
             if (source != null)
                 source.Remove(container);
+            if (container.FloatingWindow != null)
+                container.FloatingWindow.Close();
 
             base.ClearContainerForItemOverride(element, item);
         }

@@ -1,5 +1,3 @@
-using System.Speech.Recognition;
-
 namespace Melravik.Speech
 {
     public interface ISpeechScope
