@@ -2,6 +2,16 @@ using System;
 
 namespace Melravik.Environment
 {
+    /// <summary>
+    /// A kind of new document that the File/New menu offers.
+    /// </summary>
+    public abstract class DocumentTemplate
+    {
+        public abstract UiString Title { get; }
+
+        public abstract DocumentViewModel Instantiate();
+    }
+
     public class DocumentTemplate<TDocument> : DocumentTemplate
         where TDocument : DocumentViewModel, new()
     {

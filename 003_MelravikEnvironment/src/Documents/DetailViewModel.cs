@@ -2,6 +2,7 @@ using System;
 
 namespace Melravik.Environment.Documents
 {
+    [ViewType(typeof(DetailView))]
     public class DetailViewModel : NotifierObject
     {
         public object Content { get; private set; }

@@ -18,6 +18,8 @@ namespace Melravik.Environment.Documents
 
         public void NavigateTo(object obj)
         {
+            if (NavigateToCommand.CanExecute(obj))
+                NavigateToCommand.Execute(obj);
         }
     }
 }

@@ -1,4 +1,3 @@
-using Melravik;
 using System;
 using System.Windows.Input;
 

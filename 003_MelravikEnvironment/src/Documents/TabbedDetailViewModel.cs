@@ -2,7 +2,6 @@ using System.Collections.ObjectModel;
 
 using System.Collections.Specialized;
 using System.Linq;
-using System;
 namespace Melravik.Environment.Documents
 {
     [ViewType(typeof(TabbedDetailView))]

@@ -1,6 +1,4 @@
-using System;
 using System.ComponentModel.Design;
-using System.Reflection;
 using Melravik.Environment.Hosting.Services;
 using Melravik.Environment.Services;
 
@@ -50,6 +48,7 @@ namespace Melravik.Environment.Hosting
             serviceContainer.AddService(typeof(IImageProvider), imageManager);
             serviceContainer.AddService(typeof(IOptionsService), optionsService);
             serviceContainer.AddService(typeof(IThemeService), themeService);
+            serviceContainer.AddService(typeof(ITaskSchedulerService), new TaskSchedulerService());
 
             // Images are added after the manager is registered, so the provider is already
             // reachable through the container.

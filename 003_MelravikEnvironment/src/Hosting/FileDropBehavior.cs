@@ -1,10 +1,5 @@
-using Melravik.UI;
 using System.Windows;
 using System;
-using System.Windows.Interactivity;
-using System.ComponentModel.Composition;
-using System.Windows.Controls;
-using Melravik.Environment.Infrastructure;
 
 namespace Melravik.Environment.Hosting
 {

@@ -1,9 +1,6 @@
 using Melravik.Environment.Services;
-using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Windows.Input;
-using Melravik.Environment.Hosting;
 
 namespace Melravik.Environment.Hosting
 {
@@ -16,6 +13,7 @@ namespace Melravik.Environment.Hosting
 		public OptionsViewModel()
 		{
 			Title = UiString.FromString(Messages.OptionsTitle);
+			_applyCommand = new DelegatedCommand(Apply);
 
 			// The provider list is read once, here, so providers registered after the dialog is
 			// built are not shown.

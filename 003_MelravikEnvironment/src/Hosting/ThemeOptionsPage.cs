@@ -1,6 +1,4 @@
 using Melravik.Environment.Services;
-using System;
-using System.Collections.Generic;
 
 namespace Melravik.Environment.Hosting
 {

@@ -7,7 +7,7 @@ namespace Melravik.Environment.Services
   /// Provides a common interface for retrieving an <see cref="ImageSource"/>
   /// based on a key.
   /// </summary>
-  public interface IImageManager
+  public interface IImageProvider
   {
     /// <summary>
     /// Contract lists no behavior for null or unknown keys.

@@ -1,5 +1,3 @@
-using System;
-
 namespace Melravik.Environment.Hosting.Services
 {
 	/// <summary>

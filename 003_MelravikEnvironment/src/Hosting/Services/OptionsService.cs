@@ -1,10 +1,5 @@
 using Melravik.Environment.Services;
-using System;
 using System.Collections.Generic;
-using System.Windows.Controls;
-using System.Windows.Documents;
-using System.Windows.Ink;
-using System.Windows.Media.Animation;
 
 namespace Melravik.Environment.Hosting.Services
 {

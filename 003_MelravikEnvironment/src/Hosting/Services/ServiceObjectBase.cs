@@ -6,5 +6,15 @@ namespace Melravik.Environment.Hosting.Services
     internal class ServiceObjectBase : NotifierObject
     {
         protected ServiceObjectBase() { }
+
+        protected ServiceObjectBase(EditorApplication editorApplication)
+        {
+            EditorApplication = editorApplication;
+        }
+
+        /// <summary>
+        /// The application the service belongs to; null for services made without one.
+        /// </summary>
+        protected IEditorApplication EditorApplication { get; private set; }
     }
 }

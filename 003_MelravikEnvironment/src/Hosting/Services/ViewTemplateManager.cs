@@ -2,6 +2,7 @@ namespace Melravik.Environment.Hosting.Services
 {
     using System;
     using System.Collections.Generic;
+    using System.Reflection;
     using System.Windows;
 
     using Melravik.Environment.Services;
@@ -30,6 +31,28 @@ namespace Melravik.Environment.Hosting.Services
             // Indexer assignment, so registering the same type again replaces the earlier template
             // instead of throwing.
             ViewTemplateTable[viewModelType] = viewTemplate;
+        }
+
+        /// <summary>
+        /// Registers a template for every type of the assembly that carries a ViewTypeAttribute,
+        /// its own or inherited. The template also goes into the application resources, so nested
+        /// ContentPresenters find it.
+        /// </summary>
+        public void RegisterViewTypes(Assembly assembly)
+        {
+            if (assembly == null)
+                throw new ArgumentNullException("assembly");
+
+            foreach (var type in assembly.GetTypes())
+            {
+                var attribute = (ViewTypeAttribute)Attribute.GetCustomAttribute(type, typeof(ViewTypeAttribute), true);
+                if (attribute == null || type.ContainsGenericParameters)
+                    continue;
+
+                var template = CreateTemplate(type, attribute.ViewType);
+                RegisterViewTemplate(template, type);
+                ((Application)EditorApplication).Resources[new DataTemplateKey(type)] = template;
+            }
         }
 
         private DataTemplate CreateTemplate(Type dataType, Type viewType)

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Melravik;
 using Xunit;
 
-namespace AssemblyAnalyzer.Tests.Melravik
+namespace AssemblyAnalyzer.Tests.Core
 {
     public class CoreTests
     {

@@ -1,0 +1,14 @@
+using System;
+
+namespace Melravik.Environment.Services
+{
+    public class TaskInfoEventArgs : EventArgs
+    {
+        public TaskInfoEventArgs(TaskInfo taskInfo)
+        {
+            TaskInfo = taskInfo;
+        }
+
+        public TaskInfo TaskInfo { get; private set; }
+    }
+}
