@@ -1,13 +1,7 @@
 namespace Melravik.Lexical.Coding
 {
-    using Melravik.Lexical.CodeDom;
-    using Melravik.Lexical.Coding;
-    using Melravik.Lexical.Core;
     using Melravik.Lexical.Expressions;
-    using Melravik.Lexical.Extensions;
-    using Melravik.Lexical.Languages;
     using System;
-    using System.Collections;
     using System.Collections.Generic;
     using System.IO;
 
@@ -142,6 +136,10 @@ namespace Melravik.Lexical.Coding
             ExpressionOperatorSymbols[ExpressionOperator.Subtraction] = "-";
             ExpressionOperatorSymbols[ExpressionOperator.Multiplication] = "*";
             ExpressionOperatorSymbols[ExpressionOperator.Division] = "/";
+            ExpressionOperatorSymbols[ExpressionOperator.Modulus] = "%";
+            ExpressionOperatorSymbols[ExpressionOperator.ShiftLeft] = "<<";
+            ExpressionOperatorSymbols[ExpressionOperator.ShiftRight] = ">>";
+            ExpressionOperatorSymbols[ExpressionOperator.BitwiseExclusiveOr] = "^";
             ExpressionOperatorSymbols[ExpressionOperator.BitwiseAnd] = "&";
             ExpressionOperatorSymbols[ExpressionOperator.BitwiseOr] = "|";
             ExpressionOperatorSymbols[ExpressionOperator.LogicalAnd] = "&&";
@@ -153,6 +151,10 @@ namespace Melravik.Lexical.Coding
             ExpressionOperatorSymbols[ExpressionOperator.LessThan] = "<";
             ExpressionOperatorSymbols[ExpressionOperator.LessThanOrEqualTo] = "<=";
             ExpressionOperatorSymbols[ExpressionOperator.LogicalNot] = "!";
+            ExpressionOperatorSymbols[ExpressionOperator.BitwiseComplement] = "~";
+            ExpressionOperatorSymbols[ExpressionOperator.Promotion] = "+";
+            ExpressionOperatorSymbols[ExpressionOperator.Increment] = "++";
+            ExpressionOperatorSymbols[ExpressionOperator.Decrement] = "--";
             // Negation and Subtraction share the "-" symbol. The writing method, unary or binary,
             // determines whether it is placed before the operand or between two operands.
             ExpressionOperatorSymbols[ExpressionOperator.Negation] = "-";
@@ -276,6 +278,11 @@ namespace Melravik.Lexical.Coding
             this.WriteVariable(expression.Variable);
         }
 
+        protected void WriteBooleanConstantExpression(BooleanConstantExpression expression)
+        {
+            this.Write(expression.TypedValue ? "true" : "false");
+        }
+
         protected void WriteCastExpression(CastExpression expression)
         {
             // The outer parentheses confine the cast to this operand. This lets the result be
@@ -284,6 +291,18 @@ namespace Melravik.Lexical.Coding
             this.WriteElement(new BoundTypeReference(expression.TargetType));
             this.Write(")");
             this.WriteExpression(expression.Operand);
+            this.Write(")");
+        }
+
+        protected void WriteConditionalExpression(ConditionalExpression expression)
+        {
+            // Wrapped as a whole, like a binary operation, so it can stand as an operand.
+            this.Write("(");
+            this.WriteExpression(expression.Condition);
+            this.Write(" ? ");
+            this.WriteExpression(expression.TrueValue);
+            this.Write(" : ");
+            this.WriteExpression(expression.FalseValue);
             this.Write(")");
         }
 
@@ -311,10 +330,11 @@ namespace Melravik.Lexical.Coding
                 }
                 else
                 {
-                    // For an instance call, Arguments[0] is the receiver and the remaining
-                    // arguments are the call's parameters. This is why the list below is written
-                    // from index 1 with Count - 1 items.
-                    Expression instance = expression.Arguments[0];
+                    // For an instance call, the receiver is the function's Instance, and every
+                    // argument is a parameter. Without an Instance, Arguments[0] is the receiver
+                    // and the parameters are written from index 1.
+                    Expression instance = function.Instance ?? expression.Arguments[0];
+                    int firstParameter = function.Instance == null ? 1 : 0;
                     bool mustParenthesize = MustParenthesize(instance);
 
                     if (mustParenthesize)
@@ -331,7 +351,7 @@ namespace Melravik.Lexical.Coding
 
                     this.Write(".");
                     this.Write(function.Method.Name);
-                    this.WriteArgumentList(expression.Arguments, true, 1, expression.Arguments.Count - 1);
+                    this.WriteArgumentList(expression.Arguments, true, firstParameter, expression.Arguments.Count - firstParameter);
                 }
             }
             else
@@ -358,7 +378,9 @@ namespace Melravik.Lexical.Coding
                 this.Write(")");
             }
 
-            this.WriteArgumentList(expression.Arguments, false);
+            this.Write("[");
+            this.WriteArgumentList(expression.Arguments, false, 1, expression.Arguments.Count - 1);
+            this.Write("]");
         }
 
         protected void WriteIntegerConstantExpression(IntegerConstantExpression expression)
@@ -378,6 +400,11 @@ namespace Melravik.Lexical.Coding
             this.Write("@\"");
             this.Write(expression.TypedValue.Replace("\"", "\"\""));
             this.Write("\"");
+        }
+
+        protected void WriteUnboundVariableReferenceExpression(UnboundVariableReferenceExpression expression)
+        {
+            this.Write(expression.VariableName);
         }
 
         protected void WriteUnaryOperationExpression(UnaryOperationExpression expression)
@@ -455,6 +482,18 @@ namespace Melravik.Lexical.Coding
                 this.WriteElement(trueStatement);
             }
 
+            if (statement.FalseStatements.Count > 0)
+            {
+                this.WriteEndBlock(false);
+                this.Write(" else");
+                this.WriteStartBlock();
+
+                foreach (Statement falseStatement in statement.FalseStatements)
+                {
+                    this.WriteElement(falseStatement);
+                }
+            }
+
             this.WriteEndBlock();
         }
 
@@ -462,6 +501,47 @@ namespace Melravik.Lexical.Coding
         {
             this.WriteIndent();
             this.WriteExpression(statement.Expression);
+            this.WriteStatementEnd();
+        }
+
+        protected void WriteIteratorLoop(IteratorLoop loop)
+        {
+            this.WriteIndent();
+            this.Write("foreach (");
+            this.WriteTypeReference(new BoundTypeReference(loop.ElementVariable.StaticVariableType));
+            this.Write(" ");
+            this.Write(loop.ElementVariable.Name);
+            this.Write(" in ");
+            this.WriteExpression(loop.Source);
+            this.Write(")");
+            this.WriteStartBlock();
+
+            foreach (Statement statement in loop.Statements)
+            {
+                this.WriteElement(statement);
+            }
+
+            this.WriteEndBlock();
+        }
+
+        protected void WriteLabelStatement(LabelStatement statement)
+        {
+            this.WriteIndent();
+            this.Write(statement.Label.Name);
+            this.WriteLine(":");
+        }
+
+        protected void WriteLoopContinueStatement(LoopContinueStatement statement)
+        {
+            this.WriteIndent();
+            this.Write("continue");
+            this.WriteStatementEnd();
+        }
+
+        protected void WriteLoopExitStatement(LoopExitStatement statement)
+        {
+            this.WriteIndent();
+            this.Write("break");
             this.WriteStatementEnd();
         }
 
@@ -474,7 +554,7 @@ namespace Melravik.Lexical.Coding
             if (loop.EvaluateInitially)
             {
                 this.Write("while (");
-                this.WriteExpression(loop.Condition);
+                this.WriteExpression(loop.Condition ?? BooleanConstantExpression.True);
                 this.Write(")");
                 this.WriteStartBlock();
             }
@@ -497,7 +577,7 @@ namespace Melravik.Lexical.Coding
             {
                 this.WriteEndBlock(false);
                 this.Write(" while (");
-                this.WriteExpression(loop.Condition);
+                this.WriteExpression(loop.Condition ?? BooleanConstantExpression.True);
                 this.Write(")");
                 this.WriteStatementEnd();
             }
@@ -519,6 +599,114 @@ namespace Melravik.Lexical.Coding
                 this.Write("return");
                 this.WriteStatementEnd();
             }
+        }
+
+        protected void WriteSwitchStatement(SwitchStatement statement)
+        {
+            this.WriteIndent();
+            this.Write("switch (");
+            this.WriteExpression(statement.SwitchExpression);
+            this.Write(")");
+            this.WriteStartBlock();
+
+            foreach (CaseBlock caseBlock in statement.CaseBlocks)
+            {
+                this.WriteIndent();
+
+                // A null label is the default case. Its statements are indented under it.
+                if (caseBlock.Label != null)
+                {
+                    this.Write("case ");
+                    this.WriteExpression(caseBlock.Label);
+                    this.WriteLine(":");
+                }
+                else
+                {
+                    this.WriteLine("default:");
+                }
+
+                this.Indent();
+
+                foreach (Statement caseStatement in caseBlock.Statements)
+                {
+                    this.WriteElement(caseStatement);
+                }
+
+                this.Exdent();
+            }
+
+            this.WriteEndBlock();
+        }
+
+        protected void WriteThrowStatement(ThrowStatement statement)
+        {
+            this.WriteIndent();
+
+            // A null Exception rethrows the exception being handled.
+            if (statement.Exception != null)
+            {
+                this.Write("throw ");
+                this.WriteExpression(statement.Exception);
+            }
+            else
+            {
+                this.Write("throw");
+            }
+
+            this.WriteStatementEnd();
+        }
+
+        protected void WriteTryBlock(TryBlock block)
+        {
+            this.WriteIndent();
+            this.Write("try");
+            this.WriteStartBlock();
+
+            foreach (Statement tryStatement in block.TryStatements)
+            {
+                this.WriteElement(tryStatement);
+            }
+
+            foreach (CatchBlock catchBlock in block.CatchBlocks)
+            {
+                this.WriteEndBlock(false);
+
+                // A handler that keeps the exception declares its variable; the others are
+                // written as a general catch.
+                if (catchBlock.ExceptionVariable != null)
+                {
+                    this.Write(" catch (");
+                    this.WriteTypeReference(new BoundTypeReference(catchBlock.ExceptionVariable.StaticVariableType));
+                    this.Write(" ");
+                    this.Write(catchBlock.ExceptionVariable.Name);
+                    this.Write(")");
+                }
+                else
+                {
+                    this.Write(" catch");
+                }
+
+                this.WriteStartBlock();
+
+                foreach (Statement catchStatement in catchBlock.Statements)
+                {
+                    this.WriteElement(catchStatement);
+                }
+            }
+
+            if (block.FinallyStatements.Count > 0)
+            {
+                this.WriteEndBlock(false);
+                this.Write(" finally");
+                this.WriteStartBlock();
+
+                foreach (Statement finallyStatement in block.FinallyStatements)
+                {
+                    this.WriteElement(finallyStatement);
+                }
+            }
+
+            this.WriteEndBlock();
         }
 
         protected void WriteVariableDeclaration(VariableDeclarationStatement statement)

@@ -1,8 +1,5 @@
 namespace Melravik.Lexical.Coding
 {
-    using Melravik.Lexical.Coding;
-    using Melravik.Lexical.Extensions;
-
     /// <summary>
     /// Represents a discrete element of textual code.
     /// </summary>

@@ -1,6 +1,5 @@
 namespace Melravik.Lexical.Coding
 {
-    using Melravik.Lexical.CodeDom;
     using Melravik.Lexical.Expressions;
     using System.Reflection;
 

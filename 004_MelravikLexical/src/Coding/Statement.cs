@@ -1,5 +1,3 @@
-using System.Reflection.Emit;
-
 namespace Melravik.Lexical.Coding
 {
     /// <summary>

@@ -1,6 +1,4 @@
 using System.Diagnostics;
-using System.Reflection.Emit;
-using Melravik.Lexical.Actions;
 
 namespace Melravik.Lexical.Coding
 {

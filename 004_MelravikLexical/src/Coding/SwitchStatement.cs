@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Reflection.Emit;
-using Melravik.Lexical.Actions;
 using Melravik.Lexical.Expressions;
-using Melravik.Lexical.Grammar;
 
 namespace Melravik.Lexical.Coding
 {
@@ -31,6 +28,20 @@ namespace Melravik.Lexical.Coding
         {
             SwitchExpression = switchExpression;
             CaseBlocks = new List<CaseBlock>();
+        }
+
+        /// <summary>
+        /// Validates the statements of every case block; a null switch expression is accepted.
+        /// </summary>
+        protected override void ValidateCore(CodingContext context)
+        {
+            foreach (CaseBlock caseBlock in CaseBlocks)
+            {
+                foreach (Statement statement in caseBlock.Statements)
+                {
+                    statement.Validate(context);
+                }
+            }
         }
     }
 }

@@ -22,5 +22,13 @@ namespace Melravik.Lexical.Coding
         {
             Exception = exception;
         }
+
+        /// <summary>
+        /// A null Exception stands for a rethrow, so there is nothing to check.
+        /// </summary>
+        protected override void ValidateCore(CodingContext context)
+        {
+            return;
+        }
     }
 }

@@ -34,5 +34,30 @@ namespace Melravik.Lexical.Coding
         public List<CatchBlock> CatchBlocks { get => catchBlocks; private set => catchBlocks = value; }
 
         public List<Statement> FinallyStatements { get => finallyStatements; private set => finallyStatements = value; }
+
+        /// <summary>
+        /// Validates the try statements, the statements of every catch block and the finally
+        /// statements.
+        /// </summary>
+        protected override void ValidateCore(CodingContext context)
+        {
+            foreach (Statement statement in TryStatements)
+            {
+                statement.Validate(context);
+            }
+
+            foreach (CatchBlock catchBlock in CatchBlocks)
+            {
+                foreach (Statement statement in catchBlock.Statements)
+                {
+                    statement.Validate(context);
+                }
+            }
+
+            foreach (Statement statement in FinallyStatements)
+            {
+                statement.Validate(context);
+            }
+        }
     }
 }

@@ -1,5 +1,3 @@
-using System;
-
 namespace Melravik.Lexical.Coding
 {
     public abstract class TypeReference : Element

@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using System.Reflection.Emit;
 using Melravik.Lexical.Expressions;
 
 namespace Melravik.Lexical.Coding

@@ -1,6 +1,5 @@
 using System;
 using System.Reflection;
-using System.Reflection.Emit;
 namespace Melravik.Lexical.Expressions
 {
 	/// <summary>
@@ -24,17 +23,16 @@ namespace Melravik.Lexical.Expressions
 		/// <summary>
 		/// Initializes a new instance of the <see cref="BoundMethodCallFunction"/> class.
 		/// </summary>
-		/// <remarks>If <paramref name="instance" /> is <c>null</c>, then this function must be a static function. Otherwise, an ArgumentException will be thrown.</remarks>
+		/// <remarks>If <paramref name="instance" /> is <c>null</c> and the method is an instance method, the receiver is the first argument of the call.</remarks>
 		/// <param name="name">The name of the variable reference.</param>
 		/// <param name="method">The method.</param>
 		/// <param name="instance">The instance expression.</param>
 		/// <param name="behavior">The behavior.</param>
 		/// <exception cref="ArgumentNullException"><c>name == null</c> or <c>method == null</c></exception>
-		/// <exception cref="ArgumentException"><c>instance == null && method.IsStatic == false</c></exception>
-		public BoundMethodCallFunction(string name, MethodInfo method, Expression instance, MethodCallFunctionBehavior behavior)
+		public BoundMethodCallFunction(string name, MethodInfo method, Expression instance = null, MethodCallFunctionBehavior behavior = MethodCallFunctionBehavior.Default)
 			: base (name, instance, behavior)
 		{
-			// Base-class construction runs first, so the name and instance are validated before
+			// Base-class construction runs first, so the name is validated before
 			// the method is checked for null.
 			ArgumentValidation.CheckNullArgument ("method", method);
 

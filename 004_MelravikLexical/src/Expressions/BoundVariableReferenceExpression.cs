@@ -1,5 +1,3 @@
-using System;
-using System.Reflection.Emit;
 namespace Melravik.Lexical.Expressions
 {
 	/// <summary>

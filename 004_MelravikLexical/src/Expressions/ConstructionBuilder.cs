@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using System.Runtime.CompilerServices;
 using Melravik.Lexical.Coding;
 
 namespace Melravik.Lexical.Expressions

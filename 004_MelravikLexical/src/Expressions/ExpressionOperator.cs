@@ -131,11 +131,11 @@ namespace Melravik.Lexical.Expressions
             // Unlike the other bitwise operators, BitwiseExclusiveOr gets one as its identity.
             BitwiseExclusiveOr = new ExpressionOperator("^", ExpressionOperatorCategory.Bitwise, ExpressionOperatorValence.Binary, ExpressionOperatorBehavior.None, null, one, "op_ExclusiveOr");
 
-            // The relational operators carry no identity.
-            Equality = new ExpressionOperator("==", ExpressionOperatorCategory.Relational, ExpressionOperatorValence.Binary, ExpressionOperatorBehavior.IsCommutativeAndAssociative, null, null, "op_Equality");
+            // The comparison operators carry no identity.
+            Equality = new ExpressionOperator("==", ExpressionOperatorCategory.Equality, ExpressionOperatorValence.Binary, ExpressionOperatorBehavior.IsCommutativeAndAssociative, null, null, "op_Equality");
             // Equality and Inequality become mutual inverses through this call, so Equality must
             // already exist without an inverse.
-            Inequality = new ExpressionOperator("!=", ExpressionOperatorCategory.Relational, ExpressionOperatorValence.Binary, ExpressionOperatorBehavior.IsCommutativeAndAssociative, Equality, null, "op_Inequality");
+            Inequality = new ExpressionOperator("!=", ExpressionOperatorCategory.Equality, ExpressionOperatorValence.Binary, ExpressionOperatorBehavior.IsCommutativeAndAssociative, Equality, null, "op_Inequality");
             // GreaterThan and GreaterThanOrEqualTo are created first so that LessThanOrEqualTo and
             // LessThan can claim them as inverses.
             GreaterThan = new ExpressionOperator(">", ExpressionOperatorCategory.Relational, ExpressionOperatorValence.Binary, ExpressionOperatorBehavior.IsCommutativeAndAssociative, null, null, "op_GreaterThan");

@@ -3,7 +3,7 @@ using System.Reflection;
 
 namespace Melravik.Lexical.Expressions
 {
-    public class MethodArgumentVariable : CompiledParameterSymbol
+    public class MethodArgumentVariable : ParameterVariable
     {
         /// <summary>
         /// Gets the <see cref="ParameterInfo"/> object describing the method parameter represented by the current variable.

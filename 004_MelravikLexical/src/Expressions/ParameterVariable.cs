@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.Reflection.Emit;
-using Melravik.Lexical.Coding;
 
 namespace Melravik.Lexical.Expressions
 {

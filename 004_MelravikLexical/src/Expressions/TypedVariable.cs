@@ -1,5 +1,4 @@
 using System;
-using Melravik.Lexical.Expressions;
 
 namespace Melravik.Lexical.Expressions
 {

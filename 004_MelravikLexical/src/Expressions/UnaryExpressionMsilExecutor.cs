@@ -37,7 +37,7 @@ namespace Melravik.Lexical.Expressions
         /// <param name="context">The context to push MSIL to.</param>
         /// <param name="operand">The unary expression.</param>
         /// <returns>The result type.</returns>
-        public Type Compile(ExpressionCompilationContext context, Expression operand)
+        public Type Compile(ExpressionCompileContext context, Expression operand)
         {
             // Wrapped in a one-element array to match the single operand type declared to the base
             // class.

@@ -60,8 +60,8 @@ namespace Melravik.Lexical.Expressions
         protected override Variable DetermineVariable(IScope scope, out bool isRecursive)
         {
             // Whatever the scope returns, including null for an unknown name, is passed through
-            // unchanged.
-            var variable = scope.ResolveVariable(VariableName);
+            // unchanged; without a scope the name resolves to nothing.
+            var variable = scope == null ? null : scope.ResolveVariable(VariableName);
 
             isRecursive = false;
 

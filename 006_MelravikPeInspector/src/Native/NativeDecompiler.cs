@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Melravik.Mirror.Ia32;
 using Melravik.Mirror;
 using Melravik.Mirror.CliMetadata;
-using Melravik.Lexical;
 using Melravik.Lexical.Coding;
 using Melravik.Lexical.Expressions;
 using Melravik.PeInspector.Native.Coding;

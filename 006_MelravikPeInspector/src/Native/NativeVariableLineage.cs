@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using Melravik.Lexical;
 using Melravik.Lexical.Expressions;
 
 namespace Melravik.PeInspector.Native

@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using Melravik.Lexical;
 using Melravik.Mirror.Ia32;
 
 namespace Melravik.PeInspector.Native

@@ -1,7 +1,6 @@
 using System;
 
 using Melravik.Lexical.Expressions;
-using Melravik.Lexical.Reflection;
 
 namespace Melravik.PeInspector.Reflection
 {

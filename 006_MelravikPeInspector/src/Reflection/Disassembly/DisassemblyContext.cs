@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Melravik;
-using Melravik.Lexical;
 using Melravik.Lexical.Expressions;
 using Melravik.PeInspector.Reflection.Disassembly.Flow;
 using Melravik.Lexical.Coding;

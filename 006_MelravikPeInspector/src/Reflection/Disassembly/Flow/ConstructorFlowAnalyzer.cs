@@ -3,9 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Melravik.Lexical;
 using Melravik.Lexical.Expressions;
-using Melravik.Lexical.Statements;
 using Melravik.Mirror;
 using System.Reflection;
 using System.Reflection.Emit;

@@ -1,11 +1,12 @@
 using System;
+using System.Reflection.Emit;
 
 namespace Melravik.Lexical.Expressions
 {
     /// <summary>
     /// Defines a conditional expression.
     /// </summary>
-    public class SwitchExpression : Expression
+    public class ConditionalExpression : Expression
     {
         /// <summary>
         /// Gets the condition that determines which value is returned.
@@ -32,12 +33,12 @@ namespace Melravik.Lexical.Expressions
         public Expression FalseValue { get; private set; }
 
         /// <summary>
-        /// Initializes a new instance of the <see cref="SwitchExpression"/> class.
+        /// Initializes a new instance of the <see cref="ConditionalExpression"/> class.
         /// </summary>
         /// <param name="condition">The condition to check.</param>
         /// <param name="trueValue">The value to return if the condition is true.</param>
         /// <param name="falseValue">The value to return if the condition is false.</param>
-        public SwitchExpression(Expression condition, Expression trueValue, Expression falseValue)
+        public ConditionalExpression(Expression condition, Expression trueValue, Expression falseValue)
         {
             // All three parts are required, so Equals, GetHashCode and ToString can dereference
             // them without null checks.
@@ -62,6 +63,41 @@ namespace Melravik.Lexical.Expressions
         }
 
         /// <summary>
+        /// Evaluates the condition, then only the value it selects.
+        /// </summary>
+        public override ExpressionResult Evaluate(ExpressionEvaluateContext context)
+        {
+            ExpressionResult condition = context.ExecuteSubexpression(this.Condition);
+
+            // Under TypeInfoOnly the condition has no value; the true value's type stands for
+            // both.
+            if (context.Options.HasFlag(EvaluationOptions.TypeInfoOnly)) return context.ExecuteSubexpression(this.TrueValue);
+
+            return context.ExecuteSubexpression(Convert.ToBoolean(condition.Value) ? this.TrueValue : this.FalseValue);
+        }
+
+        /// <summary>
+        /// Emits the condition, a branch to the false value, the true value and a jump past the
+        /// false value.
+        /// </summary>
+        public override Type Compile(ExpressionCompileContext context)
+        {
+            ILGenerator il = context.ILGenerator;
+            var falseValue = il.DefineLabel();
+            var end = il.DefineLabel();
+
+            context.ExecuteSubexpression(this.Condition);
+            il.Emit(OpCodes.Brfalse, falseValue);
+            Type type = context.ExecuteSubexpression(this.TrueValue);
+            il.Emit(OpCodes.Br, end);
+            il.MarkLabel(falseValue);
+            context.ExecuteSubexpression(this.FalseValue);
+            il.MarkLabel(end);
+
+            return type;
+        }
+
+        /// <summary>
         /// Determines whether the specified <see cref="System.Object" />, is equal to this instance.
         /// </summary>
         /// <param name="obj">The <see cref="System.Object" /> to compare with this instance.</param>
@@ -70,7 +106,7 @@ namespace Melravik.Lexical.Expressions
         /// </returns>
         public override bool Equals(object obj)
         {
-            SwitchExpression condExp = obj as SwitchExpression;
+            ConditionalExpression condExp = obj as ConditionalExpression;
             if (condExp == null)
                 return false;
 
@@ -106,7 +142,7 @@ namespace Melravik.Lexical.Expressions
         {
             // Inverting c ? a : b gives c ? !a : !b. The condition is kept and each branch is
             // negated, so no rewrite of the condition is needed.
-            Expression inverted = new SwitchExpression(this.Condition, !this.TrueValue, !this.FalseValue);
+            Expression inverted = new ConditionalExpression(this.Condition, !this.TrueValue, !this.FalseValue);
 
             return inverted;
         }
@@ -144,7 +180,7 @@ namespace Melravik.Lexical.Expressions
 
             // A new conditional is built only if coercion changed at least one branch. Otherwise
             // the base coercion runs on the whole expression unchanged.
-            Expression expression = (trueValue != this.TrueValue || falseValue != this.FalseValue) ? new SwitchExpression(this.Condition, trueValue, falseValue) : base.CoerceTo(targetType);
+            Expression expression = (trueValue != this.TrueValue || falseValue != this.FalseValue) ? new ConditionalExpression(this.Condition, trueValue, falseValue) : base.CoerceTo(targetType);
 
             return expression;
         }
