@@ -12,7 +12,6 @@ using Melravik.Environment;
 using Melravik.Environment.Commanding;
 using Melravik.Environment.Documents;
 using Melravik.Environment.Services;
-using Melravik.Mirror;
 using Melravik.Mirror.CliMetadata;
 using Melravik.Mirror.Ia32;
 using Melravik.Mirror.PeFormat;
@@ -626,7 +625,7 @@ namespace Melravik.PeInspector
         private static bool IsDataSection(SectionHeader section)
         {
             // Sections marked executable are excluded from the string scan.
-            bool isDataSection = section.Characteristics.HasFlag(SectionCharacteristics.None) && !section.Characteristics.HasFlag(SectionCharacteristics.MemoryExecute);
+            bool isDataSection = !section.Characteristics.HasFlag(SectionCharacteristics.Executable);
             return isDataSection;
         }
 

@@ -14,7 +14,7 @@ namespace Melravik.Mirror.CliMetadata {
 			// descriptor.
 			CodedIndex ci = (CodedIndex)BaseDescriptor.GetValue(tds.GetPropertyOwner(this));
 
-			IMetadataRow row = this.Container.GetRow(ci);
+			MetadataRow row = this.Container.GetRow(ci);
 			// An index that resolves to no row is shown as null rather than as an empty
 			// descriptor.
 			return row != null

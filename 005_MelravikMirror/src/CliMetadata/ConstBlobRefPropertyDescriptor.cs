@@ -1,10 +1,7 @@
 using System.Text;
-using System.Diagnostics.CodeAnalysis;
 using System.ComponentModel;
 using System;
-using Melravik.Mirror.CliMetadata;
 using Melravik.Mirror.CliMetadata.Tables;
-using Melravik.Mirror.CliMetadata.Signatures;
 
 namespace Melravik.Mirror.CliMetadata
 {

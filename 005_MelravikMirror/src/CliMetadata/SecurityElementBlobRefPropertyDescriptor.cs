@@ -1,8 +1,6 @@
 using System.Text;
-using System.Diagnostics.CodeAnalysis;
 using System.ComponentModel;
 using System;
-using Melravik.Mirror.CliMetadata;
 
 namespace Melravik.Mirror.CliMetadata
 {

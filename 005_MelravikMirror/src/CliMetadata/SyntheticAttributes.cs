@@ -1,6 +1,4 @@
 using System;
-using System.CodeDom;
-using Melravik.ObjectModel;
 namespace Melravik.Mirror.CliMetadata
 {
     #region ConstBlobAttribute

@@ -1,6 +1,4 @@
 using System;
-using System.Reflection.Emit;
-using Melravik.SmartCollections;
 namespace Melravik.Mirror.CliMetadata
 {
     /// <summary>

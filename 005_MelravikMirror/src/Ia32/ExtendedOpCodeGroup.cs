@@ -64,9 +64,10 @@ namespace Melravik.Mirror.Ia32
 				throw new System.ArgumentException(
 					"This group does not contain the opcode / extension pair" );
 
-			// Throws KeyNotFoundException when the value is not in OperandTypesByOpCode, even
-			// though a matching entry was found.
-			var operandTypes = OperandTypesByOpCode[ value ];
+			// An entry's own operand kinds replace the group's for that value. Throws
+			// KeyNotFoundException when the value is not in OperandTypesByOpCode, even though a
+			// matching entry was found.
+			var operandTypes = entry.Value.OperandTypes ?? OperandTypesByOpCode[ value ];
 			var opCode = new OpCode( value, 1, OpCodeForm.RegExtension,
 				entry.Value.Mnemonic, operandTypes );
 			return opCode;

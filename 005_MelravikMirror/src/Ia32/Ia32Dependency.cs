@@ -1,5 +1,3 @@
-using System;
-
 namespace Melravik.Mirror.Ia32
 {
 	/// <summary>

@@ -116,6 +116,8 @@ namespace Melravik.Mirror.Ia32
 			{
 				var thisAddress = toDisassemble.Pop();
 				if ( disassembledBlockBaseAddresses.Contains( thisAddress ) ) continue;
+				// A jump out of the stream (into another section) leads to no code to read here.
+				if ( thisAddress < baseOffset || thisAddress - baseOffset >= stream.Length ) continue;
 
 				long? lengthLimit = null;
 				var blockSplit = false;
@@ -162,9 +164,12 @@ namespace Melravik.Mirror.Ia32
 				stream.Position = thisAddress - baseOffset;
 				var block2 = DisassembleBlock( stream, thisAddress, dependencies,
 					maxInstructionBytes );
+				disassembledBlockBaseAddresses.Add( thisAddress );
+				// Nothing decodes at the end of the stream or at an unknown opcode; such a place
+				// gets no block, and the flow stops there.
+				if ( block2.Length == 0 ) continue;
 				blocks.Add( block2 );
 
-				disassembledBlockBaseAddresses.Add( thisAddress );
 				if ( block2.HasFallthrough )
 				{
 					toDisassemble.Push( block2.BaseAddress + block2.Length );
@@ -256,12 +261,14 @@ namespace Melravik.Mirror.Ia32
 			var instructions = new List<Ia32Instruction>();
 
 			var stop = false;
+			var decodedEnd = start;
 			// The limit is checked before each instruction, so the last instruction may run past
 			// the limit when it starts just before it.
 			while ( !stop && ( !end.HasValue || stream.Position < end ) && reader.MoveNext() )
 			{
 				var instruction = reader.CurrentInstruction;
 				instructions.Add( instruction );
+				decodedEnd = stream.Position;
 
 				var control = instruction.OpCode.Mnemonic.FlowControl;
 				stop = EndsBlock( control );
@@ -289,9 +296,10 @@ namespace Melravik.Mirror.Ia32
 				}
 			}
 
-			// The length is the number of bytes actually consumed, which can be less than the
-			// limit when a block-ending instruction comes first.
-			var length = (int)( stream.Position - start );
+			// The length is the number of bytes of the instructions decoded, which can be less than
+			// the limit when a block-ending instruction comes first. Bytes read in an attempt that
+			// failed (an unknown opcode) are not part of the block.
+			var length = (int)( decodedEnd - start );
 			var block = new Ia32DisassemblyBlock( blockBaseAddress, length, instructions );
 			return block;
 		}

@@ -142,7 +142,7 @@ namespace Melravik.Mirror.Ia32
 				new OpCode(0x12, 1, OpCodeForm.ModRM, Mnemonic.adc, OperandType.Gb, OperandType.Eb),
 				new OpCode(0x13, 1, OpCodeForm.ModRM, Mnemonic.adc, OperandType.Gv, OperandType.Ev),
 				new OpCode(0x14, 1, OpCodeForm.Normal, Mnemonic.adc, OperandType.AL, OperandType.Ib),
-				new OpCode(0x15, 1, OpCodeForm.ModRM, Mnemonic.adc, OperandType.Eb, OperandType.Gb),
+				new OpCode(0x15, 1, OpCodeForm.Normal, Mnemonic.adc, OperandType.rAX, OperandType.Iz),
 
 				// SBB
 				new OpCode(0x18, 1, OpCodeForm.ModRM, Mnemonic.sbb, OperandType.Eb, OperandType.Gb),
@@ -158,7 +158,7 @@ namespace Melravik.Mirror.Ia32
 				new OpCode(0x22, 1, OpCodeForm.ModRM, Mnemonic.and, OperandType.Gb, OperandType.Eb),
 				new OpCode(0x23, 1, OpCodeForm.ModRM, Mnemonic.and, OperandType.Gv, OperandType.Ev),
 				new OpCode(0x24, 1, OpCodeForm.Normal, Mnemonic.and, OperandType.AL, OperandType.Ib),
-				new OpCode(0x25, 1, OpCodeForm.ModRM, Mnemonic.and, OperandType.rAX, OperandType.Iz),
+				new OpCode(0x25, 1, OpCodeForm.Normal, Mnemonic.and, OperandType.rAX, OperandType.Iz),
 
 				// SUB
 				new OpCode(0x28, 1, OpCodeForm.ModRM, Mnemonic.sub, OperandType.Eb, OperandType.Gb),
@@ -174,7 +174,7 @@ namespace Melravik.Mirror.Ia32
 				new OpCode(0x32, 1, OpCodeForm.ModRM, Mnemonic.xor, OperandType.Gb, OperandType.Eb),
 				new OpCode(0x33, 1, OpCodeForm.ModRM, Mnemonic.xor, OperandType.Gv, OperandType.Ev),
 				new OpCode(0x34, 1, OpCodeForm.Normal, Mnemonic.xor, OperandType.AL, OperandType.Ib),
-				new OpCode(0x35, 1, OpCodeForm.ModRM, Mnemonic.xor, OperandType.Eb, OperandType.Gb),
+				new OpCode(0x35, 1, OpCodeForm.Normal, Mnemonic.xor, OperandType.rAX, OperandType.Iz),
 
 				// CMP
 				new OpCode(0x38, 1, OpCodeForm.ModRM, Mnemonic.cmp, OperandType.Eb, OperandType.Gb),
@@ -183,6 +183,12 @@ namespace Melravik.Mirror.Ia32
 				new OpCode(0x3b, 1, OpCodeForm.ModRM, Mnemonic.cmp, OperandType.Gv, OperandType.Ev),
 				new OpCode(0x3c, 1, OpCodeForm.Normal, Mnemonic.cmp, OperandType.AL, OperandType.Ib),
 				new OpCode(0x3d, 1, OpCodeForm.Normal, Mnemonic.cmp, OperandType.rAX, OperandType.Iz),
+
+				// PUSH/POP (Registers and Immediates)
+				new OpCode(0x50, 1, OpCodeForm.RegCode, Mnemonic.push, OperandType.RegisterRangeRZ),
+				new OpCode(0x58, 1, OpCodeForm.RegCode, Mnemonic.pop, OperandType.RegisterRangeRZ),
+				new OpCode(0x68, 1, OpCodeForm.Normal, Mnemonic.push, OperandType.Iz),
+				new OpCode(0x6a, 1, OpCodeForm.Normal, Mnemonic.push, OperandType.Ib),
 
 				// IMUL
 				new OpCode(0x69, 1, OpCodeForm.ModRM, Mnemonic.imul, OperandType.Gv, OperandType.Ev, OperandType.Iz),
@@ -226,7 +232,7 @@ namespace Melravik.Mirror.Ia32
 				new OpCode(0x8a, 1, OpCodeForm.ModRM, Mnemonic.mov, OperandType.Gb, OperandType.Eb),
 				new OpCode(0x8b, 1, OpCodeForm.ModRM, Mnemonic.mov, OperandType.Gv, OperandType.Ev),
 				new OpCode(0x8c, 1, OpCodeForm.ModRM, Mnemonic.mov, OperandType.Ev, OperandType.Sw),
-				new OpCode(0x8d, 1, OpCodeForm.Normal, Mnemonic.lea, OperandType.Gv, OperandType.Mv),
+				new OpCode(0x8d, 1, OpCodeForm.ModRM, Mnemonic.lea, OperandType.Gv, OperandType.Mv),
 				new OpCode(0x8e, 1, OpCodeForm.ModRM, Mnemonic.mov, OperandType.Sw, OperandType.Ew),
 
 				// NOP and XCHGs
@@ -256,12 +262,12 @@ namespace Melravik.Mirror.Ia32
 				new OpCode(0xa7, 1, OpCodeForm.Normal, Mnemonic.cmps, OperandType.Xv, OperandType.Yv),
 				new OpCode(0xa8, 1, OpCodeForm.Normal, Mnemonic.test, OperandType.AL, OperandType.Ib),
 				new OpCode(0xa9, 1, OpCodeForm.Normal, Mnemonic.test, OperandType.rAX, OperandType.Iz),
-				new OpCode(0xaa, 1, OpCodeForm.Normal, Mnemonic.stos, OperandType.AL),
+				new OpCode(0xaa, 1, OpCodeForm.Normal, Mnemonic.stos, OperandType.Yb, OperandType.AL),
 				new OpCode(0xab, 1, OpCodeForm.Normal, Mnemonic.stos, OperandType.Yv, OperandType.rAX),
 				new OpCode(0xac, 1, OpCodeForm.Normal, Mnemonic.lods, OperandType.AL, OperandType.Xb),
 				new OpCode(0xad, 1, OpCodeForm.Normal, Mnemonic.lods, OperandType.rAX, OperandType.Xv),
 				new OpCode(0xae, 1, OpCodeForm.Normal, Mnemonic.scas, OperandType.AL, OperandType.Yb),
-				new OpCode(0xaf, 1, OpCodeForm.Normal, Mnemonic.scas, OperandType.rAX, OperandType.Xv),
+				new OpCode(0xaf, 1, OpCodeForm.Normal, Mnemonic.scas, OperandType.rAX, OperandType.Yv),
 
 				// MOV (Immediates)
 				new OpCode(0xb0, 1, OpCodeForm.RegCode, Mnemonic.mov, OperandType.RegisterRangeRB, OperandType.Ib),
@@ -521,7 +527,7 @@ namespace Melravik.Mirror.Ia32
 				new OpCode(0x0fad, 2, OpCodeForm.Normal, Mnemonic.shrd, OperandType.Ev, OperandType.Gv, OperandType.CL),
 
 				// IMUL
-				new OpCode(0x0faf, 2, OpCodeForm.Normal, Mnemonic.imul, OperandType.Ev, OperandType.Gv),
+				new OpCode(0x0faf, 2, OpCodeForm.Normal, Mnemonic.imul, OperandType.Gv, OperandType.Ev),
 
 				// CMPXCHG
 				new OpCode(0x0fb0, 2, OpCodeForm.Normal, Mnemonic.cmpxchg, OperandType.Eb, OperandType.Gb),
@@ -688,7 +694,7 @@ namespace Melravik.Mirror.Ia32
 				(new ExtendedOpCode(Mnemonic.lidt, ModRM.FromNnn(3))),
                 (new ExtendedOpCode(Mnemonic.smsw, ModRM.FromNnn(4), false, false, new OperandType[] { OperandType.Mw })),
                 (new ExtendedOpCode(Mnemonic.lmsw, ModRM.FromNnn(6), false, false, new OperandType[] { OperandType.Ew })),
-                (new ExtendedOpCode(Mnemonic.invlpg, ModRM.FromNnn(6), false, false, new OperandType[] { OperandType.Mb }))  });
+                (new ExtendedOpCode(Mnemonic.invlpg, ModRM.FromNnn(7), false, false, new OperandType[] { OperandType.Mb }))  });
             // 0x0f01 is also a key of group7_2, which is searched first.
             group7_1.OperandTypesByOpCode[0x0f01] = new OperandType[] { OperandType.Ms };
 
@@ -716,7 +722,7 @@ namespace Melravik.Mirror.Ia32
             var group11 = new ExtendedOpCodeGroup(new ExtendedOpCode[] {
 				(new ExtendedOpCode(Mnemonic.mov, ModRM.FromNnn(0)))  });
             group11.OperandTypesByOpCode[0xc6] = new OperandType[] { OperandType.Eb, OperandType.Ib };
-            group11.OperandTypesByOpCode[0xc7] = new OperandType[] { OperandType.Ev, OperandType.Iv };
+            group11.OperandTypesByOpCode[0xc7] = new OperandType[] { OperandType.Ev, OperandType.Iz };
 
             var group12_1 = new ExtendedOpCodeGroup(new ExtendedOpCode[] {
 				(new ExtendedOpCode(Mnemonic.psrlw, ModRM.FromModRMNnn(3, 0, 2), true, false, new OperandType[]{OperandType.Udq, OperandType.Ib}, Prefixes.OperandSizeOverride)),
@@ -851,12 +857,12 @@ namespace Melravik.Mirror.Ia32
             var esx4 = new ExtendedOpCodeGroup(new ExtendedOpCode[] {
                 (new ExtendedOpCode(Mnemonic.fadd, new ModRM(0xc0), true, false, new OperandType[] { OperandType.STI, OperandType.ST })),
                 (new ExtendedOpCode(Mnemonic.fcom, new ModRM(0xd0), true, false, new OperandType[] { OperandType.STI, OperandType.ST })),
-                (new ExtendedOpCode(Mnemonic.fsub, new ModRM(0xe0), true, false, new OperandType[] { OperandType.STI, OperandType.ST })),
-                (new ExtendedOpCode(Mnemonic.fdiv, new ModRM(0xf0), true, false, new OperandType[] { OperandType.STI, OperandType.ST })),
+                (new ExtendedOpCode(Mnemonic.fsubr, new ModRM(0xe0), true, false, new OperandType[] { OperandType.STI, OperandType.ST })),
+                (new ExtendedOpCode(Mnemonic.fdivr, new ModRM(0xf0), true, false, new OperandType[] { OperandType.STI, OperandType.ST })),
                 (new ExtendedOpCode(Mnemonic.fmul, new ModRM(0xc8), true, false, new OperandType[] { OperandType.STI, OperandType.ST })),
                 (new ExtendedOpCode(Mnemonic.fcomp, new ModRM(0xd8), true, false, new OperandType[] { OperandType.STI, OperandType.ST })),
-                (new ExtendedOpCode(Mnemonic.fsubr, new ModRM(0xe8), true, false, new OperandType[] { OperandType.STI, OperandType.ST })),
-                (new ExtendedOpCode(Mnemonic.fdivr, new ModRM(0xf8), true, false, new OperandType[] { OperandType.STI, OperandType.ST })),
+                (new ExtendedOpCode(Mnemonic.fsub, new ModRM(0xe8), true, false, new OperandType[] { OperandType.STI, OperandType.ST })),
+                (new ExtendedOpCode(Mnemonic.fdiv, new ModRM(0xf8), true, false, new OperandType[] { OperandType.STI, OperandType.ST })),
                 (new ExtendedOpCode(Mnemonic.fadd, ModRM.FromNnn(0))),
                 (new ExtendedOpCode(Mnemonic.fmul, ModRM.FromNnn(1))),
                 (new ExtendedOpCode(Mnemonic.fcom, ModRM.FromNnn(2))),
@@ -866,11 +872,11 @@ namespace Melravik.Mirror.Ia32
                 (new ExtendedOpCode(Mnemonic.fdiv, ModRM.FromNnn(6))),
                 (new ExtendedOpCode(Mnemonic.fdivr, ModRM.FromNnn(7)))
             });
-            esx4.OperandTypesByOpCode[0xdc] = new OperandType[] { OperandType.MF80 };
+            esx4.OperandTypesByOpCode[0xdc] = new OperandType[] { OperandType.Mq };
 
             var esx5 = new ExtendedOpCodeGroup(new ExtendedOpCode[] {
                 (new ExtendedOpCode(Mnemonic.ffree, new ModRM(0xc0), true, false, new OperandType[] { OperandType.STI })),
-                (new ExtendedOpCode(Mnemonic.fist, new ModRM(0xd0), true, false, new OperandType[] { OperandType.STI })),
+                (new ExtendedOpCode(Mnemonic.fst, new ModRM(0xd0), true, false, new OperandType[] { OperandType.STI })),
                 (new ExtendedOpCode(Mnemonic.fucom, new ModRM(0xe0), true, false, new OperandType[] { OperandType.STI, OperandType.ST })),
                 (new ExtendedOpCode(Mnemonic.fstp, new ModRM(0xd8), true, false, new OperandType[] { OperandType.STI })),
                 (new ExtendedOpCode(Mnemonic.fucomp, new ModRM(0xe8), true, false, new OperandType[] { OperandType.STI })),
@@ -879,10 +885,10 @@ namespace Melravik.Mirror.Ia32
                 (new ExtendedOpCode(Mnemonic.fst, ModRM.FromNnn(2))),
                 (new ExtendedOpCode(Mnemonic.fstp, ModRM.FromNnn(3))),
                 (new ExtendedOpCode(Mnemonic.frstor, ModRM.FromNnn(4), false, false, new OperandType[] { OperandType.M94 })),
-                (new ExtendedOpCode(Mnemonic.fsave, ModRM.FromNnn(6), false, false, new OperandType[] { OperandType.Ed })),
+                (new ExtendedOpCode(Mnemonic.fsave, ModRM.FromNnn(6), false, false, new OperandType[] { OperandType.M94 })),
                 (new ExtendedOpCode(Mnemonic.fstsw, ModRM.FromNnn(7), false, false, new OperandType[] { OperandType.Ew }))
             });
-            esx5.OperandTypesByOpCode[0xdd] = new OperandType[] { OperandType.MF80 };
+            esx5.OperandTypesByOpCode[0xdd] = new OperandType[] { OperandType.Mq };
 
             // This order is the search order for GetExtendedOpCode and IsExtendedOpCode. Group7_2
             // is placed before group7_1, so its entries for 0x0f01 are tried before the general
@@ -911,8 +917,8 @@ namespace Melravik.Mirror.Ia32
             return unknown;
         }
         /// <summary>
-        /// Later writes to the same key replace earlier ones, so the order of these lines decides
-        /// the flag stored for shared bytes.
+        /// Each prefix byte maps to its flags; the two bytes that are both a segment override and a
+        /// branch hint get both flags.
         /// </summary>
         protected virtual void DefinePrefixes(IDictionary<int, Prefixes> prefixTable)
         {
@@ -925,16 +931,13 @@ namespace Melravik.Mirror.Ia32
             prefixTable[EsSegmentOverride] = Prefixes.EsSegmentOverride;
             prefixTable[FsSegmentOverride] = Prefixes.FsSegmentOverride;
             prefixTable[GsSegmentOverride] = Prefixes.GsSegmentOverride;
-            prefixTable[BranchNotTaken] = Prefixes.BranchNotTakenHint;
-            // BranchNotTaken shares the byte 0x2e with CsSegmentOverride, so this assignment
-            // replaces the Prefixes.CsSegmentOverride entry written above. The dictionary indexer
-            // keeps only the last value per key, so after this method 0x2e maps to
-            // BranchNotTakenHint. Moving these two lines above the segment lines would flip which
-            // flag GetPrefixCode returns for that byte.
-            prefixTable[BranchTaken] = Prefixes.BranchTakenHint;
-            // BranchTaken shares the byte 0x3e with DsSegmentOverride, so this replaces that entry
-            // the same way and 0x3e maps to BranchTakenHint. The table keeps thirteen assignments
-            // but only eleven distinct keys.
+            prefixTable[BranchNotTaken] |= Prefixes.BranchNotTakenHint;
+            // BranchNotTaken shares the byte 0x2e with CsSegmentOverride, and which one the byte
+            // means depends on the instruction it precedes (a hint only before a conditional jump),
+            // so the entry written above keeps its segment flag and gains the hint flag.
+            prefixTable[BranchTaken] |= Prefixes.BranchTakenHint;
+            // BranchTaken shares the byte 0x3e with DsSegmentOverride in the same way. The table
+            // keeps thirteen assignments but only eleven distinct keys.
             prefixTable[OperandSizeOverride] = Prefixes.OperandSizeOverride;
             prefixTable[AddressSizeOverride] = Prefixes.AddressSizeOverride;
         }
@@ -942,16 +945,16 @@ namespace Melravik.Mirror.Ia32
         public bool IsPrefix(int n)
         {
             // Eleven distinct bytes are keys here: 0xf0, 0xf2, 0xf3, the six segment bytes, 0x66
-            // and 0x67. The two branch hint constants reuse segment bytes and add no keys of their
-            // own.
+            // and 0x67 (and the REX bytes in 64-bit mode). The two branch hint constants reuse
+            // segment bytes and add no keys of their own.
             return _prefixTable.ContainsKey(n);
         }
 
         public Prefixes GetPrefixCode(int n)
         {
             // The indexer throws KeyNotFoundException for a byte that is not in the table, so
-            // callers check IsPrefix first. For 0x2e and 0x3e the result is the branch hint flag,
-            // because of the overwrite order in DefinePrefixes.
+            // callers check IsPrefix first. For 0x2e and 0x3e the result holds both the segment
+            // flag and the branch hint flag.
             return _prefixTable[n];
         }
     }

@@ -26,6 +26,15 @@ namespace Melravik.Mirror.Ia32
         DataTypeMask = 0xf,
 
         /// <summary>
+        /// Sizes that the four data type bits have no room for sit above the fixed register number:
+        /// an 80-bit floating point value, and the x87 state that fsave and frstor move (94 or 108
+        /// bytes).
+        /// </summary>
+        TenBytes = 1 << 16,
+        FpuState = 2 << 16,
+        ExtendedDataTypeMask = 3 << 16,
+
+        /// <summary>
         /// Bits 4 to 7 hold how the operand is encoded, selected with EncodingMask.
         /// </summary>
         OpCodeReg = 1 << 4,
@@ -87,7 +96,7 @@ namespace Melravik.Mirror.Ia32
         /// Letter codes combine a semantic kind with an encoding. A and O share one value.
         /// </summary>
         A = Address | Immediate,
-        C = ControlRegister | ModRM,
+        C = ControlRegister | Reg,
         D = DebugRegister | Reg,
         E = GprOrAddress | ModRM,
         G = GeneralPurposeRegister | Reg,
@@ -193,6 +202,25 @@ namespace Melravik.Mirror.Ia32
         Ex = E | x,
         Md = M | d,
         Nq = N | q,
-        Udq = U | dq
+        Udq = U | dq,
+
+        /// <summary>
+        /// The register operand of a RegCode opcode, numbered by the opcode's low three bits: a byte
+        /// register (B0+r) or a full-size one (50+r, B8+r, 90+r).
+        /// </summary>
+        RegisterRangeRB = GeneralPurposeRegister | OpCodeReg | Byte,
+        RegisterRangeRZ = GeneralPurposeRegister | OpCodeReg | OperandWordDwordQword,
+
+        /// <summary>
+        /// x87 operands: the stack top, a stack register chosen by ModRM, and memory holding a
+        /// 32-bit or 80-bit real, a 32-bit or 64-bit integer or the x87 state.
+        /// </summary>
+        ST = FpuRegister | FixedRegister | Word,
+        STI = FpuRegister | ModRM | Word,
+        MF32 = M | d,
+        MF80 = M | TenBytes,
+        MI32 = M | d,
+        MI64 = M | q,
+        M94 = M | FpuState
     }
 }

@@ -15,6 +15,8 @@ namespace Melravik.Mirror.Ia32
         Simd,
         Control,
         Debug,
-        Fpu
+        Fpu,
+        Performance,
+        TestData
     }
 }

@@ -1,6 +1,3 @@
-using Melravik.ArchitectureModel;
-using System.Diagnostics.CodeAnalysis;
-using Melravik.Mirror.ProcessModel;
 namespace Melravik.Mirror.Ia32
 {
     /// <summary>

@@ -4,7 +4,6 @@ namespace Melravik.Mirror.PeFormat
 	using System.Collections.Generic;
 	using System.ComponentModel;
 	using System.Diagnostics;
-	using System.Diagnostics.CodeAnalysis;
 	using System.IO;
 	using System.Linq;
 	using System.Text;
@@ -75,10 +74,11 @@ namespace Melravik.Mirror.PeFormat
 		internal const int IMAGE_VXD_SIGNATURE = 0x454C;
 		internal const int IMAGE_NT_SIGNATURE = 0x00004550;
 
-		public static readonly string LayoutCategoryName = "Layout";
-		public static readonly string StateCategoryName = "State";
-		public static readonly string PlatformCategoryName = "Platform";
-		public static readonly string MemoryCategoryName = "Memory";
+		// Constants, so that the header classes can name them in their Category attributes.
+		public const string LayoutCategoryName = "Layout";
+		public const string StateCategoryName = "State";
+		public const string PlatformCategoryName = "Platform";
+		public const string MemoryCategoryName = "Memory";
 
 		public static PeModule Open(string fileName)
 		{
@@ -163,8 +163,11 @@ namespace Melravik.Mirror.PeFormat
 				module.OptionalHeader = optionalHeader;
 				module.ModuleType = moduleType;
 
-				// Read in the section headers
-				layout.SectionHeaderTableOffset = (uint)stream.Position;
+				// Read in the section headers. They follow the optional header as its declared size
+				// says, which differs from the position after reading it when the data directory has
+				// other than sixteen entries.
+				layout.SectionHeaderTableOffset = layout.OptionalHeaderOffset + newExeFileHeader.SizeOfOptionalHeader;
+				stream.Position = layout.SectionHeaderTableOffset;
 				var sectionHeaders = serializer.ReadArray<SectionHeader>(newExeFileHeader.NumberOfSections, stream);
 				module.SectionHeaders = sectionHeaders;
 
@@ -199,6 +202,9 @@ namespace Melravik.Mirror.PeFormat
 								// the file.
 								stream.Position = streamHeader.Offset + layout.CliMetadataRootOffset;
 								var cor20MetadataStreamHeader = serializer.ReadStruct<Cor20MetadataStreamHeader>(stream);
+								// The rows start right after the row counts, or one double word later
+								// when HeapSizes has bit 0x40.
+								cor20MetadataStreamHeader.dataOffset = stream.Position + ((cor20MetadataStreamHeader.HeapSizes & 0x40) != 0 ? 4 : 0);
 
 								module.Cor20MetadataStreamHeader = cor20MetadataStreamHeader;
 								// This is set only when the CLI header size, the root signature
@@ -600,23 +606,25 @@ namespace Melravik.Mirror.PeFormat
 
 				var reader = new MetadataReader(stream, metadataContainer, MetadataReaderOptions.AllowInvalidIndex);
 
-				// Any failure while reading tables stops at that table. The tables already
-				// populated stay in the returned container, so callers may see some tables and not
-				// others.
+				// Every table gets its rows before any is read, because the width of an index
+				// column depends on the row counts of the tables it points into, later ones included.
+				// A table that cannot be read makes the metadata unreadable as a whole, rather than
+				// leaving that table and every later one silently empty.
 				try
 				{
+					var tableNumbers = cliHeader.TableNumbers;
 					for (var i = 0; i < cliHeader.TableCount; i++)
 					{
-						var tableNumber = cliHeader.TableNumbers[i];
-						var rowCount = (int)cliHeader.Rows[i];
-						var metadataTable = metadataContainer.GetTable(tableNumber);
-
-						metadataTable.Populate(rowCount);
-						reader.ReadTable(metadataTable);
+						var metadataTable = metadataContainer.GetTable(tableNumbers[i]) ?? throw new BadImageFormatException("Unsupported metadata table " + tableNumbers[i]);
+						metadataTable.Populate((int)cliHeader.Rows[i]);
 					}
+
+					for (var i = 0; i < cliHeader.TableCount; i++)
+						reader.ReadTable(metadataContainer.GetTable(tableNumbers[i]));
 				}
-				catch
+				catch (Exception ex) when (!(ex is BadImageFormatException))
 				{
+					throw new BadImageFormatException("Metadata tables could not be read", ex);
 				}
 
 				return metadataContainer;
@@ -693,9 +701,14 @@ namespace Melravik.Mirror.PeFormat
 			return ret;
 		}
 
-		public NativeProcedureInfo GetProcedureAtRva(uint rva)
+		public NativeProcedureInfo? GetProcedureAtRva(uint rva)
 		{
-			var ret = new NativeProcedureInfo(this, rva, null);
+			// An RVA in no section has no procedure, which callers test for with null; the name is
+			// the export or import recorded at the RVA, if any.
+			if (!this.IsValidRva(rva))
+				return null;
+
+			var ret = new NativeProcedureInfo(this, rva, this.LookupSymbolicReference(rva)?.SymbolName);
 			return ret;
 		}
 
@@ -704,15 +717,19 @@ namespace Melravik.Mirror.PeFormat
 			if (moduleName == null)
 				throw new ArgumentNullException(nameof(moduleName));
 
-			// look in a few places...
+			// look in a few places... The search path is PATH, split the platform's way: Linux
+			// names the variable in capitals, and it may be missing.
 			var dllDirectories = new[] {
 				Path.GetDirectoryName(this.FileName),
 				Environment.SystemDirectory,
 				Environment.GetFolderPath(Environment.SpecialFolder.Windows)
-			}.Concat(Environment.GetEnvironmentVariable("path").Split(';'));
+			}.Concat((Environment.GetEnvironmentVariable("PATH") ?? "").Split(Path.PathSeparator));
 
 			foreach (var dir in dllDirectories)
 			{
+				if (string.IsNullOrEmpty(dir))
+					continue;
+
 				var path = Path.Combine(dir, moduleName);
 				if (File.Exists(path))
 					return path;

@@ -9,7 +9,12 @@ namespace Melravik.Mirror.PeFormat
     public enum UndecorateOptions
     {
         /// <summary>
-        /// Only one option is defined, valued 0x1000.
+        /// The full declaration (UNDNAME_COMPLETE).
+        /// </summary>
+        UNDNAME_COMPLETE = 0,
+
+        /// <summary>
+        /// Only the name, valued 0x1000.
         /// </summary>
         NameOnly = 0x1000
     }

@@ -221,9 +221,9 @@ namespace Melravik.PeInspector.Native {
             if (lineage == null) throw new ArgumentNullException("lineage");
             Expression expr = lineage.Value;
 
-            SetFlag(Eflags.CF, expr < ConstantExpression.ZeroInt || expr > ConstantExpression.FromValue(4294967295), lineage);
-            SetFlag(Eflags.OF, expr < ConstantExpression.FromValue(-2147483648) || expr > ConstantExpression.FromValue(2147483647), lineage);
-            SetFlag(Eflags.AF, new BoundFunctionCallExpression(IntrinsicFunctions.AuxCarryFunction, new Expression[] { expr }), lineage);
+            SetFlag(Eflags.Carry, expr < ConstantExpression.ZeroInt || expr > ConstantExpression.FromValue(4294967295), lineage);
+            SetFlag(Eflags.Overflow, expr < ConstantExpression.FromValue(-2147483648) || expr > ConstantExpression.FromValue(2147483647), lineage);
+            SetFlag(Eflags.AuxCarry, new BoundFunctionCallExpression(IntrinsicFunctions.AuxCarryFunction, new Expression[] { expr }), lineage);
             SetLogicalFlags(lineage);
         }
 
@@ -233,9 +233,9 @@ namespace Melravik.PeInspector.Native {
         public void SetLogicalFlags(NativeVariableLineage lineage) {
             if (lineage == null) throw new ArgumentNullException("lineage");
             Expression expr = lineage.Value;
-            SetFlag(Eflags.ZF, Expression.Equality(expr, ConstantExpression.ZeroInt), lineage);
-            SetFlag(Eflags.SF, expr < ConstantExpression.ZeroInt, lineage);
-            SetFlag(Eflags.PF, new BoundFunctionCallExpression(IntrinsicFunctions.ParityFunction, new Expression[] { expr }), lineage);
+            SetFlag(Eflags.Zero, Expression.Equality(expr, ConstantExpression.ZeroInt), lineage);
+            SetFlag(Eflags.Sign, expr < ConstantExpression.ZeroInt, lineage);
+            SetFlag(Eflags.Parity, new BoundFunctionCallExpression(IntrinsicFunctions.ParityFunction, new Expression[] { expr }), lineage);
         }
 
         /// <summary>
@@ -418,7 +418,7 @@ namespace Melravik.PeInspector.Native {
             switch (register.Type) {
                 case RegisterType.GeneralPurpose:
                 case RegisterType.Mmx:
-                case RegisterType.Xmm:
+                case RegisterType.Simd:
                 case RegisterType.Segment:
                     retval = NativeDecompiler.GetTypeForOperandSize(register.Size, true);
                     break;

@@ -1,6 +1,6 @@
 namespace Melravik.Mirror.CliMetadata.Tables
 {
-	public class EventMapRow : IMetadataRow
+	public class EventMapRow : MetadataRow
 	{
 		[System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
 		CodedIndex parent;

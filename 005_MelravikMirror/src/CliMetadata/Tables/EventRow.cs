@@ -2,7 +2,7 @@ namespace Melravik.Mirror.CliMetadata.Tables
 {
 	using System.Reflection;
 
-	public class EventRow : IMetadataRow
+	public class EventRow : MetadataRow
 	{
 		[System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
 		EventAttributes eventFlags;

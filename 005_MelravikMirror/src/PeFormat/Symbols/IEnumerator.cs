@@ -1,6 +1,3 @@
-using System.Collections.Generic;
-using Dia2Lib;
-
 namespace Melravik.Mirror.PeFormat.Symbols
 {
 	/// <summary>

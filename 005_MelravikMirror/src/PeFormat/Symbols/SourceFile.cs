@@ -1,5 +1,4 @@
 using System.IO;
-using System.Linq;
 using Dia2Lib;
 
 namespace Melravik.Mirror.PeFormat.Symbols

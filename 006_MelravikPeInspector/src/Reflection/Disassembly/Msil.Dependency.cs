@@ -78,7 +78,7 @@ namespace Melravik.PeInspector.Reflection.Disassembly {
          // compare against.
          if( ModuleMemberReference.IsEmpty( member ) )
             throw new ArgumentNullException( "member" );
-         return TargetModule == member.Module && MetadataToken == member.MetadataToken;
+         return TargetModule == member.Module && MetadataToken == member.Token;
       }
    }
    internal class ArgumentListExpression : Melravik.Lexical.Expressions.Expression {
