@@ -46,15 +46,15 @@ namespace Melravik.Mirror.CliMetadata
         }
 
         /// <summary>
-        /// Constructor taking one length per dimension; parameter positions start at 0 here, while
-        /// the other synthetic methods start at 1.
+        /// Constructor taking one length per dimension; parameters are numbered from 1, as for the
+        /// other synthetic methods.
         /// </summary>
         ConstructorInfo CreateConstructor1()
         {
             CliParameterInfo[] parameters = new CliParameterInfo[_rank];
             for (int i = 0; i < _rank; i++)
             {
-                var param = new CliParameterInfo(basicInfo, "num", ParameterAttributes.None, i, Signatures.Param.Int32Param, CliModule.CliAssembly.LoadContext.GetType(TypeCode.Int32));
+                var param = new CliParameterInfo(basicInfo, "num", ParameterAttributes.None, i + 1, Signatures.Param.Int32Param, CliModule.CliAssembly.LoadContext.GetType(TypeCode.Int32));
                 parameters[i] = param;
             }
 

@@ -1,8 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
+using System.Collections.ObjectModel;
 using System.Reflection;
-using Melravik.Mirror.CliMetadata.Signatures;
 
 namespace Melravik.Mirror.CliMetadata
 {
@@ -44,6 +43,10 @@ namespace Melravik.Mirror.CliMetadata
 		{
 			var kind = reader.ReadByte();
 			var typeKind = (SignatureElementType) reader.ReadByte();
+
+			// An array names its element type next (II.23.3 FieldOrPropType), which may be an enum.
+			if (typeKind == SignatureElementType.SzArray)
+				typeKind = (SignatureElementType) reader.ReadByte();
 
 			// The enum's type name is read only to move the reader past it. The value is decoded
 			// with the member's declared type.
@@ -96,7 +99,11 @@ namespace Melravik.Mirror.CliMetadata
 			return new CustomAttributeTypedArgument(argumentType, value);
 		}
 
-		static Array ReadArrayArg(BitReader reader, Type elementType, CliModule module)
+		/// <summary>
+		/// Returns the elements as a read-only list of typed arguments, as runtime reflection does;
+		/// an array of the element type cannot be made when that type is read from metadata.
+		/// </summary>
+		static ReadOnlyCollection<CustomAttributeTypedArgument> ReadArrayArg(BitReader reader, Type elementType, CliModule module)
 		{
 			var count = reader.ReadUInt32();
 
@@ -108,7 +115,7 @@ namespace Melravik.Mirror.CliMetadata
 			if (count > reader.Data.Length - reader.Position)
 				throw new MalformedSignatureException(reader.Data, reader.Position);
 
-			var result = Array.CreateInstance(elementType, count);
+			var result = new CustomAttributeTypedArgument[count];
 
 			for (var i = 0; i < count; i++)
 			{
@@ -116,10 +123,10 @@ namespace Melravik.Mirror.CliMetadata
 				// over to the next element.
 				var expectedType = elementType;
 				var value = ReadValue(reader, ref expectedType, module);
-				result.SetValue(value, i);
+				result[i] = new CustomAttributeTypedArgument(expectedType, value);
 			}
 
-			return result;
+			return Array.AsReadOnly(result);
 		}
 
 		/// <summary>
@@ -198,8 +205,16 @@ namespace Melravik.Mirror.CliMetadata
 			}
 			else if (elementType == SignatureElementType.Boxed)
 			{
-				var elementTypeType = SignatureReader.ReadType(reader);
-				type = elementTypeType.ResolveType(module, true, null, null);
+				// A boxed value (an object argument) names its own type before the value.
+				type = SystemTypes.Object;
+			}
+			else if (elementType == SignatureElementType.Type)
+			{
+				type = SystemTypes.Type;
+			}
+			else if (elementType >= SignatureElementType.Boolean && elementType <= SignatureElementType.Double)
+			{
+				type = Signatures.PrimitiveTypeSpec.GetSystemType(elementType);
 			}
 			else
 			{
@@ -212,13 +227,21 @@ namespace Melravik.Mirror.CliMetadata
 		static object ReadObject(BitReader reader, CliModule module, out Type type)
 		{
 			type = ReadFieldOrPropType(reader, module);
+			if (type.IsArray)
+				return ReadArrayArg(reader, type.GetElementType(), module);
 			var result = ReadValue(reader, ref type, module);
 			return result;
 		}
 
+		/// <summary>
+		/// Returns null when the constructor cannot be resolved (its assembly is missing, so the
+		/// reference stays an unresolved method); the other attributes of the member still read.
+		/// </summary>
 		internal static CliCustomAttributeData Parse(CliModule module, Tables.CustomAttributeRow customAttributeRow)
 		{
-			var constructor = (ConstructorInfo) module.ResolveMethod(customAttributeRow.Type.Token);
+			var constructor = module.ResolveMethod(customAttributeRow.Type.Token) as ConstructorInfo;
+			if (constructor == null)
+				return null;
 			var blob = module.Metadata.GetBlob(customAttributeRow.Value);
 
 			// A row without a value blob has no arguments to decode.

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using Melravik.Mirror.CliMetadata.Signatures;
 using Melravik.Mirror.CliMetadata.Tables;
 
 namespace Melravik.Mirror.CliMetadata

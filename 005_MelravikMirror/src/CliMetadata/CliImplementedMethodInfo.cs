@@ -1,6 +1,4 @@
 using iam = Melravik.Mirror.Ia32;
-using ms = Melravik.Mirror.CliMetadata.Signatures;
-using System;
 using System.Reflection;
 using Melravik.Mirror.CliMetadata.Tables;
 using Melravik.Mirror.CliMetadata.Signatures;
@@ -62,13 +60,15 @@ namespace Melravik.Mirror.CliMetadata
         /// <summary>
         /// If the receiving method has a native implementation, return an object which represents the procedure directly
         /// rather than its metadata. For example, the procedure can be disassembled and instrumented.
-        /// If the method has no native implementation, an exception is thrown. 
-        /// If the method's native implementation has no Rva, this member returns null.
+        /// If the method has no native code in the image, as an internal call (implemented by the
+        /// runtime) or an IL method, or if its native implementation has no Rva, this member
+        /// returns null.
         /// </summary>
         public iam.NativeProcedureInfo GetNativeImplementation()
         {
-            if (!methodDefRow.ImplFlags.HasFlag(MethodImplAttributes.Native))
-                throw new InvalidOperationException("Must have a native implementation");
+            // The code type is two bits: Runtime (3) contains the Native bit (1) as well.
+            if ((methodDefRow.ImplFlags & MethodImplAttributes.CodeTypeMask) != MethodImplAttributes.Native)
+                return null;
             uint rva = this.Rva;
             // An RVA of 0 means there is no code in the image, so null is returned rather than an
             // exception.

@@ -1,16 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text;
 
 using Melravik.Mirror.PeFormat;
 using Melravik.Mirror.CliMetadata.Tables;
 using Melravik.Mirror.CliMetadata.Signatures;
 
-using TypeAttributes = System.Reflection.TypeAttributes;
 using System.Reflection;
 using System.Diagnostics;
-using Melravik.Mirror.DiaApi;
 using System.IO;
 
 namespace Melravik.Mirror.CliMetadata
@@ -57,7 +54,7 @@ namespace Melravik.Mirror.CliMetadata
         ILookup<int, CustomAttributeRow> _customAttributeLookup;
         ILookup<string, int> _typeNameIndex;
         ILookup<string, int> _exportedTypeNameIndex;
-        IDictionary<int, WeakReference> _implementedTypeCache;
+        IDictionary<int, CliImplementedType> _implementedTypeCache;
         Dictionary<int, WeakReference> _implementedMethodCache;
         Dictionary<int, ModuleMemberReference> _methodRefCache;
         Dictionary<int, WeakReference> _signatureTable;
@@ -92,7 +89,7 @@ namespace Melravik.Mirror.CliMetadata
             _moduleRow = m.ModuleTable[0];
 
             _signatureTable = new Dictionary<int, WeakReference>();
-            _implementedTypeCache = new Dictionary<int, WeakReference>(_metadata.TypeDefTable.RowCount);
+            _implementedTypeCache = new Dictionary<int, CliImplementedType>(_metadata.TypeDefTable.RowCount);
             _implementedMethodCache = new Dictionary<int, WeakReference>(_metadata.MethodDefTable.RowCount);
             _methodRefCache = new Dictionary<int, ModuleMemberReference>(_metadata.MemberRefTable.RowCount);
 
@@ -115,7 +112,7 @@ namespace Melravik.Mirror.CliMetadata
             this._genericParamConstraintsLookup = m.GenericParamConstraintTable.ToLookup(r => r.Owner.Token);
             // The index ignores case and keys each row by namespace plus name only. Nested types
             // get no enclosing-type prefix. When several rows share a key, LookupTypeDefRowNumber
-            // takes the first, lowest row.
+            // takes the lowest top-level row.
             this._typeNameIndex = m.TypeDefTable.Select((row, index) => new
             {
                 Row = row,
@@ -149,10 +146,9 @@ namespace Melravik.Mirror.CliMetadata
             // Unlike the other searchers, class layout is keyed by the full Parent token, so
             // QueryClassLayout takes a token, not a row number.
             this._classLayoutSearcher = new BinaryListSearcher<ClassLayoutRow, int>(_metadata.ClassLayoutTable.Rows, r => r.Parent.Token);
-            // ToDictionary throws ArgumentException if one method token appears in more than one
-            // MethodSemantics row. Construction therefore requires each method to have at most one
-            // semantic role.
-            this._methodSemanticsByMethod = _metadata.MethodSemanticsTable.Rows.ToDictionary(r => r.Method.Token);
+            // A method may be an accessor of more than one property or event; its first
+            // MethodSemantics row gives its role.
+            this._methodSemanticsByMethod = _metadata.MethodSemanticsTable.Rows.GroupBy(r => r.Method.Token).ToDictionary(g => g.Key, g => g.First());
         }
 
         string GetFullTypeName(TypeDefRow typeDefRow)
@@ -248,13 +244,10 @@ namespace Melravik.Mirror.CliMetadata
                 return DBNull.Value;
             else
             {
-                if (constantRow.Value.IsNull)
-                    return null;
-                else
-                {
-                    object val = constantRow.ToValue(this.Metadata);
-                    return val;
-                }
+                // The Type column decides, not the blob index: the empty blob that an empty
+                // string constant points at usually sits at index 0.
+                object val = constantRow.ToValue(this.Metadata);
+                return val;
             }
         }
 
@@ -602,7 +595,8 @@ namespace Melravik.Mirror.CliMetadata
             for (int i = 0; i < customAttributes.Length; i++)
             {
                 CustomAttributeData data = CliCustomAttributeData.Parse(this, customAttributes[i]);
-                datas.Add(data);
+                if (data != null)
+                    datas.Add(data);
             }
 
             {
@@ -677,8 +671,8 @@ namespace Melravik.Mirror.CliMetadata
             {
                 CustomAttributeData data = CliCustomAttributeData.Parse(this, customAttributes[i]);
 
-                if (attributeType.IsAssignableFrom(data.Constructor.ReflectedType)
-                    || MemberEqualityComparer.Equal(data.Constructor.ReflectedType, attributeType))
+                if (data != null && (attributeType.IsAssignableFrom(data.Constructor.ReflectedType)
+                    || MemberEqualityComparer.Equal(data.Constructor.ReflectedType, attributeType)))
                     return true;
             }
             return false;
@@ -826,7 +820,11 @@ namespace Melravik.Mirror.CliMetadata
 
         public override Type GetType(string className, bool throwOnError, bool ignoreCase)
         {
-            int typeDefRowNumber = LookupTypeDefRowNumber(className);
+            // A nested type is written Outer+Inner: the outermost type is looked up by name, the
+            // others among the nested types of the one before.
+            string[] names = className.Split('+');
+            className = names[0];
+            int typeDefRowNumber = LookupTypeDefRowNumber(className, ignoreCase);
             Type type = null;
             if (typeDefRowNumber > 0)
             {
@@ -842,6 +840,9 @@ namespace Melravik.Mirror.CliMetadata
                     type = ResolveExportedType(exportedTypeRowNumber);
                 }
             }
+
+            for (int i = 1; i < names.Length && type != null; i++)
+                type = type.GetNestedType(names[i], BindingFlags.Public | BindingFlags.NonPublic | (ignoreCase ? BindingFlags.IgnoreCase : BindingFlags.Default));
 
             // A missing type yields null unless throwOnError is set.
             if (type == null && throwOnError)
@@ -987,13 +988,17 @@ namespace Melravik.Mirror.CliMetadata
             return resolvedType;
         }
 
-        private int LookupTypeDefRowNumber(string name)
+        /// <summary>
+        /// The index ignores case and holds nested types under their bare names, so the first
+        /// candidate that is not nested is taken, and with the name's exact case unless ignoreCase.
+        /// </summary>
+        private int LookupTypeDefRowNumber(string name, bool ignoreCase)
         {
-            int typeDefRowNumber = 0;
-            var candidates = this._typeNameIndex[name].ToArray();
-            if (candidates.Length > 0)
-                typeDefRowNumber = candidates[0];
-            return typeDefRowNumber;
+            foreach (int rowNumber in this._typeNameIndex[name])
+                if (_nestedClassSearcher.FindIndex(rowNumber) < 0
+                    && (ignoreCase || GetFullTypeName(_metadata.TypeDefTable[rowNumber - 1]) == name))
+                    return rowNumber;
+            return 0;
         }
 
         private int LookupExportedTypeRowNumber(string name)
@@ -1007,7 +1012,7 @@ namespace Melravik.Mirror.CliMetadata
 
         public int LookupTypeDefToken(string name, bool throwOnError)
         {
-            int typeDefRowNumber = LookupTypeDefRowNumber(name);
+            int typeDefRowNumber = LookupTypeDefRowNumber(name, false);
             // When the name is not found and throwOnError is false, the result is a TypeDef token
             // with row number 0, not 0 itself.
             if (typeDefRowNumber == 0 && throwOnError)
@@ -1081,13 +1086,12 @@ namespace Melravik.Mirror.CliMetadata
 
         private CliImplementedType GetCachedType(int typeDefNumber)
         {
-            CliImplementedType instance; WeakReference wref;
-            // Returns null both when the row was never cached and when its weak target has been
-            // collected.
-            if (_implementedTypeCache.TryGetValue(typeDefNumber, out wref)
-                && (instance = (CliImplementedType)wref.Target) != null)
-                return instance;
-            return null;
+            CliImplementedType instance;
+            // Returns null when the row was never cached. Types are held strongly: one row gives
+            // one Type object, since Type == compares references on some runtimes (Mono).
+            lock (_implementedTypeCache)
+                _implementedTypeCache.TryGetValue(typeDefNumber, out instance);
+            return instance;
         }
 
         private CliImplementedType LoadTypeDef(int rowNumber)
@@ -1135,11 +1139,16 @@ namespace Melravik.Mirror.CliMetadata
 
             CliType type = new CliType(typeDefRow, basicInfo);
 
-            // Cache entries are weak references, so an unused type can be collected and is rebuilt
-            // on the next request. Writes take the dictionary lock.
+            // Writes take the dictionary lock; a type another thread cached first wins, so every
+            // caller gets the same object.
             if (cache)
                 lock (_implementedTypeCache)
-                    this._implementedTypeCache[rowNumber] = new WeakReference(type);
+                {
+                    CliImplementedType cached;
+                    if (_implementedTypeCache.TryGetValue(rowNumber, out cached))
+                        return cached;
+                    this._implementedTypeCache[rowNumber] = type;
+                }
             return type;
         }
 
@@ -1415,9 +1424,11 @@ namespace Melravik.Mirror.CliMetadata
                     ehClauses = new ExceptionHandlingClause[0];
 
 
+                // Only a fat header has an InitLocals flag; in a tiny header that bit is part of
+                // the code size.
                 CliMethodBody methodBody = new CliMethodBody(
                     maxStack,
-                    flags.HasFlag(MethodBodyFlags.InitLocals),
+                    flags.HasFlag(MethodBodyFlags.HasFatHeader) && flags.HasFlag(MethodBodyFlags.InitLocals),
                     data,
                     localVarSigTok,
                     localInfos,
@@ -1647,7 +1658,9 @@ namespace Melravik.Mirror.CliMetadata
             if (result != null)
             {
                 // A result with a null token cannot be reloaded from a token, so it is not cached.
-                if (useCache && !CodedIndex.IsNullToken(result.MetadataToken))
+                // Nor is a method of a generic instance (a TypeSpec parent, as List<int>.Add): its
+                // token is the definition's, and reloading it would give the open method.
+                if (useCache && !CodedIndex.IsNullToken(result.MetadataToken) && row.Class.TableNumber != MetadataTableNumber.TypeSpec)
                     lock (this._methodRefCache)
                         this._methodRefCache[methodRefRowNumber] = new ModuleMemberReference(result);
             }

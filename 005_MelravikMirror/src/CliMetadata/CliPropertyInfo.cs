@@ -3,8 +3,6 @@ using Melravik.Mirror.CliMetadata.Tables;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.CompilerServices;
-using System.Text;
 using System.Reflection;
 using System.Globalization;
 

@@ -1,9 +1,6 @@
-using Melravik.Mirror.CliMetadata.Tables;
 using System;
 using System.Linq;
 using System.Reflection;
-using System.Reflection.Emit;
-using Cil = System.Reflection.Emit.OpCodes;
 
 namespace Melravik.Mirror.CliMetadata
 {
@@ -70,6 +67,29 @@ namespace Melravik.Mirror.CliMetadata
       return constructor;
     }
 
+    /// <summary>
+    /// Returns the runtime method with the same token on the runtime declaring type; instances of
+    /// generic methods are made from the runtime definition.
+    /// </summary>
+    public static MethodInfo Reflect(this MethodInfo method)
+    {
+      if (!(method is CliMethodInfoBase)) return method;
+      MethodInfo definition = method.IsGenericMethod ? method.GetGenericMethodDefinition() : method;
+      MethodInfo runtimeMethod = Reflect(method.DeclaringType)
+        .GetMethods(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
+        .First(m => m.MetadataToken == definition.MetadataToken);
+      return method.IsGenericMethodDefinition || !method.IsGenericMethod ? runtimeMethod : runtimeMethod.MakeGenericMethod(method.GetGenericArguments().Select(Reflect).ToArray());
+    }
+
+    /// <summary>
+    /// Returns the runtime event of the same name on the runtime declaring type.
+    /// </summary>
+    public static EventInfo Reflect(this EventInfo eventInfo)
+    {
+      if (!(eventInfo is CliEventInfo)) return eventInfo;
+      return Reflect(eventInfo.DeclaringType).GetEvent(eventInfo.Name, BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+    }
+
     public static MemberInfo Reflect(this MemberInfo member)
     {
       if (member is CliType) return ((CliType)member).Reflect();
@@ -77,9 +97,9 @@ namespace Melravik.Mirror.CliMetadata
       if (member is CliPropertyInfo) return ((CliPropertyInfo)member).Reflect();
       if (member is CliFieldInfo) return ((CliFieldInfo)member).Reflect();
       // Methods and events go through other Reflect overloads rather than a Reflect member on the
-      // Cli type itself.
-      if (member is CliMethodInfo) return Reflect((CliMethodInfo)member);
-      if (member is CliEventInfo) return Reflect((CliEventInfo)member);
+      // Cli type itself (the MethodInfo and EventInfo overloads, not this one).
+      if (member is CliMethodInfoBase) return Reflect((MethodInfo)member);
+      if (member is CliEventInfo) return Reflect((EventInfo)member);
       return member;
     }
   }

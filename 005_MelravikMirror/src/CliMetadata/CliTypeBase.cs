@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Reflection.Emit;
 
 namespace Melravik.Mirror.CliMetadata
 {
@@ -390,6 +389,21 @@ namespace Melravik.Mirror.CliMetadata
             // The attribute check is resolved by metadata token through the module, so no
             // attribute instances are created.
             return CliModule.IsAttributeDefinedOn(MetadataToken, attributeType, inherit);
+        }
+
+        /// <summary>
+        /// Attribute objects are never constructed from metadata; GetCustomAttributesData and
+        /// IsDefined answer instead.
+        /// </summary>
+        public override object[] GetCustomAttributes(bool inherit) { throw new NotSupportedException(); }
+        public override object[] GetCustomAttributes(Type attributeType, bool inherit) { throw new NotSupportedException(); }
+
+        /// <summary>
+        /// Nothing read from metadata can be invoked.
+        /// </summary>
+        public override object InvokeMember(string name, BindingFlags invokeAttr, Binder binder, object target, object[] args, ParameterModifier[] modifiers, System.Globalization.CultureInfo culture, string[] namedParameters)
+        {
+            throw new NotSupportedException();
         }
     }
 }

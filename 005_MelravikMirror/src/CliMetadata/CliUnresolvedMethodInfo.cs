@@ -23,11 +23,11 @@ namespace Melravik.Mirror.CliMetadata {
                 Param param = _signature.parameters[i];
                 // No names are available, so parameters are named arg0, arg1, ...; the position
                 // passed is index plus one, so arg0 gets 1.
-                infos[i] = new CliParameterInfo( basicInfo, "arg" + i, System.Reflection.ParameterAttributes.None, i + 1, param, null );
+                infos[i] = new CliParameterInfo( basicInfo, "arg" + i, System.Reflection.ParameterAttributes.None, i + 1, param, null ) { owner = this };
             }
 
-            // No return parameter is built; callers always receive null here.
-            returnParameter = null;
+            // The return parameter comes from the signature too, unless the method returns nothing.
+            returnParameter = _signature.returnType.IsVoid ? null : new CliParameterInfo( basicInfo, string.Empty, System.Reflection.ParameterAttributes.None, 0, _signature.returnType, null ) { owner = this };
             return infos;
         }
 

@@ -1,8 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.Reflection;
-using System.Reflection.Emit;
-using Melravik.SmartCollections;
 namespace Melravik.Mirror.CliMetadata
 {
     /// <summary>

@@ -82,6 +82,11 @@ namespace Melravik.Mirror.CliMetadata
       this.TypeDefTable = this.GetTable<TypeDefRow>(MetadataTableNumber.TypeDef);
       this.TypeRefTable = this.GetTable<TypeRefRow>(MetadataTableNumber.TypeRef);
       this.TypeSpecTable = this.GetTable<TypeSpecRow>(MetadataTableNumber.TypeSpec);
+      this.TypeDef_MethodDef = new MetadataListRelation<TypeDefRow, MethodDefRow>(this.TypeDefTable, r => r.MethodList, this.MethodDefTable);
+      this.TypeDef_Field = new MetadataListRelation<TypeDefRow, FieldRow>(this.TypeDefTable, r => r.FieldList, this.FieldTable);
+      this.MethodDef_Param = new MetadataListRelation<MethodDefRow, ParamRow>(this.MethodDefTable, r => r.ParamList, this.ParamTable);
+      this.EventMap_Event = new MetadataListRelation<EventMapRow, EventRow>(this.EventMapTable, r => r.EventList, this.EventTable);
+      this.PropertyMap_Property = new MetadataListRelation<PropertyMapRow, PropertyRow>(this.PropertyMapTable, r => r.PropertyList, this.PropertyTable);
     }
 
     public string GetString(StringRef stringRef)
@@ -223,6 +228,15 @@ namespace Melravik.Mirror.CliMetadata
 
     public bool HasLargeBlobHeap { get; private set; }
 
+    /// <summary>
+    /// Parses the signature blob a column points at, as the kind its column holds. The result is
+    /// not cached.
+    /// </summary>
+    public Signature GetSignature(SignatureRef signatureRef)
+    {
+      return SignatureReader.ReadSignature(signatureRef.SignatureKind, this.GetBlob(signatureRef));
+    }
+
     public Guid GetGuid(int heapIndex)
     {
       if (heapIndex == 0)
@@ -350,5 +364,30 @@ namespace Melravik.Mirror.CliMetadata
     public MetadataTable<TypeRefRow> TypeRefTable { get; private set; }
 
     public MetadataTable<TypeSpecRow> TypeSpecTable { get; private set; }
+
+    /// <summary>
+    /// The methods of each type (TypeDef.MethodList).
+    /// </summary>
+    public MetadataListRelation<TypeDefRow, MethodDefRow> TypeDef_MethodDef { get; private set; }
+
+    /// <summary>
+    /// The fields of each type (TypeDef.FieldList).
+    /// </summary>
+    public MetadataListRelation<TypeDefRow, FieldRow> TypeDef_Field { get; private set; }
+
+    /// <summary>
+    /// The parameter rows of each method (MethodDef.ParamList).
+    /// </summary>
+    public MetadataListRelation<MethodDefRow, ParamRow> MethodDef_Param { get; private set; }
+
+    /// <summary>
+    /// The events of each EventMap row (EventMap.EventList).
+    /// </summary>
+    public MetadataListRelation<EventMapRow, EventRow> EventMap_Event { get; private set; }
+
+    /// <summary>
+    /// The properties of each PropertyMap row (PropertyMap.PropertyList).
+    /// </summary>
+    public MetadataListRelation<PropertyMapRow, PropertyRow> PropertyMap_Property { get; private set; }
   }
 }

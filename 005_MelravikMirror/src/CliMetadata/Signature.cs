@@ -34,6 +34,12 @@ namespace Melravik.Mirror.CliMetadata
             get { return _data; }
             private set { _data = value; }
         }
+        /// <summary>
+        /// For parsed signatures, which keep their parts instead of the blob; Data stays null.
+        /// </summary>
+        protected Signature()
+        {
+        }
         public Signature(byte[] data)
         {
             if (data == null) throw new ArgumentNullException("data");

@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Reflection;
 
 namespace Melravik.Mirror.CliMetadata.Signatures
@@ -21,7 +20,8 @@ namespace Melravik.Mirror.CliMetadata.Signatures
         /// </summary>
         public override Type ResolveType(Module module, bool throwOnError, Type[] genericTypeArgs, Type[] genericMethodArgs)
         {
-            Type result = this.Index < genericTypeArgs.Length ? genericTypeArgs[this.Index] : null;
+            // No arguments (null) is no context: the parameter cannot be resolved.
+            Type result = genericTypeArgs != null && this.Index < genericTypeArgs.Length ? genericTypeArgs[this.Index] : null;
             if (result == null && throwOnError) throw new TypeLoadException();
             return result;
         }

@@ -1,6 +1,5 @@
 using System;
 using System.Reflection;
-using Melravik.Mirror.CliMetadata.Debugging;
 
 namespace Melravik.Mirror.CliMetadata.Signatures
 {

@@ -1,5 +1,3 @@
-using System;
-
 namespace Melravik.Mirror.CliMetadata.Signatures
 {
     public class VariableSignature : Param
