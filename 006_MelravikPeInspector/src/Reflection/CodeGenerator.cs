@@ -1,6 +1,4 @@
-using Melravik.PeInspector.Properties;
 using Melravik.Mirror;
-using Melravik.Mirror.Disassembling;
 
 namespace Melravik.PeInspector.Reflection
 {

@@ -1,5 +1,4 @@
 using Melravik.Mirror;
-using Melravik.Mirror.Disassembling;
 
 namespace Melravik.PeInspector.Reflection
 {

@@ -176,40 +176,42 @@ namespace Melravik.PeInspector.Reflection
 
             var writer = this.Writer;
 
+            // Built-in types are recognised by identity (full name and assembly), so that a type
+            // read through a metadata-only context gets its keyword too.
             var builtInCliName = default(string);
-            if (type == SystemTypes.Boolean)
+            if (MemberEqualityComparer.Equal(type, SystemTypes.Boolean))
                 builtInCliName = "bool";
-            else if (type == SystemTypes.Char)
+            else if (MemberEqualityComparer.Equal(type, SystemTypes.Char))
                 builtInCliName = "char";
-            else if (type == SystemTypes.Single)
+            else if (MemberEqualityComparer.Equal(type, SystemTypes.Single))
                 builtInCliName = "float32";
-            else if (type == SystemTypes.Double)
+            else if (MemberEqualityComparer.Equal(type, SystemTypes.Double))
                 builtInCliName = "float64";
-            else if (type == SystemTypes.SByte)
+            else if (MemberEqualityComparer.Equal(type, SystemTypes.SByte))
                 builtInCliName = "int8";
-            else if (type == SystemTypes.Int16)
+            else if (MemberEqualityComparer.Equal(type, SystemTypes.Int16))
                 builtInCliName = "int16";
-            else if (type == SystemTypes.Int32)
+            else if (MemberEqualityComparer.Equal(type, SystemTypes.Int32))
                 builtInCliName = "int32";
-            else if (type == SystemTypes.Int64)
+            else if (MemberEqualityComparer.Equal(type, SystemTypes.Int64))
                 builtInCliName = "int64";
-            else if (type == SystemTypes.IntPtr)
+            else if (MemberEqualityComparer.Equal(type, SystemTypes.IntPtr))
                 builtInCliName = "native int";
-            else if (type == SystemTypes.UIntPtr)
+            else if (MemberEqualityComparer.Equal(type, SystemTypes.UIntPtr))
                 builtInCliName = "native unsigned int";
-            else if (type == SystemTypes.Object)
+            else if (MemberEqualityComparer.Equal(type, SystemTypes.Object))
                 builtInCliName = "object";
-            else if (type == SystemTypes.TypedReference)
+            else if (MemberEqualityComparer.Equal(type, SystemTypes.TypedReference))
                 builtInCliName = "typedref";
-            else if (type == SystemTypes.Byte)
+            else if (MemberEqualityComparer.Equal(type, SystemTypes.Byte))
                 builtInCliName = "unsigned int8";
-            else if (type == SystemTypes.UInt16)
+            else if (MemberEqualityComparer.Equal(type, SystemTypes.UInt16))
                 builtInCliName = "unsigned int16";
-            else if (type == SystemTypes.UInt32)
+            else if (MemberEqualityComparer.Equal(type, SystemTypes.UInt32))
                 builtInCliName = "unsigned int32";
-            else if (type == SystemTypes.UInt64)
+            else if (MemberEqualityComparer.Equal(type, SystemTypes.UInt64))
                 builtInCliName = "unsigned int64";
-            else if (type == SystemTypes.Void)
+            else if (MemberEqualityComparer.Equal(type, SystemTypes.Void))
                 builtInCliName = "void";
 
             if (builtInCliName != null)
@@ -219,20 +221,15 @@ namespace Melravik.PeInspector.Reflection
             }
 
             // Generic parameters are written by position, not name: "!0" for a type's parameter
-            // and "!!0" for a method's. A parameter with neither a declaring type nor a declaring
-            // method writes nothing.
+            // and "!!0" for a method's. A method's parameter has a declaring type as well, so the
+            // declaring method is tested first. A parameter with neither a declaring type nor a
+            // declaring method writes nothing.
             if (type.IsGenericParameter)
             {
-                if (type.DeclaringType != null)
-                    writer.WriteText("!" + type.GenericParameterPosition, CodeTextType.Normal); // type generic param
-                else if (type.DeclaringMethod != null)
+                if (type.DeclaringMethod != null)
                     writer.WriteText("!!" + type.GenericParameterPosition, CodeTextType.Normal); // method generic param
-            }
-            else if (type.IsValueType)
-            {
-                writer.WriteText("valuetype", CodeTextType.Keyword);
-                writer.WriteText(" ", CodeTextType.Normal);
-                writer.WriteMemberReference(type, GetTypeReferenceText(type));
+                else if (type.DeclaringType != null)
+                    writer.WriteText("!" + type.GenericParameterPosition, CodeTextType.Normal); // type generic param
             }
             else if (type.IsByRef)
             {
@@ -250,10 +247,17 @@ namespace Melravik.PeInspector.Reflection
             }
             else if (type.IsGenericType && !type.IsGenericTypeDefinition)
             {
-                // Only closed constructed types take this branch. Their arguments are written
-                // recursively, so nested generic arguments and built-in arguments use the full
-                // reference syntax. Open definitions fall through to the plain class form.
-                writer.WriteMemberReference(type, GetTypeReferenceText(type));
+                // Only closed constructed types take this branch, value types with "valuetype"
+                // before them. The name is the definition's, e.g. "System.Collections.Generic.List`1",
+                // and the arguments are written recursively, so nested generic arguments and
+                // built-in arguments use the full reference syntax. Open definitions fall through
+                // to the plain class form.
+                if (type.IsValueType)
+                {
+                    writer.WriteText("valuetype", CodeTextType.Keyword);
+                    writer.WriteText(" ", CodeTextType.Normal);
+                }
+                writer.WriteMemberReference(type, GetTypeReferenceText(type.GetGenericTypeDefinition()));
                 var genericArguments = type.GetGenericArguments();
                 writer.WriteText("<", CodeTextType.Operator);
                 for (var i = 0; i < genericArguments.Length; i++)
@@ -275,6 +279,12 @@ namespace Melravik.PeInspector.Reflection
                 if (rank == 0) writer.WriteText("[]", CodeTextType.Operator);
                 else writer.WriteText("[" + new String(',', rank - 1) + "]", CodeTextType.Operator);
             }
+            else if (type.IsValueType)
+            {
+                writer.WriteText("valuetype", CodeTextType.Keyword);
+                writer.WriteText(" ", CodeTextType.Normal);
+                writer.WriteMemberReference(type, GetTypeReferenceText(type));
+            }
             else
             {
                 // Interfaces are not classes, so they are written by name without the "class"
@@ -291,13 +301,14 @@ namespace Melravik.PeInspector.Reflection
         /// <summary>
         /// Nested types are joined to each enclosing type with "+", e.g. Inner inside Ns.Outer
         /// gives "Ns.Outer+Inner". Name is the fallback because FullName is null for generic
-        /// parameters and for types built from them.
+        /// parameters and for types built from them; a generic parameter is no nested type,
+        /// although it has a declaring type, so T[] gives "T[]".
         /// </summary>
         string GetTypeReferenceText(Type type)
         {
             if (type == null)
                 throw new ArgumentNullException("type");
-            if (type.DeclaringType != null)
+            if (type.DeclaringType != null && !type.IsGenericParameter)
                 return GetTypeReferenceText(type.DeclaringType) + "+" + type.Name;
             return type.FullName ?? type.Name;
         }
@@ -501,14 +512,13 @@ namespace Melravik.PeInspector.Reflection
             {
                 // GetBaseDefinition returns the method itself when it overrides nothing, so
                 // .override is written only for real overrides. It names the first declaration in
-                // the hierarchy, not the nearest override.
+                // the hierarchy, not the nearest override, as a "Type::Name" reference like the
+                // call operands.
                 var baseMethodDeclaration = methodInfo.GetBaseDefinition();
                 if (baseMethodDeclaration != null && baseMethodDeclaration != methodInfo)
                 {
                     WriteKeywordWithTrailingSpace(".override");
-                    this.WriteTypeReference(baseMethodDeclaration.DeclaringType);
-                    WriteText(".");
-                    WriteText(baseMethodDeclaration.Name);
+                    this.WriteMemberReference(baseMethodDeclaration);
                     this.Writer.WriteLineBreak();
                 }
             }
@@ -605,23 +615,36 @@ namespace Melravik.PeInspector.Reflection
         {
             var isPInvoke = method.Attributes.HasFlag(MethodAttributes.PinvokeImpl);
             var dllImport = default(DllImportAttribute);
-            if (isPInvoke)
-                dllImport = method.GetCustomAttribute<DllImportAttribute>();
+            // The DllImportAttribute is rebuilt from the attribute data, which a member read from
+            // metadata only gives as well (it makes no attribute objects); its calling convention
+            // is what the header uses.
+            var dllImportData = isPInvoke ? method.GetCustomAttributesData().FirstOrDefault(a => a.Constructor.DeclaringType.FullName == typeof(DllImportAttribute).FullName) : null;
+            if (dllImportData != null)
+            {
+                dllImport = new DllImportAttribute((string)dllImportData.ConstructorArguments[0].Value);
+                foreach (var namedArgument in dllImportData.NamedArguments)
+                    if (namedArgument.MemberName == "CallingConvention")
+                        dllImport.CallingConvention = (CallingConvention)namedArgument.TypedValue.Value;
+            }
 
             // method
             var methodFlags = method.Attributes;
             var writer = this.Writer;
 
             // Member access is one value inside MemberAccessMask, not a set of flags, so the
-            // else-if chain writes at most one access keyword.
+            // else-if chain writes at most one access keyword; compilercontrolled is the value 0
+            // (PrivateScope). Final, hidebysig, static and virtual are flags of their own, each
+            // written when set.
             var memberAccessFlags = methodFlags & MethodAttributes.MemberAccessMask;
             var methodKeywords = new List<string>();
             if (method.IsAssembly)
                 methodKeywords.Add("assembly");
-            else if (memberAccessFlags == MethodAttributes.MemberAccessMask)
+            else if (memberAccessFlags == MethodAttributes.PrivateScope)
                 methodKeywords.Add("compilercontrolled");
             else if (method.IsFamilyAndAssembly)
                 methodKeywords.Add("famandassem");
+            else if (method.IsFamily)
+                methodKeywords.Add("family");
             else if (method.IsFamilyOrAssembly)
                 methodKeywords.Add("famorassem");
             else if (method.IsPrivate)
@@ -630,11 +653,11 @@ namespace Melravik.PeInspector.Reflection
                 methodKeywords.Add("public");
             if (method.IsFinal)
                 methodKeywords.Add("final");
-            else if (method.IsHideBySig)
+            if (method.IsHideBySig)
                 methodKeywords.Add("hidebysig");
-            else if (method.IsStatic)
+            if (method.IsStatic)
                 methodKeywords.Add("static");
-            else if (method.IsVirtual)
+            if (method.IsVirtual)
                 methodKeywords.Add("virtual");
             if (methodFlags.HasFlag(MethodAttributes.VtableLayoutMask))
                 methodKeywords.Add("newslot");
@@ -651,7 +674,8 @@ namespace Melravik.PeInspector.Reflection
             {
                 WriteKeywordText("pinvokeimpl");
                 WriteText("(");
-                WriteText(")");
+                // A space parts the parentheses from the calling convention.
+                WriteText(") ");
             }
 
             WriteCallingConvention(method, dllImport);
@@ -806,16 +830,17 @@ namespace Melravik.PeInspector.Reflection
             this.WriteKeywordText(".field ");
 
             // For explicit layout, the FieldOffset value is written in brackets before the
-            // keywords, e.g. [FieldOffset(8)] writes "[8] ". The attribute is found by matching
-            // its Int32 constructor.
+            // keywords, e.g. [FieldOffset(8)] writes "[8] ". The attribute is found by its type's
+            // full name, which also matches an attribute read from metadata only, and is taken out
+            // of a copy of the attributes (the field's own list may be read-only) by position.
             var isExplicitLayout = field.DeclaringType != null && field.DeclaringType.IsExplicitLayout;
-            var customAttributes = field.GetCustomAttributesData();
+            var customAttributes = new List<CustomAttributeData>(field.GetCustomAttributesData());
             if (isExplicitLayout)
             {
-                var fieldOffsetConstructor = typeof(FieldOffsetAttribute).GetConstructor(new Type[] { SystemTypes.Int32 });
-                var fieldOffsetData = customAttributes.FirstOrDefault(a => a.Constructor == fieldOffsetConstructor);
-                if(fieldOffsetData != null)
+                var fieldOffsetIndex = customAttributes.FindIndex(a => a.Constructor.DeclaringType.FullName == typeof(FieldOffsetAttribute).FullName);
+                if(fieldOffsetIndex >= 0)
                 {
+                    var fieldOffsetData = customAttributes[fieldOffsetIndex];
                     // FieldOffsetAttribute has a single Int32 constructor argument, so index 0
                     // always holds the offset when the attribute matched.
                     var offset = (Int32)fieldOffsetData.ConstructorArguments[0].Value;
@@ -823,7 +848,7 @@ namespace Melravik.PeInspector.Reflection
                     writer.WriteText(offset.ToString(), CodeTextType.Normal);
                     writer.WriteText("]", CodeTextType.Operator);
                     writer.WriteText(" ", CodeTextType.Normal);
-                    customAttributes.Remove(fieldOffsetData);
+                    customAttributes.RemoveAt(fieldOffsetIndex);
                 }
             }
 
@@ -854,6 +879,9 @@ namespace Melravik.PeInspector.Reflection
             if (field.IsStatic)
                 fieldKeywords.Add("static");
             WriteKeywordsWithTrailingSpace(fieldKeywords);
+            // The field's type comes between the keywords and the name.
+            WriteTypeReference(field.FieldType);
+            WriteText(" ");
             writer.WriteText(field.Name, CodeTextType.Declarator);
             // Embedded data is written only for fields from the mirror metadata reader that carry
             // an RVA. Other fields end at their name.
@@ -982,8 +1010,8 @@ namespace Melravik.PeInspector.Reflection
 
             writer.WriteText(keyword, CodeTextType.Keyword);
             writer.WriteText(" ", CodeTextType.Normal);
+            // The calling convention ends with its own space.
             WriteCallingConvention(accessor, null);
-            writer.WriteText(" ", CodeTextType.Normal);
             WriteTypeReference(accessor.ReturnType);
             WriteText(" ");
             writer.WriteMemberReference(accessor, accessor.Name);

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Reflection;
 using Melravik.Mirror.CliMetadata;
-using Melravik.UI;
 
 namespace Melravik.PeInspector.Reflection
 {

@@ -1,4 +1,3 @@
-using Melravik.UI;
 using Melravik.Mirror.CliMetadata;
 
 namespace Melravik.PeInspector.Reporting
