@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Melravik.Lexical.Expressions;
 
@@ -23,6 +24,12 @@ namespace Melravik.Lexical.Coding
         /// Gets the variable holding the exception, or null when the handler does not keep it.
         /// </summary>
         public LocalVariable ExceptionVariable { get; private set; }
+
+        /// <summary>
+        /// Gets or sets the type of the exceptions the handler catches, or null when not known; a
+        /// handler that does not keep the exception has no variable to tell it.
+        /// </summary>
+        public Type ExceptionType { get; set; }
 
         /// <summary>
         /// Gets the statements of the handler.

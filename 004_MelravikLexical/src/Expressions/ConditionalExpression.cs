@@ -167,14 +167,24 @@ namespace Melravik.Lexical.Expressions
             if (targetType == typeof(bool))
             {
                 // c ? t : false equals c && t, so the conditional collapses to a plain
-                // conjunction.
+                // conjunction (a conditional-and node: && between expressions builds &), and
+                // likewise c ? true : f to c || f, c ? t : true to !c || t, c ? false : f to
+                // !c && f.
                 if (falseConst == BooleanConstantExpression.False)
                 {
-                    return this.Condition && trueValue;
+                    return op_LogicalAnd(this.Condition, trueValue);
                 }
                 else if (trueConst == BooleanConstantExpression.True)
                 {
-                    return this.Condition || falseValue;
+                    return op_LogicalOr(this.Condition, falseValue);
+                }
+                else if (falseConst == BooleanConstantExpression.True)
+                {
+                    return op_LogicalOr(!this.Condition, trueValue);
+                }
+                else if (trueConst == BooleanConstantExpression.False)
+                {
+                    return op_LogicalAnd(!this.Condition, falseValue);
                 }
             }
 

@@ -14,6 +14,7 @@ namespace Melravik.PeInspector.Reflection {
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         MethodBase md;
         private Lazy<IEnumerable<CodeMetricViewModel>> _codeMetricViewModels;
+        private Lazy<IEnumerable<MsilDependencyViewModel>> _msilDependencyViewModels;
 
         public CodeMetricsViewModel(MethodBase method) {
 
@@ -23,6 +24,8 @@ namespace Melravik.PeInspector.Reflection {
             this.Method = method;
             this._codeMetricViewModels = 
                 new Lazy<IEnumerable<CodeMetricViewModel>>(this.CreateCodeMetricViewModels);
+            this._msilDependencyViewModels =
+                new Lazy<IEnumerable<MsilDependencyViewModel>>(this.CreateMsilDependencyViewModels);
         }
 
         #region Properties
@@ -34,6 +37,14 @@ namespace Melravik.PeInspector.Reflection {
 
         public IEnumerable<CodeMetricViewModel> CodeMetricViewModels {
             get { return this._codeMetricViewModels.Value; }
+        }
+
+        /// <summary>
+        /// The method's dependencies for the view, made on first use like the metrics (nothing
+        /// exposed CreateMsilDependencyViewModels before).
+        /// </summary>
+        public IEnumerable<MsilDependencyViewModel> MsilDependencyViewModels {
+            get { return this._msilDependencyViewModels.Value; }
         }
 
         #endregion

@@ -18,7 +18,7 @@ namespace Melravik.PeInspector.Reflection
     {
         TreeNodeViewModel CreateMemberNode(MemberInfo member);
         MemberViewInfo GetMemberViewInfo(MemberInfo member);
-        MethodDisassemblyResult GetDisassemblyResult(MethodBase method);
+        MethodDecompilation GetDisassemblyResult(MethodBase method);
         IEnumerable<MsilDependency> GetDependenciesOf(MethodBase method);
         string GetTypeReferenceText(Type type, MemberInfo context);
         /// <summary>

@@ -720,8 +720,9 @@ namespace Melravik.PeInspector.Reflection.Disassembly
         private static void InitializeTypedConverters()
         {
             // Keyed by exact parameter type. A type not listed here is only handled when it is an
-            // array, through TryRaiseLinqArray, and otherwise the argument cannot be raised.
-            var converters = new Dictionary<Type, Func<LinqConversionContext, Expression, Object>>();
+            // array, through TryRaiseLinqArray, and otherwise the argument cannot be raised. The
+            // keys are compared by identity, so that parameter types read from metadata find them.
+            var converters = new Dictionary<Type, Func<LinqConversionContext, Expression, Object>>(MemberEqualityComparer.Instance);
             converters[typeof(LinqExpression)] = TryRaiseLinqExpression;
             converters[typeof(MethodInfo)] = TryRaiseLinqMethodInfo;
             converters[typeof(ConstructorInfo)] = TryRaiseLinqConstructorInfo;
@@ -911,6 +912,16 @@ namespace Melravik.PeInspector.Reflection.Disassembly
                     ? MethodBase.GetMethodFromHandle(methodHandleTemplate.CapturedValue.TypedValue)
                     : MethodBase.GetMethodFromHandle(methodHandleTemplate.CapturedValue.TypedValue, typeHandleTemplate.CapturedValue.TypedValue));
             }
+            else
+            {
+                // A method read from metadata has no runtime handle: its token is loaded as the
+                // method itself, which the same cast of the handle call carries.
+                var cast = expression as CastExpression;
+                var call = cast == null ? null : cast.Operand as BoundFunctionCallExpression;
+                var token = call == null || call.Arguments.Count == 0 ? null : call.Arguments[0] as ConstantExpression;
+                if (token != null && token.Value is TMethod)
+                    method = (TMethod)token.Value;
+            }
 
             return method;
         }
@@ -986,7 +997,9 @@ namespace Melravik.PeInspector.Reflection.Disassembly
                     // a range variable.
                     newExpression = new ProjectedQueryExpression(source2, selector.Body);
                 }
-                else if (genericMethodDef == selectManyMethod)
+                // Compared by identity like the others, as a method read from metadata is never
+                // the runtime's instance.
+                else if (MemberEqualityComparer.Equal(genericMethodDef, selectManyMethod))
                 {
                     Expression source = arguments[0];
                     var collectionSelector = arguments[1] as LambdaExpression;
@@ -1012,11 +1025,11 @@ namespace Melravik.PeInspector.Reflection.Disassembly
                     else
                         newExpression = new ProjectedQueryExpression(selectManyClause, resultSelector.Body);
                 }
-                else if (genericMethodDef == orderByMethod || genericMethodDef == orderByDescendingMethod)
+                else if (MemberEqualityComparer.Equal(genericMethodDef, orderByMethod) || MemberEqualityComparer.Equal(genericMethodDef, orderByDescendingMethod))
                 {
                     // Both sort directions share this branch, and only the direction passed to the
                     // clause differs.
-                    bool isDescending = genericMethodDef == orderByDescendingMethod;
+                    bool isDescending = MemberEqualityComparer.Equal(genericMethodDef, orderByDescendingMethod);
                     Expression source = arguments[0];
                     var keySelector = arguments[1] as LambdaExpression;
                     if (keySelector == null)

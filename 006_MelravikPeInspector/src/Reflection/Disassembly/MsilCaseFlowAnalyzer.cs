@@ -1,22 +1,23 @@
+using System.Collections.Generic;
 using Melravik.Lexical.Coding;
 using Melravik.Lexical.Expressions;
-using System;
+using Melravik.PeInspector.Reflection.Disassembly.Flow;
 
 namespace Melravik.PeInspector.Reflection.Disassembly
 {
     /// <summary>
     /// Provides a flow analyzer for CIL case blocks.
     /// </summary>
-    internal class MsilCaseFlowAnalyzer : MsilFlowAnalyzer
+    internal class MsilCaseFlowAnalyzer : FlowAnalyzer
     {
-        private Expression[] labels;
+        private List<Expression> labels;
 
-        private CaseBlock caseBlock;
+        private List<Statement> statements;
 
         /// <summary>
         /// Gets a collection of case labels.
         /// </summary>
-        public Expression[] Labels
+        public List<Expression> Labels
         {
             get
             {
@@ -30,34 +31,33 @@ namespace Melravik.PeInspector.Reflection.Disassembly
         }
 
         /// <summary>
-        /// Gets the case block that receives the analyzed statements.
+        /// Gets the analyzed statements of the case body; the switch analyzer puts them into the
+        /// case block of the last label.
         /// </summary>
-        public CaseBlock CaseBlock
+        public List<Statement> Statements
         {
             get
             {
-                return this.caseBlock;
+                return this.statements;
             }
 
             private set
             {
-                this.caseBlock = value;
+                this.statements = value;
             }
         }
 
         /// <summary>
         /// Initializes a new instance of the <see cref="MsilCaseFlowAnalyzer" /> class.
         /// </summary>
-        public MsilCaseFlowAnalyzer(MsilSwitchFlowAnalyzer parent, int blockStartOffset, int blockEndOffset, CaseBlock caseBlock)
+        public MsilCaseFlowAnalyzer(SwitchFlowAnalyzer parent, int blockStartOffset, int blockEndOffset)
             : base(parent, blockStartOffset, blockEndOffset, blockStartOffset, blockEndOffset)
         {
-            // A null case block is rejected here because ActiveStatementBlock below, and every
-            // statement the analyzer produces, depend on it.
-            if (caseBlock == null) throw new ArgumentNullException("caseBlock");
-            this.CaseBlock = caseBlock;
+            this.Labels = new List<Expression>();
+            this.Statements = new List<Statement>();
             // The analyzed range is the whole case body, so all statements from start to end
-            // offset go straight into this case block.
-            this.ActiveStatementBlock = this.CaseBlock.Statements;
+            // offset go straight into this list.
+            this.ActiveStatementBlock = this.Statements;
         }
     }
 }

@@ -3,7 +3,6 @@ using Melravik.Lexical.Expressions;
 using Melravik.Mirror.CliMetadata;
 using System;
 using System.Diagnostics;
-using System.Reflection.Emit;
 
 namespace Melravik.PeInspector.Reflection.Disassembly.Flow
 {

@@ -1,10 +1,8 @@
 #region Using Directives
 
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using Melravik.Lexical.Expressions;
-using Melravik.Mirror;
 using System.Reflection;
 using System.Reflection.Emit;
 
@@ -42,6 +40,9 @@ namespace Melravik.PeInspector.Reflection.Disassembly.Flow
           {
             ctorArgs[i] = context.Stack.PopExpression();
           }
+          // The call consumes the instance below the arguments too (ECMA-335 III.3.19), so it
+          // does not stay on the stack to be returned at the end of the body.
+          context.Stack.PopExpression();
 
           ConstructorArguments = ctorArgs;
           Constructor = ctor;

@@ -72,6 +72,18 @@ namespace Melravik.PeInspector.Reflection.Disassembly.Flow
                 base.AnalyzeLocalBranch(branch);
         }
 
+        /// <summary>Performs an operation on an inner branch instruction.</summary>
+        protected override void AnalyzeInnerBranch(MsilBranch branch, FlowAnalyzer innerFlow)
+        {
+            // A leave from the try body or a handler, at any depth, to the end of the whole try
+            // statement or past it (where a return through a local or an enclosing finally
+            // goes) is where the block ends in source, so it is dropped like the leave above.
+            if (branch.TargetOffset >= BlockEndOffset)
+                Context.Advance();
+            else
+                base.AnalyzeInnerBranch(branch, innerFlow);
+        }
+
         /// <summary>Invokes a handler when execution exits a method body.</summary>
         protected override void OnExitBody()
         {
@@ -96,7 +108,9 @@ namespace Melravik.PeInspector.Reflection.Disassembly.Flow
                 {
                     // ExceptionVariable stays null when the handler never stored the exception,
                     // giving a catch block without a variable.
-                    var catchBlock = new CatchBlock(handlerFlow.ExceptionVariable);
+                    // The caught type goes with the block, so that a handler without a variable is
+                    // not written as one that catches everything.
+                    var catchBlock = new CatchBlock(handlerFlow.ExceptionVariable) { ExceptionType = handlerFlow.ExceptionType };
                     catchBlock.Statements.AddRange(handlerFlow.CatchStatements);
                     TryBlock.CatchBlocks.Add(catchBlock);
                 }

@@ -3,7 +3,6 @@ using Melravik.Lexical.Expressions;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Linq;
 using System.Reflection.Emit;
 
 namespace Melravik.PeInspector.Reflection.Disassembly.Flow

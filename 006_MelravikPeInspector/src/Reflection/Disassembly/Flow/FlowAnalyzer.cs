@@ -656,6 +656,7 @@ namespace Melravik.PeInspector.Reflection.Disassembly.Flow
                 // A do-loop takes precedence over a try block at the same offset. The try length
                 // is passed in so that a found loop encloses the whole try region.
                 LoopFlowAnalyzer dialoger = TryGetDoLoopContext(longestTryBlockLength);
+                bool innerBlockAnalyzed = dialoger != null || longestTryBlockLength.HasValue;
 
                 if (dialoger != null)
                 {
@@ -752,7 +753,11 @@ namespace Melravik.PeInspector.Reflection.Disassembly.Flow
                     }
                 }
 
-                AnalyzeInstruction();
+                // After an inner block the position is already past it, maybe past this body or
+                // block too (a try ending where its finally starts), or past the last
+                // instruction, so the next instruction waits for the next round's checks.
+                if (!innerBlockAnalyzed)
+                    AnalyzeInstruction();
 
                 if (bodyEntered && (context.CurrentInstruction == null || !BodyContains(context.CurrentOffset)))
                 {

@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using System.Reflection.Emit;
 
 namespace Melravik.PeInspector.Reflection.Disassembly.Flow
 {

@@ -2,16 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Melravik.Lexical.Coding;
-using Melravik.Mirror.Runtime;
 using Melravik.Lexical.Expressions;
 using Melravik.PeInspector.ObjectGraphs;
 
 namespace Melravik.PeInspector.Reflection.Disassembly.Flow
 {
     //--------------------------------------------------------------------------------
-    // MsilSwitchFlowAnalyzer
+    // SwitchFlowAnalyzer
     //--------------------------------------------------------------------------------
-    internal class MsilSwitchFlowAnalyzer : MsilFlowAnalyzer
+    internal class SwitchFlowAnalyzer : FlowAnalyzer
     {
         public Int32 ExitOffset
         {
@@ -68,12 +67,12 @@ namespace Melravik.PeInspector.Reflection.Disassembly.Flow
         /// The body and block ends start at bodyStartOffset and are corrected later by
         /// BuildCaseTable once the case targets are known.
         /// </summary>
-        public MsilSwitchFlowAnalyzer(
-            MsilFlowAnalyzer parent,
+        public SwitchFlowAnalyzer(
+            FlowAnalyzer parent,
             Int32 blockStartOffset,
             Int32 bodyStartOffset,
             MsilBranchTarget[] switchBranchTargets,
-            MsilStackEntry conditionStackEntry
+            MsilEvaluationStackEntry conditionStackEntry
         )
             : base(parent, blockStartOffset, bodyStartOffset, bodyStartOffset, bodyStartOffset)
         {
@@ -98,7 +97,7 @@ namespace Melravik.PeInspector.Reflection.Disassembly.Flow
         /// This can be called again for a later switch on the same condition to merge more cases. A
         /// different condition throws, so one table never mixes two operands.
         /// </summary>
-        internal void BuildCaseTable(MsilBranchTarget[] switchBranchTargets, MsilStackEntry conditionStackEntry)
+        internal void BuildCaseTable(MsilBranchTarget[] switchBranchTargets, MsilEvaluationStackEntry conditionStackEntry)
         {
             Expression condition = conditionStackEntry.Expression;
             Type conditionType = conditionStackEntry.ExpressionType;
@@ -137,7 +136,7 @@ namespace Melravik.PeInspector.Reflection.Disassembly.Flow
             // are consider to be jumps directly after the switchstatement
             //
 
-            MsilDisassemblyContext context = this.Context;
+            MsilDecompilationContext context = this.Context;
 
             // Last() throws when the target array is empty, so a switch needs at least one target.
             Int32 lastCaseStartOffset = caseBlockStartOffsets.Last();
@@ -178,7 +177,7 @@ namespace Melravik.PeInspector.Reflection.Disassembly.Flow
             // Update switch block
             //
 
-            var parentConditionAnalyzer = this.ParentAnalyzer as MsilConditionFlowAnalyzer;
+            var parentConditionAnalyzer = this.ParentAnalyzer as ConditionFlowAnalyzer;
 
             if (parentConditionAnalyzer != null)
             {
@@ -190,7 +189,8 @@ namespace Melravik.PeInspector.Reflection.Disassembly.Flow
                      parentCondition.Left.Equals(condition) &&
                      parentCondition.Operator.Category == ExpressionOperatorCategory.Equality)
                 {
-                    parentConditionAnalyzer.BlockEndOffset = possibleLastCaseEndOffset.Value;
+                    // The block end has no setter: a block only grows, its ancestors with it.
+                    parentConditionAnalyzer.ExtendBlockTo(possibleLastCaseEndOffset.Value);
                     parentConditionAnalyzer.BodyEndOffset = possibleLastCaseEndOffset.Value;
                     parentConditionAnalyzer.SwitchStatement = this.SwitchStatement;
                 }
@@ -200,7 +200,7 @@ namespace Melravik.PeInspector.Reflection.Disassembly.Flow
             // Update self to current best guess
             //
 
-            this.BlockEndOffset = possibleLastCaseEndOffset.Value;
+            this.ExtendBlockTo(possibleLastCaseEndOffset.Value);
             this.BodyEndOffset = possibleLastCaseEndOffset.Value;
             // The default flow covers everything from the original body start up to the first case
             // body.
@@ -210,14 +210,14 @@ namespace Melravik.PeInspector.Reflection.Disassembly.Flow
             // Update default case
             //
 
-            this.DefaultFlow.BlockEndOffset = this.BodyStartOffset;
+            this.DefaultFlow.ExtendBlockTo(this.BodyStartOffset);
             this.DefaultFlow.BodyEndOffset = this.BodyStartOffset;
         }
 
         /// <summary>
         /// A branch to the switch exit is emitted as an exit statement rather than a goto.
         /// </summary>
-        protected override void AnalyzeInnerBranch(MsilBranch branch, MsilFlowAnalyzer innerFlow)
+        protected override void AnalyzeInnerBranch(MsilBranch branch, FlowAnalyzer innerFlow)
         {
             //
             // Get the last case jump and see if it is a
@@ -226,7 +226,12 @@ namespace Melravik.PeInspector.Reflection.Disassembly.Flow
 
             if (branch.TargetOffset == this.ExitOffset)
             {
-                this.Context.RecordStatement(new LoopExitStatement(), false);
+                // After a return or a throw (a case that returns through a local, as debug builds
+                // compile it, still jumps to the exit) the break could not be reached: none is
+                // written.
+                var lastStatement = this.Context.Statements.LastOrDefault();
+                if (!(lastStatement is ReturnStatement || lastStatement is ThrowStatement))
+                    this.Context.RecordStatement(new LoopExitStatement(), false);
                 this.Context.Advance();
             }
             else
@@ -241,7 +246,7 @@ namespace Melravik.PeInspector.Reflection.Disassembly.Flow
             // Run the default case analyzer
             //
 
-            this.DefaultFlow.Analyze();
+            this.AnalyzeInnerBlock(this.DefaultFlow);
 
             //
             // Get all possible offsets (keys) for each case block start offset (value)
@@ -253,7 +258,14 @@ namespace Melravik.PeInspector.Reflection.Disassembly.Flow
             // Make offsets and get all the start offsets and analyze them
             //
 
-            Int32[] caseOffsets = cases.Select(entry => entry.Key).ToArray();
+            var caseOffsetList = cases.Select(entry => entry.Key).ToList();
+
+            // A default that starts where no case does (after the last case, as debug builds
+            // place it) is a case region of its own, and the case before it ends there.
+            if (this.DefaultCaseStartOffset.HasValue && this.BodyContains(this.DefaultCaseStartOffset.Value) && !caseOffsetList.Contains(this.DefaultCaseStartOffset.Value))
+                caseOffsetList.Add(this.DefaultCaseStartOffset.Value);
+
+            Int32[] caseOffsets = caseOffsetList.ToArray();
 
             Array.Sort(caseOffsets);
 
@@ -283,11 +295,16 @@ namespace Melravik.PeInspector.Reflection.Disassembly.Flow
 
                 var offsets = cases[innerFlow.BlockStartOffset];
 
+                // The labels that lead to the default case are the gaps of the jump table; the
+                // default label covers them.
+                if (innerFlow.BlockStartOffset == this.DefaultCaseStartOffset)
+                    continue;
+
                 foreach (Int32 caseNumberInOffset in offsets)
                 {
                     // Labels are coerced to the condition type so they print as that type rather
                     // than as raw integers.
-                    Expression caseExpressionInOffset = MsilDisassembler.CoerceExpression(
+                    Expression caseExpressionInOffset = MsilDecompiler.CoerceExpression(
                          ConstantExpression.FromValue(caseNumberInOffset), this.ConditionType, this.Context);
 
                     innerFlow.Labels.Add(caseExpressionInOffset);

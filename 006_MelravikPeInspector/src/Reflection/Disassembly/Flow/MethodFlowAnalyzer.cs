@@ -1,18 +1,17 @@
 using System.Collections.Generic;
 using Melravik.Lexical.Coding;
 using System.Reflection.Emit;
-using Melravik.Lexical.Expressions;
 
-namespace Melravik.PeInspector.Reflection.Disassembly
+namespace Melravik.PeInspector.Reflection.Disassembly.Flow
 {
     /// <summary>
     /// Provides CIL analysis for method-like bodies, including methods, fields, and properties.
     /// </summary>
-    internal class MsilMethodFlowAnalyzer : MsilFlowAnalyzer
+    internal class MethodFlowAnalyzer : FlowAnalyzer
     {
         private List<Statement> statements;
 
-        public MsilMethodFlowAnalyzer(MsilDisassemblyContext context, int length)
+        public MethodFlowAnalyzer(MsilDecompilationContext context, int length)
             : base(context, 0, length, 0, length)
         {
             // A method body covers offsets from zero to the IL length, and every top-level
@@ -37,20 +36,20 @@ namespace Melravik.PeInspector.Reflection.Disassembly
             }
         }
 
-        protected override void AnalyzeRecord()
+        protected override void AnalyzeInstruction()
         {
-            MsilRecord record = this.Context.CurrentRecord;
+            Instruction record = this.Context.CurrentInstruction;
 
             // A ret that is the last instruction and leaves nothing on the expression stack is the
             // implicit end of a void body, so it is skipped rather than emitted as a return
             // statement. A ret that returns a value still goes through normal analysis.
-            if (record.NextOffset == this.BlockEndOffset && record.OpCode == OpCodes.Ret && this.Context.ExpressionCount == 0)
+            if (record.NextOffset == this.BlockEndOffset && record.OpCode == OpCodes.Ret && this.Context.Stack.ExpressionCount == 0)
             {
                 this.Context.Advance();
             }
             else
             {
-                base.AnalyzeRecord();
+                base.AnalyzeInstruction();
             }
         }
     }

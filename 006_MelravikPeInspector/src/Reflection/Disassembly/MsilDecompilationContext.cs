@@ -1,10 +1,7 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
-using Melravik;
 using Melravik.Lexical.Expressions;
 using Melravik.PeInspector.Reflection.Disassembly.Flow;
 using Melravik.Lexical.Coding;
@@ -18,13 +15,13 @@ namespace Melravik.PeInspector.Reflection.Disassembly
 	/// Per-method state for turning one method's IL into statements. It walks the instruction
 	/// stream once through a single enumerator, so one instance serves one pass over one method.
 	/// </summary>
-	internal class DisassemblyContext
+	internal class MsilDecompilationContext
 	{
 		/// <summary>
 		/// All three arguments are required. The method must have a body, because its IL length
 		/// becomes the end limit for the last block.
 		/// </summary>
-		public DisassemblyContext (MethodBase method, IEnumerable<Instruction> instructions, Action<DisassemblyContext> opCodeHandler)
+		public MsilDecompilationContext (MethodBase method, IEnumerable<Instruction> instructions, Action<MsilDecompilationContext> opCodeHandler)
 		{
 			if (method == null)
 				throw new ArgumentNullException("method");
@@ -43,7 +40,7 @@ namespace Melravik.PeInspector.Reflection.Disassembly
 
 			OpCodeHandler = opCodeHandler;
 
-			ExpressionStack = new Stack<MsilStackEntry>();
+			Stack = new MsilEvaluationStack();
 
 			// Note: Parameter arity does not include the 'this' reference.
 
@@ -110,7 +107,7 @@ namespace Melravik.PeInspector.Reflection.Disassembly
 		public int MethodLength
 		{ get; private set; }
 
-		public Action<DisassemblyContext> OpCodeHandler
+		public Action<MsilDecompilationContext> OpCodeHandler
 		{ get; private set; }
 
 		private bool Equal (MemberInfo x, MemberInfo y)
@@ -613,65 +610,8 @@ namespace Melravik.PeInspector.Reflection.Disassembly
 
 		#region Expression Stack
 
-		protected Stack<MsilStackEntry> ExpressionStack
+		public MsilEvaluationStack Stack
 		{ get; private set; }
-
-		public Expression PopExpression()
-		{
-			return ExpressionStack.Pop().Expression;
-		}
-
-		public MsilStackEntry PopStackEntry()
-		{
-			return ExpressionStack.Pop();
-		}
-
-		public Expression PeekExpression ()
-		{
-			return ExpressionStack.Peek().Expression;
-		}
-
-		public MsilStackEntry PeekStackEntry (int depth)
-		{
-			// Stack enumeration starts at the top, so depth 0 is the same entry Peek returns. Each
-			// call copies the whole stack.
-			var item = ExpressionStack.ToList()[depth];
-			return item;
-		}
-
-		public Expression PeekExpression(int depth)
-		{
-			return PeekStackEntry(depth).Expression;
-		}
-
-		public void PushStackEntry(MsilStackEntry stackEntry)
-		{
-			ExpressionStack.Push(stackEntry);
-		}
-
-		public void PushStackEntry(Expression expression, Type expressionType)
-		{
-			if (expression == null)
-				throw new ArgumentNullException("expression");
-
-			if (expressionType == null)
-				throw new ArgumentNullException("expressionType");
-
-			PushStackEntry(new MsilStackEntry(expression, expressionType));
-		}
-
-		public void ClearExpressions ()
-		{
-			ExpressionStack.Clear();
-		}
-
-		public int ExpressionCount
-		{
-            get
-            {
-                return ExpressionStack.Count;
-            }
-		}
 
 		#endregion Expression Stack
 

@@ -1,0 +1,121 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+// Sample code that DecompilerTests decompiles through MirrorLoadContext. The test assembly is a
+// debug build, so the samples carry its IL shapes (nop, locals for conditions and results).
+namespace AssemblyAnalyzer.Tests.PeInspector
+{
+    public class DecompilerBase
+    {
+        protected DecompilerBase(int size)
+        {
+        }
+    }
+
+    public class DecompilerSamples : DecompilerBase
+    {
+        private readonly int _size;
+
+        public DecompilerSamples(int size) : base(size)
+        {
+            _size = size * 2;
+        }
+
+        public static string Compare(int a, int b, string text)
+        {
+            if (a > b && text.Length > 0)
+                return "both";
+            else if (a < b || text == null)
+                return "either";
+            return "neither";
+        }
+
+        public static int Larger(int a, int b) => a > b ? a : b;
+
+        public static int Loops(int n)
+        {
+            int total = 0;
+            while (total < n)
+                total += 3;
+            do
+                total--;
+            while (total > n);
+            for (int i = 0; i < n; i++)
+                total += i;
+            return total;
+        }
+
+        public static int SumList(List<int> items)
+        {
+            int sum = 0;
+            foreach (int item in items)
+                sum += item;
+            return sum;
+        }
+
+        public static int SumArray(int[] items)
+        {
+            int sum = 0;
+            foreach (int item in items)
+                sum += item;
+            return sum;
+        }
+
+        public static string Dense(int n)
+        {
+            switch (n)
+            {
+                case 0: return "zero";
+                case 1: return "one";
+                case 2: return "two";
+                default: return "many";
+            }
+        }
+
+        public static string Sparse(int n)
+        {
+            switch (n)
+            {
+                case 10: return "ten";
+                case 11: return "eleven";
+                case 13: return "thirteen";
+            }
+            return "other";
+        }
+
+        public static int Guarded(string text)
+        {
+            try { return int.Parse(text); }
+            catch (FormatException) { return -1; }
+            finally { Console.WriteLine(); }
+        }
+
+        public static int Read(string text)
+        {
+            using (var reader = new StringReader(text))
+                return reader.Read();
+        }
+
+        public static Func<int, int> Doubler() => x => x * 2;
+
+        public static Func<int, string> Describe() => delegate (int n)
+        {
+            if (n > 0)
+                return "positive";
+            return "other";
+        };
+
+        public static IQueryable<int> Query(IQueryable<int> source) => from x in source where x > 10 select x * 2;
+
+        /// <summary>
+        /// __makeref compiles to mkrefany, which the decompiler does not express.
+        /// </summary>
+        public static int RefValue(int x)
+        {
+            TypedReference reference = __makeref(x);
+            return __refvalue(reference, int);
+        }
+    }
+}
