@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Melravik.Lexical.Coding;
 using Melravik.Lexical.Expressions;
-using Melravik.Mirror;
 using Melravik.Mirror.CliMetadata;
 using Melravik.Mirror.Ia32;
 using Melravik.PeInspector.Reflection.Disassembly;

@@ -1,13 +1,10 @@
 using System;
-using System.Diagnostics.Contracts;
 using System.Collections.Generic;
 using Melravik.Mirror.Ia32;
-using Melravik.Mirror;
 using Melravik.Mirror.CliMetadata;
 using Melravik.Lexical.Coding;
 using Melravik.Lexical.Expressions;
 using Melravik.PeInspector.Native.Coding;
-using Melravik.PeInspector.Reflection.Disassembly;
 
 namespace Melravik.PeInspector.Native
 {
@@ -256,8 +253,11 @@ namespace Melravik.PeInspector.Native
 
 			var cond = GetStatusConditionExpression(condition, context);
 			var srcLineage = context.LoadOperand(instruction.Operands[1]);
+			var destLineage = context.LoadOperand(instruction.Operands[0]);
 
-			context.SetOperand(instruction.Operands[0], srcLineage.Value, srcLineage.InferredType, srcLineage);
+			// The destination keeps its value when the condition fails, so it becomes
+			// "cond ? source : destination".
+			context.SetOperand(instruction.Operands[0], new ConditionalExpression(cond, srcLineage.Value, destLineage.Value), srcLineage.InferredType, srcLineage, destLineage);
 		}
 
 		// CMOVcc
@@ -451,7 +451,8 @@ namespace Melravik.PeInspector.Native
 			}
 			else
 			{
-				context.SetOperand(instruction.Operands[0], op0 + op1, op0lineage.InferredType, op0lineage, op1lineage);
+				// Expression has no ^ operator, so the exclusive or is built directly.
+				context.SetOperand(instruction.Operands[0], new BinaryOperationExpression(op0, op1, ExpressionOperator.BitwiseExclusiveOr, null), op0lineage.InferredType, op0lineage, op1lineage);
 
 				var result = context.LoadOperand(instruction.Operands[0]);
 				context.SetLogicalFlags(result);
@@ -542,8 +543,10 @@ namespace Melravik.PeInspector.Native
 
 		private static void HandleReturn(Ia32Instruction instruction, NativeDecompilationContext context)
 		{
-			// The return value is whatever is tracked for RAX when the ret is reached. The
-			// register width of the procedure is not consulted here.
+			// Control leaves the block here, so the pending values are assigned before the return
+			// rather than after it. The return value is whatever is tracked for RAX when the ret
+			// is reached. The register width of the procedure is not consulted here.
+			context.OnBranching();
 			var returnValue = context.LoadOperand(Registers.RAX);
 			var returnStmt = new ReturnStatement(returnValue.Value);
 

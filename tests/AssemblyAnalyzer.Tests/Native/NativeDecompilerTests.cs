@@ -1,0 +1,99 @@
+using System;
+using System.IO;
+using System.Linq;
+using AssemblyAnalyzer.Tests.Mirror;
+using Melravik.Lexical.Coding;
+using Melravik.Mirror.PeFormat;
+using Melravik.PeInspector.Native;
+using Melravik.PeInspector.Native.Coding;
+using Xunit;
+
+namespace AssemblyAnalyzer.Tests.Native
+{
+    /// <summary>
+    /// Decompiles x86 code written here, placed over the Add export (RVA 0x1000, address
+    /// 0x65E01000) of the native sample DLL and disassembled through Mirror.
+    /// </summary>
+    public class NativeDecompilerTests
+    {
+        private static string[] Decompile(params byte[] code)
+        {
+            var image = File.ReadAllBytes(PeModuleTests.NativeSamplePath);
+            Array.Copy(code, 0, image, 0x400, code.Length);
+            var path = Path.GetTempFileName();
+            File.WriteAllBytes(path, image);
+            try
+            {
+                var procedure = PeModule.Open(path).GetProcedureAtRva(0x1000);
+                return NativeDecompiler.Decompile(procedure).Statements.Select(s => s.ToString()).ToArray();
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void ArithmeticBecomesOneAssignmentBeforeTheReturn()
+        {
+            Assert.Equal(new[] { "stackalloc(16)", "$eax = ((*((espParam + 4)) + *((espParam + 8))) ^ ebxParam)", "return raxParam" }, Decompile(
+                0x83, 0xEC, 0x10,       // sub esp, 0x10
+                0x8B, 0x44, 0x24, 0x04, // mov eax, [esp+4]
+                0x03, 0x44, 0x24, 0x08, // add eax, [esp+8]
+                0x31, 0xD8,             // xor eax, ebx
+                0xC3));                 // ret
+        }
+
+        [Fact]
+        public void CompareAndBranchTestsSignAgainstOverflow()
+        {
+            var statements = Decompile(
+                0x8B, 0x44, 0x24, 0x04, // 65E01000 mov eax, [esp+4]
+                0x83, 0xF8, 0x05,       // 65E01004 cmp eax, 5
+                0x7C, 0x02,             // 65E01007 jl 65E0100B
+                0x31, 0xC0,             // 65E01009 xor eax, eax
+                0xC3);                  // 65E0100B ret
+
+            Assert.Equal("$eax = *((espParam + 4))", statements[0]);
+            Assert.Equal("if ((((*((espParam + 4)) - 5) < 0) != (((*((espParam + 4)) - 5) < -2147483648) | ((*((espParam + 4)) - 5) > 2147483647)))) { goto 65E0100B }", statements[1]);
+            Assert.Equal("$eax = 0", statements[2]);
+        }
+
+        [Fact]
+        public void CallAssignsPendingRegistersFirst()
+        {
+            Assert.Equal(new[] { "$ecx = 1", "call 1709183024", "return raxParam" }, Decompile(
+                0xB9, 0x01, 0x00, 0x00, 0x00, // mov ecx, 1
+                0xE8, 0x26, 0x00, 0x00, 0x00, // call 65E01030 (GetGreeting)
+                0xC3));                       // ret
+        }
+
+        [Fact]
+        public void FlagsFollowTheInstructionsThatSetThem()
+        {
+            var statements = Decompile(
+                0x39, 0xD1,       // cmp ecx, edx
+                0x0F, 0x42, 0xC1, // cmovb eax, ecx
+                0x31, 0xD2,       // xor edx, edx: ZF set
+                0x74, 0x00,       // je 65E01009
+                0xC3);            // ret
+
+            Assert.Equal("$eax = ((((ecxParam - edxParam) < 0) | ((ecxParam - edxParam) > 4294967295))) ? (ecxParam) : (eaxParam)", statements[0]);
+            Assert.Equal("if (True) { goto 65E01009 }", statements[2]);
+        }
+
+        [Fact]
+        public void UnknownInstructionIsKeptAndAFailureNamesTheInstruction()
+        {
+            var statements = Decompile(
+                0x0F, 0xA2, // cpuid
+                0x40,       // inc eax
+                0xC3);      // ret
+            Assert.Equal(new[] { "cpuid", "inc eaxParam" }, statements.Take(2));
+
+            var error = Assert.Throws<DecompilationException>(() => Decompile(0x58, 0xC3)); // pop eax with nothing pushed
+            Assert.Equal("Cannot decompile pop at 0x65E01000", error.Message);
+            Assert.IsType<InvalidOperationException>(error.InnerException);
+        }
+    }
+}
