@@ -1,5 +1,4 @@
 using System;
-using Melravik.Environment;
 using Melravik.Mirror.CliMetadata;
 
 namespace Melravik.PeInspector.Sandbox

@@ -1,7 +1,6 @@
 using Melravik.Mirror.CliMetadata;
 using System;
 using System.Reflection;
-using System.Xml.Schema;
 
 namespace Melravik.PeInspector.Sandbox
 {

@@ -1,13 +1,9 @@
-using Melravik.Environment.Gac;
 using Melravik.Mirror.CliMetadata;
-using Melravik.PeInspector;
 using Melravik.PeInspector.Reflection;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Linq;
 using System.Reflection;
-using System.Windows;
 
 namespace Melravik.PeInspector.Sandbox
 {
