@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Collections.Generic;
 using Melravik.Mirror;
-using Melravik.Mirror.Diagnostics;
 
 namespace Melravik.PeInspector.Reflection
 {

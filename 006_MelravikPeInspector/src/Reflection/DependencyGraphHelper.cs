@@ -7,7 +7,6 @@ using System.Reflection;
 using Melravik.PeInspector.Annotations;
 using Melravik.PeInspector.Reflection.Disassembly;
 using Melravik.Mirror.CliMetadata;
-using Melravik.UI;
 
 namespace Melravik.PeInspector.Reflection
 {
@@ -268,7 +267,8 @@ namespace Melravik.PeInspector.Reflection
 			var dependencies = assembly.GetReferencedAssemblies();
 			foreach (var assemblyDependency in dependencies)
 			{
-				var referencedAssembly = Host.LoadContext.LoadAssembly(assemblyDependency);
+				// Looked up beside the referencing assembly first, then in the runtime folder.
+				var referencedAssembly = Host.LoadContext.LoadAssembly(assemblyDependency, assembly);
 				yield return referencedAssembly;
 			}
 		}

@@ -1,11 +1,5 @@
 using System;
-using System.ComponentModel.Composition;
 using Melravik;
-using Melravik.Reflection;
-using Melravik.Common;
-using Melravik.UI;
-using Melravik.Logic;
-using System.Reactive.Linq;
 
 namespace Melravik.PeInspector.Reflection
 {
@@ -29,7 +23,8 @@ namespace Melravik.PeInspector.Reflection
             string title = null;
             if (CurrentDetailViewModel != null)
             {
-                title = GetMemberViewInfo(CurrentDetailViewModel.Object).Heading;
+                // The shown member is the detail's Content.
+                title = GetMemberViewInfo(CurrentDetailViewModel.Content).Heading;
             }
             // A null title clears the previous heading when nothing is selected.
             Title = title;            

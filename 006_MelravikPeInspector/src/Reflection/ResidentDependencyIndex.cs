@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Melravik.Mirror.CliMetadata;
-using Melravik.UI;
 using Melravik.PeInspector.Reflection.Disassembly;
 
 namespace Melravik.PeInspector.Reflection
@@ -79,11 +78,9 @@ namespace Melravik.PeInspector.Reflection
 			if (WaitForIndex(TimeSpan.Zero))
 			{
 				// The index is already built, so reuse cached information.
+				Dictionary<ModuleMemberReference, IGrouping<ModuleMemberReference, MsilDependency>> assemblyDependencyIndex;
 				lock (_assemblyDependencyIndexTable)
 				{
-					Dictionary<ModuleMemberReference, IGrouping<ModuleMemberReference, MsilDependency>> assemblyDependencyIndex;
-					// An assembly that is not yet indexed yields no cached entry, and then the
-					// result is empty.
 					if (_assemblyDependencyIndexTable.TryGetValue(dependentMember.Module.Assembly, out assemblyDependencyIndex))
 					{
 						IGrouping<ModuleMemberReference, MsilDependency> memberDependencyIndex;
@@ -93,6 +90,10 @@ namespace Melravik.PeInspector.Reflection
 						}
 					}
 				}
+				// A member of an assembly that is not indexed (e.g. a framework method reached
+				// from a graph) has its dependencies calculated directly.
+				if (assemblyDependencyIndex == null)
+					dependencies = CalculateMemberDependencies(dependentMember);
 			}
 			else
 			{

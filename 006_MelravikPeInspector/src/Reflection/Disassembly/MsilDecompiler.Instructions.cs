@@ -269,6 +269,10 @@ namespace Melravik.PeInspector.Reflection.Disassembly
                 case "ldtoken":
                     PushToken(context, operand);
                     return;
+                case "arglist":
+                    // The handle of a vararg method's extra arguments, as C#'s __arglist.
+                    stack.PushStackEntry(new ArgumentListExpression(), typeof(RuntimeArgumentHandle));
+                    return;
 
                 default:
                     if (name.StartsWith("conv.", StringComparison.Ordinal))

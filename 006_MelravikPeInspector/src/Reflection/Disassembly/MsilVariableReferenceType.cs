@@ -1,9 +1,10 @@
 namespace Melravik.PeInspector.Reflection.Disassembly
 {
     /// <summary>
-    /// How an instruction uses a local variable, an argument or a field.
+    /// How an instruction uses a local variable, an argument or a field. Public, as the usage of
+    /// the public field dependency.
     /// </summary>
-    internal enum MsilVariableReferenceType
+    public enum MsilVariableReferenceType
     {
         Load,
         Store,

@@ -1,0 +1,9 @@
+namespace Melravik.PeInspector.Reflection
+{
+    /// <summary>
+    /// The host of the member detail pages and their graphs.
+    /// </summary>
+    internal interface IMetadataHost
+    {
+    }
+}

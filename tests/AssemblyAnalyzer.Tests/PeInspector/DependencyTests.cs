@@ -1,0 +1,145 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Melravik;
+using Melravik.Mirror.CliMetadata;
+using Melravik.PeInspector.Reflection;
+using Melravik.PeInspector.Reflection.Disassembly;
+using Xunit;
+
+namespace AssemblyAnalyzer.Tests.PeInspector
+{
+    /// <summary>
+    /// Follows the dependencies of the samples in DependencySamples.cs, loaded from this test
+    /// assembly through MirrorLoadContext, as the Graphs tab does: through DependencyGraphHelper
+    /// over an index of this assembly.
+    /// </summary>
+    public class DependencyTests
+    {
+        private const BindingFlags Declared = BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+        private static readonly Lazy<Host> IndexedHost = new Lazy<Host>(() => new Host(true));
+
+        private static DependencyGraphHelper Helper => new DependencyGraphHelper(IndexedHost.Value);
+
+        private static Type Mirrored(Type type) => IndexedHost.Value.Assembly.GetType(type.FullName);
+
+        private static MemberInfo Sample(Type type, string name) => (MemberInfo)Mirrored(type).GetMethod(name, Declared) ?? Mirrored(type).GetField(name, Declared);
+
+        private static string[] Names(System.Collections.Generic.IEnumerable<MemberInfo> members) => members.Select(m => m.DeclaringType.Name + "." + m.Name).OrderBy(n => n).ToArray();
+
+        /// <summary>
+        /// An assembly list of this assembly; its index is built at once, or left empty.
+        /// </summary>
+        private sealed class Host : IAssemblyListHost
+        {
+            public Host(bool indexed)
+            {
+                LoadContext = new MirrorLoadContext(Path.GetDirectoryName(typeof(object).Assembly.Location));
+                Assembly = LoadContext.LoadAssemblyFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Path.GetFileName(typeof(DependencyTests).Assembly.Location)));
+                AssemblyList = new AssemblyList();
+                AssemblyList.Assemblies.Add(Assembly);
+                var index = new Index(this);
+                if (indexed)
+                    index.Add(Assembly);
+                DependencyIndex = index;
+            }
+
+            public Assembly Assembly { get; }
+            public AssemblyList AssemblyList { get; }
+            public DependencyIndex DependencyIndex { get; }
+            public IAssemblyLoadContext LoadContext { get; }
+            public AssemblyIndex GetAssemblyIndex(Assembly assembly) => AssemblyIndex.Create(assembly, LoadContext);
+        }
+
+        /// <summary>
+        /// Indexes on the calling thread (AddAssembly needs the shell's task scheduler).
+        /// </summary>
+        private sealed class Index : ResidentDependencyIndex
+        {
+            public Index(IAssemblyListHost host) : base(host) { }
+            public void Add(Assembly assembly) => AddDependenciesToIndex(assembly);
+        }
+
+        [Fact]
+        public void CallGraphListsTheCalledMethods()
+        {
+            var graph = new MemberDependencyGraph(Sample(typeof(DependencyCaller), "Run"), UiString.FromString("Call graph"), Helper.GetCallDependencies);
+            var callees = graph.RootNode.GetChildNodes(null).ToArray();
+
+            Assert.Equal(new[] { "DependencyDerived()", "Measure()" }, callees.Select(node => node.Heading));
+            Assert.Equal("DependencyBase", ((MemberInfo)callees[1].Target).DeclaringType.Name);
+            Assert.Equal(new[] { "DependencyBase()" }, callees[0].GetChildNodes(null).Select(node => node.Heading));
+        }
+
+        [Fact]
+        public void CallerGraphListsTheCallingMethods()
+        {
+            Assert.Equal(new[] { "DependencyDerived.Measure" }, Names(Helper.GetCallerDependencies(Sample(typeof(DependencyDerived), "Twice"), null)));
+            Assert.Equal(new[] { "DependencyCaller.Run" }, Names(Helper.GetCallerDependencies(Sample(typeof(DependencyBase), "Measure"), null)));
+        }
+
+        [Fact]
+        public void OverridesAndImplementersOfAnInterfaceMethod()
+        {
+            Assert.Equal(new[] { "DependencyDerived.Measure" }, Names(Helper.GetOverrides(Sample(typeof(DependencyBase), "Measure"), null)));
+            // Mirror's GetInterfaces lists only the interfaces a type declares, so the derived
+            // class, which implements the interface through its base, may be missing.
+            Assert.Contains("DependencyBase.Measure", Names(Helper.GetImplementations(Sample(typeof(IDependencySample), "Measure"), null)));
+        }
+
+        [Fact]
+        public void DerivedTypesExtendTheType()
+        {
+            Assert.Equal(new[] { "DependencyDerived" }, Helper.GetDerivedDependencies(Mirrored(typeof(DependencyBase)), null).Select(t => t.Name));
+        }
+
+        [Fact]
+        public void FieldReadersAndWriters()
+        {
+            var field = Sample(typeof(DependencyBase), "count");
+
+            Assert.Equal(new[] { "DependencyDerived.Measure" }, Names(Helper.GetSetterDependencies(field, null)));
+            Assert.Equal(new[] { "DependencyBase.Measure", "DependencyDerived.Measure" }, Names(Helper.GetUsedDependencies(field, null)));
+        }
+
+        [Fact]
+        public void ReferencedAssembliesOfAnAssembly()
+        {
+            var assembly = IndexedHost.Value.Assembly;
+            var graph = new AssemblyDependencyGraph(assembly, UiString.FromString("References"), Helper.GetReferencedDependencies);
+            var references = graph.RootNode.GetChildNodes(null).ToArray();
+
+            Assert.Equal(assembly.GetReferencedAssemblies().Select(name => name.Name), references.Select(node => node.Heading));
+            Assert.Contains(references, node => node.Heading == "Melravik.PeInspector" && ((Assembly)node.Target).GetType("Melravik.PeInspector.Reflection.DependencyIndex") != null);
+        }
+
+        [Fact]
+        public void ResourcesAreListedAndRead()
+        {
+            var resources = ResourceExtractor.ExtractResources(IndexedHost.Value.Assembly).ToArray();
+            var sample = resources.Single(resource => resource.Name == "sample.txt");
+
+            Assert.Equal(new[] { "AssemblyAnalyzer.Tests.g.resources", "sample.txt" }, resources.Select(resource => resource.Name));
+            using (var reader = new StreamReader(sample.OpenStream()))
+                Assert.Equal("Hello", reader.ReadToEnd());
+            Assert.Equal("*.txt", sample.FileType.Patterns.Single());
+        }
+
+        /// <summary>
+        /// A member of an assembly that is not in the index has its dependencies calculated when
+        /// asked; nothing is known to depend on it.
+        /// </summary>
+        [Fact]
+        public void AssemblyNotYetIndexedIsScannedOnDemand()
+        {
+            var host = new Host(false);
+            var twice = new ModuleMemberReference(host.Assembly.GetType(typeof(DependencyDerived).FullName).GetMethod("Twice", Declared));
+            var dependencies = host.DependencyIndex.GetDependenciesOf(twice, null).OfType<MsilTypeDependency>().ToArray();
+
+            Assert.Contains(dependencies, d => d.Usage == MsilTypeUsage.Instantiation && d.GetTypeDependency().Name == "ArgumentOutOfRangeException");
+            Assert.Contains(dependencies, d => d.Usage == MsilTypeUsage.Thrown && d.GetTypeDependency().Name == "ArgumentOutOfRangeException");
+            Assert.Empty(host.DependencyIndex.GetDependentsOf(twice, null));
+        }
+    }
+}
