@@ -174,7 +174,7 @@ namespace Melravik.Mirror.CliMetadata
             if (type.HasFlag(MemberTypes.Method)) members.AddRange(GetMethods(bindingAttr).Where(m => m.Name == name));
 
             // Constructors
-            if (type.HasFlag(MemberTypes.Constructor)) members.AddRange(GetConstructors(bindingAttr));
+            if (type.HasFlag(MemberTypes.Constructor)) members.AddRange(GetConstructors(bindingAttr).Where(m => m.Name == name));
 
             // Fields
             if (type.HasFlag(MemberTypes.Field)) members.AddRange(GetFields(bindingAttr).Where(m => m.Name == name));
