@@ -1,14 +1,20 @@
 using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Windows.Input;
 using Melravik.Environment;
 using Melravik.Environment.Documents;
 using Melravik.Environment.Services;
 using Melravik.PeInspector.Reflection;
+using Melravik.PeInspector.Reflection.Disassembly;
 using Melravik.PeInspector.Settings;
 
 namespace Melravik.PeInspector
 {
+	// Abstract: it implements the services read through the editor and navigation; the
+	// AssemblyAnalyzerDocumentViewModel implements the rest of IDisassemblyHost.
 	[ViewTypeAttribute(typeof(AssemblyAnalyzerView))]
-	class DisassemblyHostViewModel: NavigationDocumentViewModel, IDisassemblyHost
+	abstract class DisassemblyHostViewModel: NavigationDocumentViewModel, IDisassemblyHost
 	{
 		TreeNodeViewModel                 _selectedNode;
 		EventHandler                      _selectedNodeChanged;
@@ -75,5 +81,16 @@ namespace Melravik.PeInspector
 		
 		public ViewSettings ViewSettings
 		{ get { return Editor.ViewSettings; } }
+		
+		public abstract TreeNodeViewModel CreateMemberNode(MemberInfo member);
+		public abstract MemberViewInfo GetMemberViewInfo(MemberInfo member);
+		public abstract MethodDecompilation GetDisassemblyResult(MethodBase method);
+		public abstract IEnumerable<MsilDependency> GetDependenciesOf(MethodBase method);
+		public abstract String GetTypeReferenceText(Type type, MemberInfo context);
+		public abstract void BuildSourceDocument(Assembly assembly, ICodeWriter codeWriter);
+		public abstract void BuildSourceDocument(MemberInfo member, ICodeWriter codeWriter);
+		public abstract String PromptSourceDocumentFileName(String baseName, FileType fileType);
+		public abstract ICommand GoToMemberCommand { get; }
+		public abstract IAssemblyListHost AssemblyListHost { get; }
 	}
 }

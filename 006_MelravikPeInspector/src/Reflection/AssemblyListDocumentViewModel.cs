@@ -1,21 +1,15 @@
 using Melravik.Environment;
 using Melravik.Environment.Commanding;
 using Melravik.Environment.Documents;
-using Melravik.Mirror;
 using Melravik.Mirror.CliMetadata;
-using Melravik.PeInspector.Reflection;
 using Melravik.PeInspector.Sandbox;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.ComponentModel.Composition;
-using System.ComponentModel.Composition.Hosting;
 using System.Diagnostics;
-using System.Diagnostics.Contracts;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Windows;
 using System.Windows.Input;
 using System.Xml.Serialization;
 using Melravik.Environment.Services;
@@ -29,8 +23,10 @@ namespace Melravik.PeInspector.Reflection
     [ViewType(typeof(AssemblyListView))]
     internal class AssemblyListDocumentViewModel : AssemblyAnalyzerDocumentViewModel, IAssemblyListHost
     {
-        public AssemblyListDocumentViewModel(AssemblyList assemblyList)
-            : base(null)
+        // The editor is passed on to the base, which needs it; a null host makes this document the
+        // host of its own pages.
+        public AssemblyListDocumentViewModel(AssemblyAnalyzerEditor editor, AssemblyList assemblyList)
+            : base(editor, null)
         {
             if (assemblyList == null)
                 throw new ArgumentNullException(nameof(assemblyList));
@@ -329,7 +325,8 @@ namespace Melravik.PeInspector.Reflection
         private void LoadFrameworkAssembly()
         {
             // The dialog only starts in the framework folder; any file can still be chosen.
-            var defaultPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), @"Microsoft.NET\Framework\");
+            // System.Environment: inside Melravik.PeInspector, Environment names Melravik.Environment.
+            var defaultPath = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Windows), @"Microsoft.NET\Framework\");
             var fileNames = EnvironmentServices.UiService.ShowOpenFileDialog(new FileDialogOptions()
             {
                 FileTypes = new[] { AssemblyAnalyzerEditor.AssemblyFileType },
@@ -466,8 +463,8 @@ namespace Melravik.PeInspector.Reflection
 
         public void OpenSandbox()
         {
-            // Each call opens a new sandbox document.
-            var sandbox = new SandboxViewModel(AssemblyListHost);
+            // Each call opens a new sandbox document over this list, which is its own host.
+            var sandbox = new SandboxViewModel(this);
             EnvironmentServices.DocumentManager.ShowDocument(sandbox);
         }
     }

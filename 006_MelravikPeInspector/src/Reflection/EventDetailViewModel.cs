@@ -1,9 +1,5 @@
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using Melravik.Environment.Documents;
-using Melravik.PeInspector.Reflection.Disassembly;
-using Melravik.UI;
-using Melravik.UI.Data;
 namespace Melravik.PeInspector.Reflection
 {
 	class EventDetailViewModel : MemberDetailViewModel

@@ -1,9 +1,6 @@
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using Melravik.Environment.Documents;
 using Melravik.Mirror.CliMetadata;
-using Melravik.PeInspector.Reflection.Disassembly;
-using Melravik.UI;
 namespace Melravik.PeInspector.Reflection
 {
 	class FieldDetailViewModel : MemberDetailViewModel

@@ -1,12 +1,3 @@
-using System;
-using System.ComponentModel.Composition;
-using Melravik;
-using Melravik.Reflection;
-using Melravik.Common;
-using Melravik.UI;
-using Melravik.Logic;
-using System.Reactive.Linq;
-
 namespace Melravik.PeInspector.Reflection
 {
     internal class MetadataDocumentViewModel : AssemblyAnalyzerDocumentViewModel
@@ -29,10 +20,11 @@ namespace Melravik.PeInspector.Reflection
             string title = null;
             if (CurrentDetailViewModel != null)
             {
-                title = GetMemberViewInfo(CurrentDetailViewModel.Object).Heading;
+                // The page's Content is the member (or assembly, namespace) it shows.
+                title = GetMemberViewInfo(CurrentDetailViewModel.Content).Heading;
             }
             // A null title clears the previous heading when nothing is selected.
-            Title = title;            
+            Title = UiString.FromString(title);
         }
     }
 }

@@ -1,8 +1,6 @@
-using System;
 using System.Diagnostics;
 using System.Reflection;
 using Melravik.Mirror.CliMetadata;
-using Melravik.UI;
 using Melravik.Environment.Documents;
 
 namespace Melravik.PeInspector.Reflection

@@ -5,10 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Data;
-using System.Windows.Documents;
 using System.Windows.Input;
 
 #endregion
@@ -84,13 +81,13 @@ namespace Melravik.PeInspector.Reflection
             get
             {
                 // The setting lives in shared editor view settings, so it carries over to every
-                // view that reads it.
-                return AssemblyAnalyzerEditor.ViewSettings.GroupTypeMembers;
+                // view that reads it. The host reads them through its editor.
+                return Host.ViewSettings.GroupTypeMembers;
             }
 
             set
             {
-                AssemblyAnalyzerEditor.ViewSettings.GroupTypeMembers = value;
+                Host.ViewSettings.GroupTypeMembers = value;
                 this.OnGroupsTypesByKindChanged();
             }
         }
@@ -150,7 +147,8 @@ namespace Melravik.PeInspector.Reflection
                 // Matching ignores case under the invariant culture, so a search for "list" finds
                 // "ArrayList" and "LISTENER" alike on any machine locale. ToArray runs the filter
                 // once here, so the results are not re-filtered each time a view enumerates them.
-                var lastResults = this._typeItems.Where(t => t.MemberName.Contains(searchTerm, StringComparison.InvariantCultureIgnoreCase)).ToArray();
+                // IndexOf, since net48 has no string.Contains with a comparison.
+                var lastResults = this._typeItems.Where(t => t.MemberName.IndexOf(searchTerm, StringComparison.InvariantCultureIgnoreCase) >= 0).ToArray();
                 return lastResults;
             }
         }

@@ -1,8 +1,6 @@
-using System;
 using System.Diagnostics;
 using System.Reflection;
 using Melravik.Environment.Documents;
-using Melravik.UI;
 
 namespace Melravik.PeInspector.Reflection
 {

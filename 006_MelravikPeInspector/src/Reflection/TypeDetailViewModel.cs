@@ -1,7 +1,5 @@
 using Melravik.Environment.Documents;
 using System;
-using System.Reflection;
-using System.Windows.Controls;
 
 namespace Melravik.PeInspector.Reflection
 {

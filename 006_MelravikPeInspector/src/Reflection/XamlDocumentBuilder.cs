@@ -334,7 +334,8 @@ namespace Melravik.PeInspector.Reflection
         {
             xamlWriter.WriteStartObject(new XamlType(typeof(StaticResourceExtension), SchemaContext));
             xamlWriter.WriteStartMember(new XamlMember(typeof(StaticResourceExtension).GetProperty("ResourceKey"), SchemaContext));
-            WriteValue(staticResourceExtension.ResourceKey);
+            // Through the XAML writer that has the member open, not the inherited XmlWriter.WriteValue.
+            WriteValue(staticResourceExtension.ResourceKey, SchemaContext, xamlWriter);
             xamlWriter.WriteEndMember();
             xamlWriter.WriteEndObject();
         } // End WriteStaticResourceExtension
@@ -342,7 +343,8 @@ namespace Melravik.PeInspector.Reflection
         {
             xamlWriter.WriteStartObject(new XamlType(typeof(DynamicResourceExtension), SchemaContext));
             xamlWriter.WriteStartMember(new XamlMember(typeof(DynamicResourceExtension).GetProperty("ResourceKey"), SchemaContext));
-            WriteValue(dynamicResourceExtension.ResourceKey);
+            // Through the XAML writer that has the member open, not the inherited XmlWriter.WriteValue.
+            WriteValue(dynamicResourceExtension.ResourceKey, SchemaContext, xamlWriter);
             xamlWriter.WriteEndMember();
             xamlWriter.WriteEndObject();
         } // End WriteDynamicResourceExtension

@@ -3,14 +3,9 @@ namespace Melravik.PeInspector.Sandbox {
   using System.Collections.Generic;
   using System.Collections.ObjectModel;
   using System.Reflection;
-  using System.Threading.Tasks;
-  using System.Collections.Concurrent;
   using Melravik.Environment;
-  using Melravik.Environment.Documents;
   using Melravik.Environment.Services;
-  using Melravik.Mirror.CliMetadata;
   using Melravik.PeInspector.Reflection;
-  using Melravik.UI;
   using System.Windows;
 
   /// <summary>

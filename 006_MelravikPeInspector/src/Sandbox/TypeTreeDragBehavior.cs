@@ -1,7 +1,5 @@
 namespace Melravik.PeInspector.Sandbox {
   using System.Windows;
-  using System.Windows.Controls;
-  using Melravik.Environment.Documents;
   using Melravik.PeInspector.Reflection;
   using System.Reflection;
 

@@ -1,0 +1,12 @@
+using System;
+
+namespace Melravik.PeInspector.Annotations
+{
+    /// <summary>
+    /// Marks a value that may be null. For code analysis only; it has no behaviour.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method | AttributeTargets.Parameter | AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Delegate)]
+    public sealed class CanBeNullAttribute : Attribute
+    {
+    }
+}
