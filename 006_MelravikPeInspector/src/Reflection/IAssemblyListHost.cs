@@ -4,8 +4,8 @@ using Melravik.Mirror.CliMetadata;
 namespace Melravik.PeInspector.Reflection
 {
     /// <summary>
-    /// What the dependency index, the graphs and the sandbox need from the document that holds an
-    /// assembly list.
+    /// What the assembly list document offers to the parts that work on all of its assemblies:
+    /// the list, its load context, the per-assembly indexes and the dependency index.
     /// </summary>
     public interface IAssemblyListHost
     {

@@ -1,6 +1,3 @@
-using System;
-using Melravik;
-
 namespace Melravik.PeInspector.Reflection
 {
     internal class MetadataDocumentViewModel : AssemblyAnalyzerDocumentViewModel
@@ -23,11 +20,11 @@ namespace Melravik.PeInspector.Reflection
             string title = null;
             if (CurrentDetailViewModel != null)
             {
-                // The shown member is the detail's Content.
+                // The page's Content is the member (or assembly, namespace) it shows.
                 title = GetMemberViewInfo(CurrentDetailViewModel.Content).Heading;
             }
             // A null title clears the previous heading when nothing is selected.
-            Title = title;            
+            Title = UiString.FromString(title);
         }
     }
 }

@@ -26,6 +26,32 @@ namespace Melravik.PeInspector.Reflection
         }
 
         /// <summary>
+        /// Whether the type derives from System.Attribute; compared by name, so that mirrored types answer too.
+        /// </summary>
+        public static bool IsAttribute(this Type type)
+        {
+            return DerivesFrom(type, "System.Attribute");
+        }
+
+        /// <summary>
+        /// Whether the type derives from System.Exception; compared by name, so that mirrored types answer too.
+        /// </summary>
+        public static bool IsException(this Type type)
+        {
+            return DerivesFrom(type, "System.Exception");
+        }
+
+        private static bool DerivesFrom(Type type, string baseTypeName)
+        {
+            for (var baseType = type.BaseType; baseType != null; baseType = baseType.BaseType)
+            {
+                if (baseType.FullName == baseTypeName)
+                    return true;
+            }
+            return false;
+        }
+
+        /// <summary>
         /// The method of <paramref name="type"/> that implements the interface method, from the
         /// type's interface map; by name and parameter types when the type has no map for it.
         /// </summary>

@@ -334,7 +334,7 @@ namespace Melravik.PeInspector.Reflection
         {
             xamlWriter.WriteStartObject(new XamlType(typeof(StaticResourceExtension), SchemaContext));
             xamlWriter.WriteStartMember(new XamlMember(typeof(StaticResourceExtension).GetProperty("ResourceKey"), SchemaContext));
-            // The key goes to the XAML writer that has the member open, as other values do.
+            // Through the XAML writer that has the member open, not the inherited XmlWriter.WriteValue.
             WriteValue(staticResourceExtension.ResourceKey, SchemaContext, xamlWriter);
             xamlWriter.WriteEndMember();
             xamlWriter.WriteEndObject();
@@ -343,7 +343,7 @@ namespace Melravik.PeInspector.Reflection
         {
             xamlWriter.WriteStartObject(new XamlType(typeof(DynamicResourceExtension), SchemaContext));
             xamlWriter.WriteStartMember(new XamlMember(typeof(DynamicResourceExtension).GetProperty("ResourceKey"), SchemaContext));
-            // The key goes to the XAML writer that has the member open, as other values do.
+            // Through the XAML writer that has the member open, not the inherited XmlWriter.WriteValue.
             WriteValue(dynamicResourceExtension.ResourceKey, SchemaContext, xamlWriter);
             xamlWriter.WriteEndMember();
             xamlWriter.WriteEndObject();
