@@ -29,8 +29,8 @@ namespace Melravik.PeInspector.Reflection
         }
 
         /// <summary>
-        /// The page of a type, method or constructor, field, property, event, namespace scope or
-        /// assembly; null for other targets, so that the current page stays.
+        /// The page of a type, method or constructor, field, property, event, namespace scope,
+        /// assembly or resource; null for other targets, so that the current page stays.
         /// </summary>
         protected override DetailViewModel GetDetailViewModelFor(object obj, NavigationContext navigationContext)
         {
@@ -55,6 +55,9 @@ namespace Melravik.PeInspector.Reflection
             var assembly = obj as Assembly;
             if (assembly != null)
                 return CreateAssemblyDetailViewModel(assembly, navigationContext);
+            var resource = obj as AssemblyResource;
+            if (resource != null)
+                return CreateResourceDetailViewModel(resource, navigationContext);
             return base.GetDetailViewModelFor(obj, navigationContext);
         }
 
@@ -69,8 +72,9 @@ namespace Melravik.PeInspector.Reflection
         }
 
         /// <summary>
-        /// The assembly page: version, culture and file, then the Source tab and the graph of the
-        /// assemblies it references.
+        /// The assembly page: version, culture and file, then the Source tab, the graphs of the
+        /// assemblies it references and of its root types (whose base type is declared elsewhere;
+        /// below each, the types derived from it), and its resources.
         /// </summary>
         private DetailViewModel CreateAssemblyDetailViewModel(Assembly assembly, NavigationContext navigationContext)
         {
@@ -88,8 +92,36 @@ namespace Melravik.PeInspector.Reflection
             var graphHelper = new DependencyGraphHelper(AssemblyListHost);
             var graphsViewModel = new DependencyGraphsViewModel(navigationContext.NavigateToCommand);
             graphsViewModel.AddGraph(new DependencyGraphViewModel(this, new AssemblyDependencyGraph(assembly, UiString.FromString(Messages.ReferencesTitle), graphHelper.GetReferencedDependencies)));
+            graphsViewModel.AddGraph(new DependencyGraphViewModel(this, new AssemblyMemberDependencyGraph(assembly, UiString.FromString(Messages.RootTypesTitle), graphHelper.GetRootTypes, graphHelper.GetDerivedDependencies)));
             detail.Tabs.Add(new TabPageViewModel(UiString.FromString(Messages.GraphsTitle), graphsViewModel, null));
+            detail.Tabs.Add(new TabPageViewModel(UiString.FromString(Messages.ResourcesTitle), new AssemblyResourcesViewModel(assembly, navigationContext.NavigateToCommand), null));
             return detail;
+        }
+
+        /// <summary>
+        /// The page of a resource: a command that saves it to a file and, for compiled markup
+        /// (.baml), its XAML.
+        /// </summary>
+        private DetailViewModel CreateResourceDetailViewModel(AssemblyResource resource, NavigationContext navigationContext)
+        {
+            var detail = new TabbedDetailViewModel(navigationContext, resource, UiString.FromString(resource.Name));
+            detail.Summary.Commands.Add(new CommandViewModel(new DelegatedCommand(() => SaveResource(resource)), UiString.FromString(Messages.SaveResourceToFileText)));
+            if (resource.Name.EndsWith(".baml", StringComparison.OrdinalIgnoreCase))
+            {
+                using (var bamlStream = resource.OpenStream())
+                    detail.Tabs.Add(new TabPageViewModel(UiString.FromString(Messages.XamlTitle), CreateBamlViewModel(bamlStream, Path.GetFileNameWithoutExtension(resource.Name), resource.Assembly, navigationContext), AssemblyAnalyzerEditor.MetadataIconProvider.GetImage(ImageKeys.Xaml)));
+            }
+            return detail;
+        }
+
+        private void SaveResource(AssemblyResource resource)
+        {
+            var fileName = PromptSourceDocumentFileName(Path.GetFileNameWithoutExtension(resource.Name), resource.FileType);
+            if (fileName == null)
+                return;
+            using (var source = resource.OpenStream())
+            using (var target = File.Create(fileName))
+                source.CopyTo(target);
         }
 
         /// <summary>

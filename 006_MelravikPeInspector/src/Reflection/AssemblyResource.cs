@@ -52,5 +52,13 @@ namespace Melravik.PeInspector.Reflection
         /// A new stream over the resource's bytes, which the caller disposes.
         /// </summary>
         public abstract Stream OpenStream();
+
+        /// <summary>
+        /// The name, which also titles the resource's page when it has a document of its own.
+        /// </summary>
+        public override string ToString()
+        {
+            return Name;
+        }
     }
 }

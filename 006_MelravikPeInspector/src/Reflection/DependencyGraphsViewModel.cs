@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Windows.Input;
+using Melravik.Environment;
 
 namespace Melravik.PeInspector.Reflection
 {
@@ -7,6 +8,7 @@ namespace Melravik.PeInspector.Reflection
     /// The Graphs tab of a member page: its dependency graphs, one of them shown. A node of any of
     /// them navigates through the page's command.
     /// </summary>
+    [ViewType(typeof(DependencyGraphsView))]
     internal class DependencyGraphsViewModel : NotifierObject
     {
         private readonly ICommand _navigateTo;

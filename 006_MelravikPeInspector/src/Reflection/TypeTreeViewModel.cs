@@ -129,12 +129,14 @@ namespace Melravik.PeInspector.Reflection
                 foreach (var node in path.Take(path.Count - 1))
                     node.IsExpanded = true;
                 var targetNode = path[path.Count - 1];
-                targetNode.IsSelected = true;
+                // The node is taken as the selection first, so that the tree view passing the new
+                // selection back is no change and navigates nowhere.
                 if (_selectedNode != targetNode)
                 {
                     _selectedNode = targetNode;
                     OnPropertyChanged("SelectedNode");
                 }
+                targetNode.IsSelected = true;
             }));
         }
 

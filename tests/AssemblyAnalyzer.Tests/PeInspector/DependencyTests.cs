@@ -114,6 +114,22 @@ namespace AssemblyAnalyzer.Tests.PeInspector
             Assert.Contains(references, node => node.Heading == "Melravik.PeInspector" && ((Assembly)node.Target).GetType("Melravik.PeInspector.Reflection.DependencyIndex") != null);
         }
 
+        /// <summary>
+        /// The assembly page's root types: the types whose base type is declared elsewhere, each
+        /// leading to the types derived from it.
+        /// </summary>
+        [Fact]
+        public void RootTypesOfAnAssemblyLeadToTheirDerivedTypes()
+        {
+            var assembly = IndexedHost.Value.Assembly;
+            var graph = new AssemblyMemberDependencyGraph(assembly, UiString.FromString("Root types"), Helper.GetRootTypes, Helper.GetDerivedDependencies);
+            var roots = graph.RootNode.GetChildNodes(null).ToArray();
+
+            Assert.Same(assembly, graph.RootNode.Target);
+            Assert.DoesNotContain(roots, node => node.Heading == "DependencyDerived");
+            Assert.Equal(new[] { "DependencyDerived" }, roots.Single(node => node.Heading == "DependencyBase").GetChildNodes(null).Select(node => node.Heading));
+        }
+
         [Fact]
         public void ResourcesAreListedAndRead()
         {
