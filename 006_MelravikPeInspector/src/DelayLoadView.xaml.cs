@@ -1,5 +1,3 @@
-using System.ComponentModel.Design;
-using System.Windows;
 using System.Windows.Controls;
 
 namespace Melravik.PeInspector

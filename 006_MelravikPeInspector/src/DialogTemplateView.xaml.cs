@@ -1,5 +1,3 @@
-using System.ComponentModel.Design;
-using System.Windows;
 using System.Windows.Controls;
 
 namespace Melravik.PeInspector
@@ -11,7 +9,7 @@ namespace Melravik.PeInspector
 	{
 		public DialogTemplateView ()
 		{
-			// Loads the XAML markup, which declares no child elements.
+			// Loads the XAML markup: the frame, the caption and the controls.
 			InitializeComponent ();
 		}
 	}

@@ -2,9 +2,18 @@ namespace Melravik.PeInspector
 {
     using System;
     using System.Diagnostics;
+    using System.Windows.Controls;
 
     using Melravik.Environment;
     using Melravik.Environment.Documents;
+
+    public partial class PeHeaderStructView : UserControl
+    {
+        public PeHeaderStructView()
+        {
+            this.InitializeComponent();
+        }
+    }
 
     [ViewTypeAttribute(typeof(PeHeaderStructView))]
     class PeHeaderStructViewModel : DetailViewModel

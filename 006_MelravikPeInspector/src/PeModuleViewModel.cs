@@ -4,6 +4,8 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
@@ -180,7 +182,9 @@ namespace Melravik.PeInspector
 
         private void BeginLoadSymbols()
         {
-            EnvironmentServices.TaskScheduler.StartNewTask(LoadSymbolsAsync, UiString.FromString(string.Format(Messages.LoadingSymbolsMessageFormat, Path.GetFileName(FileName))), TaskPriority.Low);
+            // Named by the module's file: the shell sets the document's FileName only after the
+            // constructor has run.
+            EnvironmentServices.TaskScheduler.StartNewTask(LoadSymbolsAsync, UiString.FromString(string.Format(Messages.LoadingSymbolsMessageFormat, Path.GetFileName(Module.FileName))), TaskPriority.Low);
         }
 
         private void LoadSymbolsAsync()
@@ -212,6 +216,10 @@ namespace Melravik.PeInspector
         private IEnumerable<TreeNodeViewModel> GetSymbols(ProgressInfo progress)
         {
             PeModule module = Module;
+            // A failed load shows its error (on the UI thread, as it navigates) each time the node
+            // is expanded.
+            if (_symbolLoadException != null)
+                Application.Current.Dispatcher.BeginInvoke((Action)(() => DisplaySymbolLoadError(_symbolLoadException)));
             // Returns null while symbols have not finished loading or failed to load, so the node
             // gets no children.
             if (_moduleSymbols == null)

@@ -1,3 +1,4 @@
+using System.IO;
 using Melravik.Environment;
 using Melravik.Mirror.PeFormat;
 
@@ -10,7 +11,8 @@ namespace Melravik.PeInspector.Reflection
         /// </summary>
         partial void OpenModule(string fileName, ref DocumentViewModel document)
         {
-            document = new PeModuleViewModel(PeModule.Open(fileName));
+            // The shell sets the file name; the title is the file's name, as the tree's root node.
+            document = new PeModuleViewModel(PeModule.Open(fileName)) { Title = UiString.FromString(Path.GetFileName(fileName)) };
         }
     }
 }

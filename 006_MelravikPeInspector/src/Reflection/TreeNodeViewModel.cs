@@ -82,7 +82,8 @@ namespace Melravik.PeInspector.Reflection
 
         /// <summary>
         /// The children, computed now on the calling thread if they are not yet; they are shown
-        /// once the node is expanded.
+        /// once the node is expanded. Null when the delegate has no children to give yet (such as
+        /// symbols still loading): it is asked again next time.
         /// </summary>
         public IEnumerable<TreeNodeViewModel> GetChildNodes()
         {
@@ -92,7 +93,7 @@ namespace Melravik.PeInspector.Reflection
             lock (_progress)
             {
                 if (_childNodes == null)
-                    _childNodes = ItemsSourceDelegate(_progress).ToArray();
+                    _childNodes = ItemsSourceDelegate(_progress)?.ToArray();
                 return _childNodes;
             }
         }
@@ -118,8 +119,13 @@ namespace Melravik.PeInspector.Reflection
                 var childNodes = GetChildNodes();
                 dispatcher.BeginInvoke((Action)(() =>
                 {
-                    ItemsSource = childNodes;
                     _isLoading = false;
+                    // No children yet: the node keeps its placeholder and closes, so that the
+                    // next expansion asks again.
+                    if (childNodes == null)
+                        IsExpanded = false;
+                    else
+                        ItemsSource = childNodes;
                 }));
             }, Heading);
         }
