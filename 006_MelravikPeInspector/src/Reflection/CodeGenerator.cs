@@ -1,5 +1,3 @@
-using Melravik.Mirror;
-
 namespace Melravik.PeInspector.Reflection
 {
     /// <summary>

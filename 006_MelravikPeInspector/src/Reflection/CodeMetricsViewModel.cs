@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Linq;
 using System.Reflection;
 using Melravik.Environment;
 using Melravik.PeInspector.Reflection.Disassembly;

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.Collections.Generic;
-using Melravik.Mirror;
 
 namespace Melravik.PeInspector.Reflection
 {

@@ -1,6 +1,4 @@
-using System.Diagnostics.CodeAnalysis;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 namespace Melravik.PeInspector.Reflection
 {
 	/// <summary>

@@ -1,5 +1,3 @@
-using System;
-
 namespace Melravik.PeInspector.Reflection
 {
     /// <summary>

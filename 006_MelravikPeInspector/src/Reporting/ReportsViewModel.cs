@@ -1,5 +1,3 @@
-using Melravik.Mirror.CliMetadata;
-
 namespace Melravik.PeInspector.Reporting
 {
     /// <summary>

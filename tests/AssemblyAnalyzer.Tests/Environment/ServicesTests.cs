@@ -6,7 +6,6 @@ using Melravik.Environment;
 using Melravik.Environment.Documents;
 using Melravik.Environment.Hosting;
 using Melravik.Environment.Hosting.Services;
-using Melravik.Environment.Hosting.Settings;
 using Melravik.Environment.Services;
 using Xunit;
 

@@ -2,10 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using AssemblyAnalyzer.Tests.Mirror;
-using Melravik.Lexical.Coding;
 using Melravik.Mirror.PeFormat;
 using Melravik.PeInspector.Native;
-using Melravik.PeInspector.Native.Coding;
 using Xunit;
 
 namespace AssemblyAnalyzer.Tests.Native

@@ -1,7 +1,6 @@
 using System;
 using System.Reflection;
 using Melravik.Mirror.CliMetadata;
-using System.Reflection.Emit;
 using System.Diagnostics;
 namespace Melravik.PeInspector.Reflection.Disassembly {
    internal class TypeStackTypeRefEntry : TypeStackEntry {
