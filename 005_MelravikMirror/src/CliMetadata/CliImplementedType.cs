@@ -32,9 +32,16 @@ namespace Melravik.Mirror.CliMetadata
       return matching;
     }
 
+    /// <summary>
+    /// The interfaces the type declares, then those of its base types, as runtime reflection lists them.
+    /// </summary>
     private Type[] LoadInterfaces()
     {
-      return CliModule.QueryInterfacesForTypeDef(this);
+      var interfaces = CliModule.QueryInterfacesForTypeDef(this);
+      var baseType = BaseType;
+      if (baseType == null)
+        return interfaces;
+      return interfaces.Concat(baseType.GetInterfaces()).Distinct<Type>(MemberEqualityComparer.Instance).ToArray();
     }
 
     public override Type[] GetInterfaces()

@@ -83,9 +83,8 @@ namespace AssemblyAnalyzer.Tests.PeInspector
         public void OverridesAndImplementersOfAnInterfaceMethod()
         {
             Assert.Equal(new[] { "DependencyDerived.Measure" }, Names(Helper.GetOverrides(Sample(typeof(DependencyBase), "Measure"), null)));
-            // Mirror's GetInterfaces lists only the interfaces a type declares, so the derived
-            // class, which implements the interface through its base, may be missing.
-            Assert.Contains("DependencyBase.Measure", Names(Helper.GetImplementations(Sample(typeof(IDependencySample), "Measure"), null)));
+            // The derived class implements the interface through its base, and overrides the method.
+            Assert.Equal(new[] { "DependencyBase.Measure", "DependencyDerived.Measure" }, Names(Helper.GetImplementations(Sample(typeof(IDependencySample), "Measure"), null)).OrderBy(n => n));
         }
 
         [Fact]
