@@ -671,14 +671,19 @@ namespace Melravik.Lexical.Coding
             {
                 this.WriteEndBlock(false);
 
-                // A handler that keeps the exception declares its variable; the others are
-                // written as a general catch.
-                if (catchBlock.ExceptionVariable != null)
+                // A handler of a known type names it, with its variable if it keeps the
+                // exception; the others are written as a general catch.
+                if (catchBlock.ExceptionVariable != null || catchBlock.ExceptionType != null)
                 {
                     this.Write(" catch (");
-                    this.WriteTypeReference(new BoundTypeReference(catchBlock.ExceptionVariable.StaticVariableType));
-                    this.Write(" ");
-                    this.Write(catchBlock.ExceptionVariable.Name);
+                    this.WriteTypeReference(new BoundTypeReference(catchBlock.ExceptionType ?? catchBlock.ExceptionVariable.StaticVariableType));
+
+                    if (catchBlock.ExceptionVariable != null)
+                    {
+                        this.Write(" ");
+                        this.Write(catchBlock.ExceptionVariable.Name);
+                    }
+
                     this.Write(")");
                 }
                 else

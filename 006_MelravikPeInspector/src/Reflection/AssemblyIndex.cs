@@ -19,15 +19,8 @@ namespace Melravik.PeInspector.Reflection
         {
             Assembly = assembly;
             LoadContext = loadContext;
-            try
-            {
-                _types = assembly.GetTypes();
-            }
-            catch (ReflectionTypeLoadException ex)
-            {
-                // The types that did load are still worth showing.
-                _types = ex.Types.Where(type => type != null).ToArray();
-            }
+            // When some types fail to load, the types that did load are still worth showing.
+            _types = assembly.GetAllTypes();
             // Types of the global namespace form the scope with the empty name.
             _namespaces = _types.Where(type => type.DeclaringType == null)
                 .GroupBy(type => type.Namespace ?? String.Empty)

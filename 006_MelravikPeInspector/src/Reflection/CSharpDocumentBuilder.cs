@@ -236,7 +236,7 @@ namespace Melravik.PeInspector.Reflection
                 throw new ArgumentNullException("assembly");
 
             WriteComment(assembly.FullName);
-            var namespaces = assembly.GetTypes()
+            var namespaces = assembly.GetAllTypes()
                 .Where(type => type.DeclaringType == null && !IsCompilerGenerated(type))
                 .OrderBy(type => type.Namespace ?? "", StringComparer.Ordinal).ThenBy(type => type.Name, StringComparer.Ordinal)
                 .GroupBy(type => type.Namespace);
@@ -291,8 +291,9 @@ namespace Melravik.PeInspector.Reflection
             if (type == null)
                 throw new ArgumentNullException("type");
 
-            var isEnum = type.BaseType != null && type.BaseType.FullName == "System.Enum";
-            var isDelegate = type.BaseType != null && type.BaseType.FullName == "System.MulticastDelegate";
+            var kind = type.Kind();
+            var isEnum = kind == TypeKind.Enum;
+            var isDelegate = kind == TypeKind.Delegate;
             var keywords = new List<string>();
             keywords.Add(type.IsPublic || type.IsNestedPublic ? "public"
                 : type.IsNestedFamily ? "protected"

@@ -8,11 +8,9 @@ namespace Melravik.PeInspector.Reflection
     /// text kinds are dropped and member references are written as their text. Each indentation
     /// level is four spaces.
     /// </summary>
-    public class TextCodeWriter : ICodeWriter
+    public class TextCodeWriter : CodeWriterBase
     {
         private readonly TextWriter _writer;
-        private int _indentLevel;
-        private bool _isAtLineStart = true;
 
         public TextCodeWriter(TextWriter writer)
         {
@@ -21,51 +19,14 @@ namespace Melravik.PeInspector.Reflection
             _writer = writer;
         }
 
-        public void WriteText(string text)
+        protected override void WriteRun(string text, CodeTextType type, object target)
         {
-            WriteText(text, CodeTextType.Normal);
-        }
-
-        public void WriteText(string text, CodeTextType type)
-        {
-            if (String.IsNullOrEmpty(text))
-                return;
-            EnsureIndent();
             _writer.Write(text);
         }
 
-        public void WriteMemberReference(object member, string text)
-        {
-            WriteText(text, CodeTextType.Normal);
-        }
-
-        public void WriteMemberReference(object member, string text, CodeTextType type)
-        {
-            WriteText(text, type);
-        }
-
-        public void WriteLineBreak()
+        protected override void WriteLine()
         {
             _writer.WriteLine();
-            _isAtLineStart = true;
-        }
-
-        public void Indent()
-        {
-            _indentLevel++;
-        }
-
-        public void Outdent()
-        {
-            _indentLevel--;
-        }
-
-        public void EnsureIndent()
-        {
-            if (!_isAtLineStart)
-                return;
-            _writer.Write(new String(' ', 4 * _indentLevel));
-            _isAtLineStart = false;
         }
     }
 }
