@@ -235,38 +235,49 @@ namespace Melravik.Environment.Hosting
                 return openDocument;
             }
 
-            DocumentEditor editor = null;
-            FileType fileType = null;
-            foreach (var candidate in _editors)
+            DocumentViewModel document;
+            // A file that is missing or that its reader cannot read is reported, and nothing opens.
+            try
             {
-                fileType = FileTypeFilter.DetermineFileType(path, candidate.FileTypeFilters);
-                if (fileType != null)
-                {
-                    editor = candidate;
-                    break;
-                }
-            }
-            if (editor == null)
-            {
-                var name = Path.GetFileName(path);
+                DocumentEditor editor = null;
+                FileType fileType = null;
                 foreach (var candidate in _editors)
                 {
-                    fileType = candidate.FileTypes.FirstOrDefault(t => t.Patterns.Any(pattern => MatchesPattern(name, pattern)));
+                    fileType = FileTypeFilter.DetermineFileType(path, candidate.FileTypeFilters);
                     if (fileType != null)
                     {
                         editor = candidate;
                         break;
                     }
                 }
+                if (editor == null)
+                {
+                    var name = Path.GetFileName(path);
+                    foreach (var candidate in _editors)
+                    {
+                        fileType = candidate.FileTypes.FirstOrDefault(t => t.Patterns.Any(pattern => MatchesPattern(name, pattern)));
+                        if (fileType != null)
+                        {
+                            editor = candidate;
+                            break;
+                        }
+                    }
+                }
+                if (editor == null)
+                {
+                    MessageBox.Show(string.Format(Messages.UnknownFileTypeMessage, path), (string)DocumentViewModel.UntitledDocumentTitle,
+                        MessageBoxButton.OK, MessageBoxImage.Error);
+                    return null;
+                }
+
+                document = editor.OpenDocument(path, fileType);
             }
-            if (editor == null)
+            catch (Exception ex) when (ex is BadImageFormatException || ex is IOException)
             {
-                MessageBox.Show(string.Format(Messages.UnknownFileTypeMessage, path), (string)DocumentViewModel.UntitledDocumentTitle,
+                MessageBox.Show(string.Format(Messages.OpenFileFailedMessage, path, ex.Message), (string)DocumentViewModel.UntitledDocumentTitle,
                     MessageBoxButton.OK, MessageBoxImage.Error);
                 return null;
             }
-
-            var document = editor.OpenDocument(path, fileType);
             if (document == null)
                 return null;
 
@@ -362,8 +373,10 @@ namespace Melravik.Environment.Hosting
                     return;
             }
 
+            // Noted before the removal, during which the tab view's binding may clear ActiveDocument.
+            var wasActive = ActiveDocument == document;
             Documents.Remove(document);
-            if (ActiveDocument == document)
+            if (wasActive)
                 ActiveDocument = Documents.LastOrDefault();
             document.Close();
         }

@@ -15,7 +15,7 @@ namespace Melravik.Environment.Hosting
         {
             StandardImageKeys.NewDocument, StandardImageKeys.OpenDocument, StandardImageKeys.SaveDocument,
             StandardImageKeys.SaveAllDocuments, StandardImageKeys.Cut, StandardImageKeys.Copy, StandardImageKeys.Paste,
-            StandardImageKeys.Back, StandardImageKeys.Forward, StandardImageKeys.NewWindow, StandardImageKeys.Help
+            StandardImageKeys.Back, StandardImageKeys.Forward, StandardImageKeys.NewWindow
         };
 
         public EditorHostWindow()

@@ -10,6 +10,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Windows;
 using System.Windows.Input;
 using System.Xml.Serialization;
 using Melravik.Environment.Services;
@@ -283,10 +284,23 @@ namespace Melravik.PeInspector.Reflection
             }
         }
 
+        /// <summary>
+        /// Loads each file; one that is missing or is no assembly is reported, and the others load.
+        /// </summary>
         private void LoadAssemblyFiles(string[] fileNames)
         {
             foreach (var fileName in fileNames)
-                LoadAssemblyFile(fileName);
+            {
+                try
+                {
+                    LoadAssemblyFile(fileName);
+                }
+                catch (Exception ex) when (ex is BadImageFormatException || ex is IOException)
+                {
+                    MessageBox.Show(string.Format(Messages.LoadAssemblyFailedMessage, fileName, ex.Message), Messages.LoadAssemblyTitle,
+                        MessageBoxButton.OK, MessageBoxImage.Error);
+                }
+            }
         }
 
         private Assembly LoadAssemblyFile(string fileName)
@@ -372,6 +386,7 @@ namespace Melravik.PeInspector.Reflection
             {
                 AssemblyList.Assemblies.Remove(assembly);
             }
+            IsDirty = true;
         }
 
         public AssemblyListSearchViewModel Search

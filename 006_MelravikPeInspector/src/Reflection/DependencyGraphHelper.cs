@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using Melravik.PeInspector.Annotations;
@@ -236,10 +237,12 @@ namespace Melravik.PeInspector.Reflection
 			if (interfaceMethod == null || interfaceMethod.DeclaringType == null || !interfaceMethod.DeclaringType.IsInterface) return null;
 
 			// Each implementing dependent is cast to Type, so the index must record Implements
-			// only on types. Interfaces are skipped because they are not implementations.
+			// only on types. Interfaces are skipped because they are not implementations, and a
+			// method that several types inherit is listed once.
 			var members = GetImplementingDependencies(member.DeclaringType, progress)
 				.Where(t => !((Type)t).IsInterface)
 				.Select(t => interfaceMethod.GetImplementationOn((Type)t))
+				.Distinct()
 				.ToArray();
 
 			return members;
@@ -265,8 +268,17 @@ namespace Melravik.PeInspector.Reflection
 			var dependencies = assembly.GetReferencedAssemblies();
 			foreach (var assemblyDependency in dependencies)
 			{
-				// Looked up beside the referencing assembly first, then in the runtime folder.
-				var referencedAssembly = Host.LoadContext.LoadAssembly(assemblyDependency, assembly);
+				// Looked up beside the referencing assembly first, then in the runtime folder; one
+				// found in neither is skipped.
+				Assembly referencedAssembly;
+				try
+				{
+					referencedAssembly = Host.LoadContext.LoadAssembly(assemblyDependency, assembly);
+				}
+				catch (FileNotFoundException)
+				{
+					continue;
+				}
 				yield return referencedAssembly;
 			}
 		}

@@ -31,6 +31,11 @@ namespace AssemblyAnalyzer.Tests.PeInspector
         }
     }
 
+    // Inherits DependencyDerived.Measure, so it implements the interface with that method again.
+    public class DependencyLeaf : DependencyDerived
+    {
+    }
+
     public static class DependencyCaller
     {
         public static int Run() => new DependencyDerived().Measure();

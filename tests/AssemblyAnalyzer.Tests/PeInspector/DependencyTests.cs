@@ -83,7 +83,8 @@ namespace AssemblyAnalyzer.Tests.PeInspector
         public void OverridesAndImplementersOfAnInterfaceMethod()
         {
             Assert.Equal(new[] { "DependencyDerived.Measure" }, Names(Helper.GetOverrides(Sample(typeof(DependencyBase), "Measure"), null)));
-            // The derived class implements the interface through its base, and overrides the method.
+            // The derived class implements the interface through its base, and overrides the method;
+            // the leaf class inherits that override, which is listed once.
             Assert.Equal(new[] { "DependencyBase.Measure", "DependencyDerived.Measure" }, Names(Helper.GetImplementations(Sample(typeof(IDependencySample), "Measure"), null)).OrderBy(n => n));
         }
 
@@ -111,6 +112,26 @@ namespace AssemblyAnalyzer.Tests.PeInspector
 
             Assert.Equal(assembly.GetReferencedAssemblies().Select(name => name.Name), references.Select(node => node.Heading));
             Assert.Contains(references, node => node.Heading == "Melravik.PeInspector" && ((Assembly)node.Target).GetType("Melravik.PeInspector.Reflection.DependencyIndex") != null);
+        }
+
+        /// <summary>
+        /// A reference found in no folder is left out; the references that were found are listed.
+        /// </summary>
+        [Fact]
+        public void ReferencesThatAreNotFoundAreSkipped()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(folder);
+            foreach (var file in new[] { typeof(DependencyTests).Assembly.Location, typeof(DependencyIndex).Assembly.Location })
+                File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+            var host = new Host(false);
+            var assembly = host.LoadContext.LoadAssemblyFile(Path.Combine(folder, Path.GetFileName(typeof(DependencyTests).Assembly.Location)));
+            var graph = new AssemblyDependencyGraph(assembly, UiString.FromString("References"), new DependencyGraphHelper(host).GetReferencedDependencies);
+            var references = graph.RootNode.GetChildNodes(null).Select(node => node.Heading).ToArray();
+
+            Assert.Contains("Melravik.PeInspector", references);
+            Assert.Contains("mscorlib", references);
+            Assert.DoesNotContain("Melravik.Mirror", references);
         }
 
         /// <summary>
