@@ -3,8 +3,8 @@ using System.Collections.Generic;
 namespace Melravik.Mirror.Ia32
 {
     /// <summary>
-    /// The opcode tables of 64-bit (IA-32e) code: the shared tables with the REX prefixes, less the
-    /// opcodes that are invalid in 64-bit mode.
+    /// The opcode tables of 64-bit (IA-32e) code: the shared tables with the REX prefixes and
+    /// MOVSXD, less the opcodes that are invalid in 64-bit mode.
     /// </summary>
     public class Ia32eOpCodeLookup : IaOpCodeLookup
     {
@@ -22,6 +22,13 @@ namespace Melravik.Mirror.Ia32
             base.DefinePrefixes(prefixTable);
             for (var rex = 0x40; rex <= 0x4f; rex++)
                 prefixTable[rex] = (Prefixes)((rex & 0xf) << (int)Prefixes.RexShift);
+        }
+
+        protected override void DefineSimpleOpCodes(List<OpCode> opCodes)
+        {
+            base.DefineSimpleOpCodes(opCodes);
+            // MOVSXD sign-extends a doubleword; 0x63 is ARPL in 32-bit code.
+            opCodes.Add(new OpCode(0x63, 1, OpCodeForm.ModRM, Mnemonic.movsxd, OperandType.Gv, OperandType.Ed));
         }
 
         protected override void DefineExtendedOpCodeGroups(List<ExtendedOpCodeGroup> groups)

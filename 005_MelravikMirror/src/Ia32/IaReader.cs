@@ -131,7 +131,9 @@ namespace Melravik.Mirror.Ia32
 					code = code << 8;
 				}
 
-				else if (OpCodes.IsPrefix(b))
+				// A prefix counts only before the opcode: after the escape byte, 0x2E (ucomiss)
+				// or, in 64-bit code, 0x40 to 0x4F (cmovcc) is the opcode's second byte.
+				else if (instructionLength == 1 && OpCodes.IsPrefix(b))
 				{
 					var prefixCode = OpCodes.GetPrefixCode(b);
 					prefixes = prefixes | prefixCode;

@@ -203,6 +203,7 @@ namespace Melravik.Mirror.Ia32
         public static readonly Mnemonic movntps = new Mnemonic("movntps");
         public static readonly Mnemonic movs = new Mnemonic("movs");
         public static readonly Mnemonic movsx = new Mnemonic("movsx");
+        public static readonly Mnemonic movsxd = new Mnemonic("movsxd");
         public static readonly Mnemonic movups = new Mnemonic("movups");
         public static readonly Mnemonic movzx = new Mnemonic("movzx");
         public static readonly Mnemonic mul = new Mnemonic("mul");

@@ -49,13 +49,26 @@ namespace AssemblyAnalyzer.Tests.Mirror
                 0x48, 0x8B, 0x05, 0x10, 0x00, 0x00, 0x00, // mov rax, [rip+0x10]
                 0x41, 0x54,                               // push r12
                 0x48, 0x83, 0xEC, 0x28,                   // sub rsp, 0x28
+                0x48, 0x63, 0x04, 0x8A,                   // movsxd rax, [rdx+rcx*4]
                 0xC3                                      // ret
             };
 
             var disassembly = IaDisassembler.Disassembler64.Disassemble(new MemoryStream(code), 0x140001000);
 
-            Assert.Equal(new[] { "mov rax, qword ptr [0x140001017]", "push r12", "sub rsp, 0x28", "ret" },
+            Assert.Equal(new[] { "mov rax, qword ptr [0x140001017]", "push r12", "sub rsp, 0x28", "movsxd rax, dword ptr [rdx+rcx*4]", "ret" },
                 disassembly.Instructions.Select(i => i.ToString()));
+        }
+
+        [Fact]
+        public void PrefixBytesCountOnlyBeforeTheOpcode()
+        {
+            var code32 = new byte[] { 0x0F, 0x2E, 0xC8, 0xC3 }; // ucomiss xmm1, xmm0 (2E is also CS); ret
+            var code64 = new byte[] { 0x0F, 0x4D, 0xC1, 0xC3 }; // cmovge eax, ecx (4D is also REX.WRB); ret
+
+            Assert.Equal(new[] { "ucomiss xmm1, xmm0", "ret" },
+                IaDisassembler.Disassembler32.Disassemble(new MemoryStream(code32), 0x401000).Instructions.Select(i => i.ToString()));
+            Assert.Equal(new[] { "cmovge eax, ecx", "ret" },
+                IaDisassembler.Disassembler64.Disassemble(new MemoryStream(code64), 0x140001000).Instructions.Select(i => i.ToString()));
         }
 
         [Fact]
