@@ -27,10 +27,10 @@ namespace Melravik.PeInspector.Reflection
 					// 0x0000000000002050.
 					Summary.Details.Add(new SummaryDetailItem(UiString.FromString(Messages.RvaLabel), UiString.FromString(string.Format("0x{0:X16}", extendedMethod.Rva))));
 				}
-				// Internal calls are implemented natively, so the disassembly tab shows that code.
-				if (methodBase.GetMethodImplementationFlags().HasFlag(MethodImplAttributes.InternalCall))
+				// A method of the native code type (a mixed-mode assembly) has its code in the
+				// image, so the disassembly tab shows that code.
+				if ((methodBase.GetMethodImplementationFlags() & MethodImplAttributes.CodeTypeMask) == MethodImplAttributes.Native)
 				{
-					// This is an implementation of an ECMA-335 internal call.
 					var viewModel = new SourceDocumentViewModel(writer => DisassemblyDocumentBuilder.BuildDisassemblyDocument(extendedMethod.GetNativeImplementation(), writer), navigationContext, AssemblyAnalyzerEditor.AssemblyListingFileType, methodBase.Name);
 					Tabs.Add(new TabPageViewModel(UiString.FromString(Messages.DisassemblyTitle), viewModel, null));
 				}
