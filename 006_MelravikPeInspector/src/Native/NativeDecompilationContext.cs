@@ -16,6 +16,7 @@ namespace Melravik.PeInspector.Native {
         private bool _isStackFrameAllocated;
         private int _stackFrameSize;
         private Ia32Disassembly _disassembly;
+        private Register _returnRegister;
         private IEnumerator<Ia32DisassemblyBlock> _blockEnumerator;
         private IEnumerator<Ia32Instruction> _blockInstructionEnumerator;
         private Ia32Instruction _currentInstruction;
@@ -33,7 +34,7 @@ namespace Melravik.PeInspector.Native {
 
         private Stack<NativeVariableLineage> _stack;
 
-        public NativeDecompilationContext(Ia32Disassembly disassembly) {
+        public NativeDecompilationContext(Ia32Disassembly disassembly, Register returnRegister) {
             if (disassembly == null) throw new ArgumentNullException("disassembly");
             this._flags = new Dictionary<Eflags, NativeVariableLineage>();
             this._pendingFlags = new List<Eflags>();
@@ -47,6 +48,7 @@ namespace Melravik.PeInspector.Native {
             this._registerVariables = new Dictionary<Register, VariableReferenceExpression>();
             this._flagVariables = new Dictionary<Eflags, VariableReferenceExpression>();
             this.Disassembly = disassembly;
+            this.ReturnRegister = returnRegister;
             this._blockEnumerator = disassembly.Blocks.GetEnumerator();
             // RCX, RDX, R8 and R9 carry the first four integer arguments in the Microsoft x64
             // calling convention. Flushed values in these registers are therefore named arg0 to
@@ -100,6 +102,14 @@ namespace Melravik.PeInspector.Native {
         public Ia32Disassembly Disassembly {
             get { return this._disassembly; }
             private set { this._disassembly = value; }
+        }
+
+        /// <summary>
+        /// The register that holds a procedure's result: EAX in 32-bit code, RAX in 64-bit code.
+        /// </summary>
+        public Register ReturnRegister {
+            get { return this._returnRegister; }
+            private set { this._returnRegister = value; }
         }
 
         public Ia32Instruction CurrentInstruction {
@@ -205,11 +215,13 @@ namespace Melravik.PeInspector.Native {
         }
 
         /// <summary>
-        /// Overwrites any earlier lineage for the flag and emits no statement.
+        /// Overwrites any earlier lineage for the flag and marks the flag as pending, so that the
+        /// next flush assigns it before the pending registers.
         /// </summary>
         public void SetFlag(Eflags flag, Expression value, params NativeVariableLineage[] dependencies) {
             NativeVariableLineage lineage = new NativeVariableLineage(value, this.CurrentOffset, SystemTypes.Boolean, dependencies);
             this._flags[flag] = lineage;
+            if (!this._pendingFlags.Contains(flag)) this._pendingFlags.Add(flag);
         }
 
         /// <summary>
@@ -405,6 +417,14 @@ namespace Melravik.PeInspector.Native {
                 Expression expr = this.OperandToLineage(operand).Value;
                 this.Statements.Add(new AssignmentStatement(expr, lineage.Value));
             }
+        }
+
+        /// <summary>
+        /// After a call the return register holds the call's result, so later reads use the
+        /// register's variable instead of what the register held before the call.
+        /// </summary>
+        public void SetCallResult() {
+            this._registers[this.ReturnRegister] = new NativeVariableLineage(this.GetVariableForRegister(this.ReturnRegister), this.CurrentOffset, this.DetermineDefaultDataType(this.ReturnRegister));
         }
 
         /// <summary>

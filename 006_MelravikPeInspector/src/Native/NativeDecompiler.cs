@@ -153,7 +153,7 @@ namespace Melravik.PeInspector.Native
 				throw new ArgumentNullException("procedure");
 
 			var disasm = procedure.Disassemble();
-			var context = new NativeDecompilationContext(disasm);
+			var context = new NativeDecompilationContext(disasm, procedure.Module.Is64Bit ? Registers.RAX : Registers.EAX);
 
 			while(context.MoveNext())
 			{
@@ -225,9 +225,12 @@ namespace Melravik.PeInspector.Native
 		private static void HandleLea(Ia32Instruction instruction, NativeDecompilationContext context)
 		{
 			var lineage = context.LoadOperand(instruction.Operands[1]);
-			// The source operand's value is wrapped in an IndirectExpression and given the
-			// pointer-sized type IntPtr, whatever the destination's width.
-			context.SetOperand(instruction.Operands[0], new IndirectExpression(lineage.Value), SystemTypes.IntPtr, lineage);
+			// LEA yields the address itself, not the memory there: the address of *(address), or
+			// base + offset for base[offset]. It is given the pointer-sized type IntPtr, whatever
+			// the destination's width.
+			var indexer = lineage.Value as IndexerExpression;
+			var address = indexer != null ? indexer.Arguments[0] + indexer.Arguments[1] : ((IndirectExpression)lineage.Value).Address;
+			context.SetOperand(instruction.Operands[0], address, SystemTypes.IntPtr, lineage);
 		}
 
 		private static void HandleXchg(Ia32Instruction instruction, NativeDecompilationContext context)
@@ -539,15 +542,16 @@ namespace Melravik.PeInspector.Native
 			var target = context.OperandToLineage(instruction.Operands[0]);
 			var stmt = new CallStatement(target.Value);
 			context.Statements.Add(stmt);
+			context.SetCallResult();
 		}
 
 		private static void HandleReturn(Ia32Instruction instruction, NativeDecompilationContext context)
 		{
 			// Control leaves the block here, so the pending values are assigned before the return
-			// rather than after it. The return value is whatever is tracked for RAX when the ret
-			// is reached. The register width of the procedure is not consulted here.
+			// rather than after it. The return value is whatever is tracked for the return
+			// register (EAX or RAX, by the procedure's width) when the ret is reached.
 			context.OnBranching();
-			var returnValue = context.LoadOperand(Registers.RAX);
+			var returnValue = context.LoadOperand(context.ReturnRegister);
 			var returnStmt = new ReturnStatement(returnValue.Value);
 
 			context.Statements.Add(returnStmt);

@@ -57,7 +57,7 @@ namespace AssemblyAnalyzer.Tests.Native
             var writer = new RecordingWriter();
             DisassemblyDocumentBuilder.BuildSourceDocument(module.GetProcedureAtRva(module.ResolveExportName("GetGreeting")), writer);
 
-            Assert.Equal(new[] { "$eax = 1709187072", "return raxParam", "" }, writer.Text.ToString().Split('\n').Select(l => l.TrimEnd()));
+            Assert.Equal(new[] { "$eax = 1709187072", "return $eax", "" }, writer.Text.ToString().Split('\n').Select(l => l.TrimEnd()));
         }
     }
 }
