@@ -589,7 +589,7 @@ namespace Melravik.PeInspector.Reflection
                                         var operandString = instruction.Operand as String;
                                         if (operandString != null)
                                         {
-                                            writer.WriteText(String.Format("\"{0}\"", operandString), CodeTextType.Literal);
+                                            writer.WriteText(String.Format("\"{0}\"", CSharpDocumentBuilder.EscapeString(operandString)), CodeTextType.Literal);
                                         }
                                         else
                                         {

@@ -109,6 +109,24 @@ namespace AssemblyAnalyzer.Tests.PeInspector
 
         public static IQueryable<int> Query(IQueryable<int> source) => from x in source where x > 10 select x * 2;
 
+        public static List<int> Initialized(int n) => new List<int> { n, n + 1 };
+
+        public static string Required(string text) => text ?? throw new ArgumentNullException("text");
+
+        public static string Boxed(int n) => String.Format("{0} {1}", 0, n);
+
+        public static int Parsed(string text)
+        {
+            try { return int.Parse(text); }
+            catch (FormatException ex) { Console.WriteLine(ex.Message); return 0; }
+        }
+
+        public static int Cell(int[,] grid)
+        {
+            grid[0, 1] = 5;
+            return grid[1, 2];
+        }
+
         /// <summary>
         /// __makeref compiles to mkrefany, which the decompiler does not express.
         /// </summary>
@@ -117,5 +135,17 @@ namespace AssemblyAnalyzer.Tests.PeInspector
             TypedReference reference = __makeref(x);
             return __refvalue(reference, int);
         }
+    }
+
+    /// <summary>
+    /// Members with fields of their own: an array with an initializer and an event raised with ?.
+    /// </summary>
+    public class DecompilerFields
+    {
+        public static readonly int[] Primes = { 2, 3, 5 };
+
+        public event EventHandler Changed;
+
+        public void Raise() => Changed?.Invoke(this, EventArgs.Empty);
     }
 }

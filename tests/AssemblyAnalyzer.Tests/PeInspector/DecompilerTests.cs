@@ -45,6 +45,32 @@ namespace AssemblyAnalyzer.Tests.PeInspector
             Assert.Equal("public static int Larger(int a, int b) { return a <= b ? b : a; }", CSharp(Sample("Larger")));
         }
 
+        /// <summary>
+        /// a?.M() and a ?? throw test a copy (dup) of the value, which the way the branch takes
+        /// still has.
+        /// </summary>
+        [Fact]
+        public void NullTestOfACopyLeavesTheValueToTheOtherWay()
+        {
+            Assert.Contains("{ System.EventHandler $var0 = this.Changed; if ($var0 == null) { } else { $var0.Invoke(this, System.EventArgs.Empty); } }", CSharp(Mirrored(typeof(DecompilerFields)).GetMethod("Raise")));
+            Assert.Contains("{ if (text == null) { throw new System.ArgumentNullException(\"text\"); } return text; }", CSharp(Sample("Required")));
+        }
+
+        /// <summary>
+        /// The list that the initializer fills (newobj; dup; ...) is made once.
+        /// </summary>
+        [Fact]
+        public void DuplicatedValueIsHeldInALocal()
+        {
+            Assert.Contains("{ System.Collections.Generic.List<int> $var0 = new System.Collections.Generic.List<int>(); $var0.Add(n); $var0.Add(n + 1); return $var0; }", CSharp(Sample("Initialized")));
+        }
+
+        [Fact]
+        public void BoxedZeroStaysZero()
+        {
+            Assert.Contains("{ return string.Format(\"{0} {1}\", 0, n); }", CSharp(Sample("Boxed")));
+        }
+
         [Fact]
         public void BackwardBranchesMakeWhileDoAndForLoops()
         {
@@ -89,6 +115,12 @@ namespace AssemblyAnalyzer.Tests.PeInspector
         }
 
         [Fact]
+        public void CatchVariableStoredInALocalIsDeclared()
+        {
+            Assert.Contains("catch (System.FormatException ex) { System.Console.WriteLine(ex.Message); return 0; }", CSharp(Sample("Parsed")));
+        }
+
+        [Fact]
         public void UsingIsTryFinallyThatDisposes()
         {
             Assert.Contains("{ System.IO.StringReader $var0 = new System.IO.StringReader(text); try { return $var0.Read(); } finally { if ($var0 != null) { $var0.Dispose(); } } }", CSharp(Sample("Read")));
@@ -100,6 +132,21 @@ namespace AssemblyAnalyzer.Tests.PeInspector
             var type = CSharp(Mirrored(typeof(DecompilerSamples)));
 
             Assert.StartsWith("public class DecompilerSamples : DecompilerBase { private readonly int _size; public DecompilerSamples(int size) : base(size) { this._size = size * 2; }", type);
+        }
+
+        /// <summary>
+        /// An array initializer's data is a field that InitializeArray copies into the new array.
+        /// </summary>
+        [Fact]
+        public void ArrayDataIsWrittenAsItsField()
+        {
+            Assert.Matches(@"static DecompilerFields\(\) \{ int\[\] \$var0 = new int\[3\]; System\.Runtime\.CompilerServices\.RuntimeHelpers\.InitializeArray\(\$var0, <PrivateImplementationDetails>\.\w+\); DecompilerFields\.Primes = \$var0; \}", CSharp(Mirrored(typeof(DecompilerFields))));
+        }
+
+        [Fact]
+        public void MultiDimensionalArrayAccessorsAreElements()
+        {
+            Assert.Contains("{ grid[0, 1] = 5; return grid[1, 2]; }", CSharp(Sample("Cell")));
         }
 
         [Fact]
@@ -129,6 +176,14 @@ namespace AssemblyAnalyzer.Tests.PeInspector
             Assert.Equal(method.GetMethodBody().GetILAsByteArray().Length, metrics[Messages.IlSizeMetric]);
             Assert.Equal(method.GetMethodBody().LocalVariables.Count, metrics[Messages.LocalVariablesMetric]);
             Assert.Equal(4, metrics[Messages.CyclomaticComplexityMetric]);
+        }
+
+        [Fact]
+        public void ArrayAccessorsAreDependencies()
+        {
+            var callees = new CodeMetricsViewModel(Sample("Cell")).MsilDependencyViewModels.Select(dependency => dependency.Dependency).OfType<MethodBase>();
+
+            Assert.Equal(new[] { "Set", "Get" }, callees.Select(callee => callee.Name));
         }
 
         [Fact]

@@ -56,6 +56,8 @@ namespace AssemblyAnalyzer.Tests.PeInspector
 
         public static T First<T>(T[] items) => items[0];
 
+        public static string Quote() => "say \"hi\"\n";
+
         public static void Empty() { }
 
         public abstract void Nothing();

@@ -77,6 +77,7 @@ namespace AssemblyAnalyzer.Tests.PeInspector
             Assert.Contains(".locals init (", msil);
             Assert.Contains("[0] int32", msil);
             Assert.Contains(msil, l => l.EndsWith(": ldstr \"item\""));
+            Assert.Contains(Msil(Sample("Quote")), l => l.EndsWith(": ldstr \"say \\\"hi\\\"\\n\""));
             Assert.Contains(msil, l => l.EndsWith(": callvirt System.Collections.Generic.List`1<class System.String>::Add"));
             Assert.Contains(msil, l => l.EndsWith(": stfld class AssemblyAnalyzer.Tests.PeInspector.MsilSamples::_count"));
             Assert.Equal(new[] { "public hidebysig static default !!0 First<T> (", "T[] items" }, new[] { first[0].Substring(".method ".Length), first[1] });

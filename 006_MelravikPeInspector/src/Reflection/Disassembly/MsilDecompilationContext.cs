@@ -81,6 +81,8 @@ namespace Melravik.PeInspector.Reflection.Disassembly
 			LabelTable = new CachedLookupTable<int, Label>(CreateLabel);
 
 			LinqParameterTable = new Dictionary<LocalVariable,TypedVariable>();
+
+			BoxedValues = new List<Expression>();
 		}
 
 		#region Indentification
@@ -411,6 +413,16 @@ namespace Melravik.PeInspector.Reflection.Disassembly
 		{ get; private set; }
 
 		#endregion Linq Parameters
+
+		#region Boxed Values
+
+		/// <summary>
+		/// The values that box made objects of, which stay values where a reference is expected.
+		/// </summary>
+		public List<Expression> BoxedValues
+		{ get; private set; }
+
+		#endregion Boxed Values
 
 		#region Anonymous Method Support
 

@@ -74,7 +74,7 @@ namespace Melravik.PeInspector.Reflection.Disassembly
             metrics[Messages.IlSizeMetric] = context.MethodLength;
             metrics[Messages.InstructionsMetric] = context.Instructions.Count();
             metrics[Messages.StatementsMetric] = context.StatementCount;
-            metrics[Messages.LocalVariablesMetric] = context.LocalVariables.Count;
+            metrics[Messages.LocalVariablesMetric] = context.MethodBody.LocalVariables.Count;
             metrics[Messages.MaxStackSizeMetric] = context.MethodBody.MaxStackSize;
             metrics[Messages.ExceptionClausesMetric] = context.MethodBody.ExceptionHandlingClauses.Count;
             metrics[Messages.CyclomaticComplexityMetric] = 1 + decisions;
@@ -178,7 +178,7 @@ namespace Melravik.PeInspector.Reflection.Disassembly
         /// The index of the local or argument: the operand of the short and long forms, the digit
         /// of the forms that name it (ldloc.2).
         /// </summary>
-        private static int VariableIndex(Instruction instruction)
+        internal static int VariableIndex(Instruction instruction)
         {
             if (instruction.Operand is byte)
                 return (byte)instruction.Operand;
@@ -261,8 +261,8 @@ namespace Melravik.PeInspector.Reflection.Disassembly
 
         /// <summary>
         /// Gives the expression the form of a value of the type where the IL does not tell them
-        /// apart: an int constant becomes an enum member, a char or a bool, 0 becomes null for a
-        /// reference type, and a conditional of bools becomes &amp;&amp; or || (see
+        /// apart: an int constant becomes an enum member, a char or a bool, 0 that was not boxed
+        /// becomes null for a reference type, and a conditional of bools becomes &amp;&amp; or || (see
         /// <see cref="Expression.CoerceTo"/>). Types read from metadata are mapped to the
         /// runtime's primitive types, which the constants are made of.
         /// </summary>
@@ -278,7 +278,7 @@ namespace Melravik.PeInspector.Reflection.Disassembly
             {
                 if (type.IsEnum)
                     return new EnumConstantExpression(constant, type);
-                if (!type.IsValueType && !type.IsPointer && (int)constant.Value == 0)
+                if (!type.IsValueType && !type.IsPointer && (int)constant.Value == 0 && (context == null || !context.BoxedValues.Any(boxed => boxed == expression)))
                     return NullConstantExpression.Instance;
             }
 

@@ -194,6 +194,8 @@ namespace Melravik.PeInspector.Reflection.Disassembly
 
                 case "dup":
                     entry = stack.PopStackEntry();
+                    if (!IsDuplicatedInPlace(context, entry.Expression))
+                        entry = HoldInLocal(context, entry);
                     stack.PushStackEntry(entry);
                     stack.PushStackEntry(entry);
                     return;
@@ -243,7 +245,9 @@ namespace Melravik.PeInspector.Reflection.Disassembly
                 case "box":
                     // Boxing does not change the value's source form.
                     type = (Type)operand;
-                    stack.PushStackEntry(CoerceExpression(Pop(context), type, context), type);
+                    value = CoerceExpression(Pop(context), type, context);
+                    context.BoxedValues.Add(value);
+                    stack.PushStackEntry(value, type);
                     return;
                 case "initobj":
                     // initobj clears the variable to the type's default, which is new T() for a
@@ -345,6 +349,53 @@ namespace Melravik.PeInspector.Reflection.Disassembly
             var stack = context.Stack;
             if (stack.ExpressionCount > 0 && stack.PeekExpression() == storedExpression)
                 stack.PushStackEntry(target, stack.PopStackEntry().ExpressionType);
+        }
+
+        /// <summary>
+        /// True when dup may push the expression twice: a variable, this or a constant; an
+        /// address (ldflda, ldsflda, ldelema), which a local of the value's type cannot hold; a
+        /// value the next instruction stores, whose copy the store makes a read of its target; a
+        /// new array that element stores fill in; and a delegate cache field, whose test the flow
+        /// analyzers recognise. Any other value would be computed once per copy.
+        /// </summary>
+        private static bool IsDuplicatedInPlace(MsilDecompilationContext context, Expression expression)
+        {
+            var previous = context.GetInstructionJustBefore(context.CurrentOffset).OpCode.Name;
+            var next = context.GetInstructionAt(context.CurrentInstruction.NextOffset).OpCode.Name;
+            var field = expression as FieldReferenceExpression;
+            return expression is BoundVariableReferenceExpression || expression is InstanceReferenceExpression || expression is ConstantExpression
+                || previous == "ldflda" || previous == "ldsflda" || previous == "ldelema"
+                || next.StartsWith("stloc", StringComparison.Ordinal) || next.StartsWith("starg", StringComparison.Ordinal) || next == "stsfld"
+                || ((expression is NewArrayExpression || expression is NewImplicitArrayExpression) && next != "ldtoken")
+                || (field != null && ReflectionExtensions.IsAnonymousDelegateCacheField(field.Field));
+        }
+
+        /// <summary>
+        /// Declares a new local, named after the method's locals, that holds the value, and gives
+        /// the entry that reads it.
+        /// </summary>
+        private static MsilEvaluationStackEntry HoldInLocal(MsilDecompilationContext context, MsilEvaluationStackEntry entry)
+        {
+            var local = new LocalVariable("$var" + context.LocalVariables.Count, new AddedLocalInfo(entry.ExpressionType));
+            context.LocalVariables.Add(local);
+            context.DeclaredVariables.Add(local);
+            context.RecordStatement(new VariableDeclarationStatement(local) { Initializer = Resolve(context, entry.Expression) });
+            return new MsilEvaluationStackEntry(new BoundVariableReferenceExpression(local), entry.ExpressionType);
+        }
+
+        /// <summary>
+        /// The type of a local that the decompiler adds, which the method body does not declare.
+        /// </summary>
+        internal sealed class AddedLocalInfo : LocalVariableInfo
+        {
+            private readonly Type _type;
+
+            public AddedLocalInfo(Type type)
+            {
+                _type = type;
+            }
+
+            public override Type LocalType { get { return _type; } }
         }
 
         private static void LoadLocal(MsilDecompilationContext context, LocalVariable local)
@@ -493,7 +544,8 @@ namespace Melravik.PeInspector.Reflection.Disassembly
         /// <summary>
         /// A call of an instance method has the instance as its first argument. Calls that build
         /// expression trees and query operators over them are raised to lambdas and queries;
-        /// typeof(T) is the type's token passed to Type.GetTypeFromHandle.
+        /// typeof(T) is the type's token passed to Type.GetTypeFromHandle; the Get, Set and
+        /// Address methods of a multi-dimensional array access an element.
         /// </summary>
         private static void Call(MsilDecompilationContext context, MethodBase callee)
         {
@@ -514,6 +566,13 @@ namespace Melravik.PeInspector.Reflection.Disassembly
             Expression call = new BoundFunctionCallExpression(new BoundMethodCallFunction(method.Name, method), arguments);
             if (IsMethod(method, "System.Type", "GetTypeFromHandle") && arguments[0] is TypeReferenceExpression)
                 call = arguments[0];
+            else if (method.DeclaringType != null && method.DeclaringType.IsArray && method.Name == "Set")
+            {
+                RecordStore(context, new IndexerExpression(arguments[0], arguments.Skip(1).Take(arguments.Length - 2).ToArray()), arguments.Last(), arguments.Last());
+                return;
+            }
+            else if (method.DeclaringType != null && method.DeclaringType.IsArray && (method.Name == "Get" || method.Name == "Address"))
+                call = new IndexerExpression(arguments[0], arguments.Skip(1).ToArray());
             else if (IsMethod(method, LinqExpressionTypeName, "Lambda"))
                 call = RaiseLinqLambda(arguments) ?? call;
             else if (method.DeclaringType != null && method.DeclaringType.FullName == "System.Linq.Queryable")
@@ -569,8 +628,8 @@ namespace Melravik.PeInspector.Reflection.Disassembly
         }
 
         /// <summary>
-        /// ldtoken: a type as typeof; a method or field as its runtime handle, or, when read from
-        /// metadata without one, as the member itself.
+        /// ldtoken: a type as typeof; a method as its runtime handle, or, when read from metadata
+        /// without one, as the method itself; a field as a reference to it.
         /// </summary>
         private static void PushToken(MsilDecompilationContext context, object token)
         {
@@ -582,7 +641,7 @@ namespace Melravik.PeInspector.Reflection.Disassembly
             else if (method != null)
                 context.Stack.PushStackEntry(method is IMirrorMethodBase ? (Expression)new ConstantExpression<MethodBase>(method) : new ConstantExpression<RuntimeMethodHandle>(method.MethodHandle), SystemTypes.RuntimeMethodHandle);
             else if (field != null)
-                context.Stack.PushStackEntry(field is IMirrorFieldInfo ? (Expression)new ConstantExpression<FieldInfo>(field) : new ConstantExpression<RuntimeFieldHandle>(field.FieldHandle), SystemTypes.RuntimeFieldHandle);
+                context.Stack.PushStackEntry(new FieldReferenceExpression(null, field), SystemTypes.RuntimeFieldHandle);
             else
                 throw new NotSupportedException(String.Format(Messages.UnsupportedInstructionMessage, context.CurrentInstruction.OpCode.Name, context.CurrentInstruction.Offset));
         }

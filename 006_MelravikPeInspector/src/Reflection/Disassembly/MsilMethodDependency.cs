@@ -17,8 +17,15 @@ namespace Melravik.PeInspector.Reflection.Disassembly
         public MsilMethodUsage Usage { get; private set; }
 
         /// <summary>
+        /// The callee when its token names no row (the Get, Set and Address methods of an array
+        /// type), which is kept as it is.
+        /// </summary>
+        private MethodBase _method;
+
+        /// <summary>
         /// A dependency on the method that defines <paramref name="method"/>: the definition of a
         /// generic method instance. A method of a generic type instance has its definition's token.
+        /// A method without a row of its own is kept.
         /// </summary>
         public static MsilMethodDependency FromMethod(MethodBase method, MsilMethodUsage usage, int offset)
         {
@@ -28,12 +35,12 @@ namespace Melravik.PeInspector.Reflection.Disassembly
             var methodInfo = method as MethodInfo;
             if (methodInfo != null && methodInfo.IsGenericMethod && !methodInfo.IsGenericMethodDefinition)
                 method = methodInfo.GetGenericMethodDefinition();
-            return new MsilMethodDependency(method.Module, method.MetadataToken, usage, offset);
+            return new MsilMethodDependency(method.Module, method.MetadataToken, usage, offset) { _method = (method.MetadataToken & 0x00FFFFFF) == 0 ? method : null };
         }
 
         public MethodBase GetMethodDependency()
         {
-            return TargetModule.ResolveMethod(MetadataToken);
+            return _method ?? TargetModule.ResolveMethod(MetadataToken);
         }
     }
 }

@@ -3,6 +3,8 @@ using Melravik.Lexical.Expressions;
 using Melravik.Mirror.CliMetadata;
 using System;
 using System.Diagnostics;
+using System.Linq;
+using System.Reflection.Emit;
 
 namespace Melravik.PeInspector.Reflection.Disassembly.Flow
 {
@@ -21,6 +23,8 @@ namespace Melravik.PeInspector.Reflection.Disassembly.Flow
         [DebuggerBrowsable(DebuggerBrowsableState.Never)] private Expression _falseExpression;
         /// <summary>Gets or sets the <see cref="SwitchStatement"/> if the condition was part of a switch.</summary>
         [DebuggerBrowsable(DebuggerBrowsableState.Never)] private SwitchStatement _switchStatement;
+        /// <summary>The entries the branch left below its condition, top first, which code that only the branch reaches starts with.</summary>
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)] private readonly MsilEvaluationStackEntry[] _branchStack;
 
         /// <summary>Initializes a new <see cref="ConditionFlowAnalyzer"/>.</summary>
         #region Signature
@@ -36,6 +40,7 @@ namespace Melravik.PeInspector.Reflection.Disassembly.Flow
             ConditionStatement = new ConditionStatement(condition);
             Condition = condition;
             ActiveStatementBlock = ConditionStatement.TrueStatements;
+            _branchStack = Enumerable.Range(0, Context.Stack.ExpressionCount).Select(Context.Stack.PeekStackEntry).ToArray();
         }
 
         /// <summary>Gets or sets the start offset of the false branch block.</summary>
@@ -58,6 +63,11 @@ namespace Melravik.PeInspector.Reflection.Disassembly.Flow
             // Reaching the block end with a true expression means both branches pushed a value, so
             // the pair becomes a ternary.
             base.OnExitBlock();
+            // The code after a block that returns or throws is reached by the branch only
+            // (dup; brtrue; pop; ret, as Roslyn compiles a?.M()).
+            var lastFlowControl = Context.GetInstructionJustBefore(BlockEndOffset).OpCode.FlowControl;
+            if (lastFlowControl == FlowControl.Return || lastFlowControl == FlowControl.Throw)
+                RestoreBranchStack();
             // Check if exiting from a ternary expression.
             if (TrueExpression != null)
             {
@@ -168,6 +178,9 @@ namespace Melravik.PeInspector.Reflection.Disassembly.Flow
                     // a ternary; OnExitBlock pairs it with the false result.
                     TrueExpression = Context.Stack.PopExpression();
                 }
+                // The else block is reached by the branch only, whose stack the if block may have
+                // taken from (dup; brtrue; pop; br).
+                RestoreBranchStack();
                 // Check if the analyzer isn't in a ternary expression, i.e. the body of both blocks weren't short circuited.
                 if (ElseStartOffset < BodyEndOffset)
                 {
@@ -180,6 +193,19 @@ namespace Melravik.PeInspector.Reflection.Disassembly.Flow
             }
             else
                 base.AnalyzeLocalBranch(branch);
+        }
+
+        /// <summary>
+        /// Gives back the stack the branch left when this block took from it, for code that only
+        /// the branch reaches.
+        /// </summary>
+        private void RestoreBranchStack()
+        {
+            if (Context.Stack.ExpressionCount >= _branchStack.Length)
+                return;
+            Context.Stack.Clear();
+            foreach (var entry in _branchStack.Reverse())
+                Context.Stack.PushStackEntry(entry);
         }
     }
 }

@@ -44,14 +44,11 @@ namespace Melravik.PeInspector.Reflection.Disassembly.Flow
         {
             var context = Context;
             var instruction = context.CurrentInstruction;
-            // Check if the current instruction is stloc[.s] and the current evaluation context has a catch expression.
-            if ((instruction.OpCode == OpCodes.Stloc || instruction.OpCode == OpCodes.Stloc_S) && context.Stack.ExpressionCount == 1 && context.Stack.PeekExpression() is ExceptionExpression)
+            // Check if the current instruction is a stloc form and the current evaluation context has a catch expression.
+            if (instruction.OpCode.Name.StartsWith("stloc", StringComparison.Ordinal) && context.Stack.ExpressionCount == 1 && context.Stack.PeekExpression() is ExceptionExpression)
             {
-                // Stloc carries a 32-bit slot index while stloc.s carries a single byte, so the
-                // operand is unboxed by the matching type before widening.
-                Int32 localVariableSlot = instruction.OpCode == OpCodes.Stloc ? (Int32)instruction.Operand : (Byte)instruction.Operand;
                 // Resolve the variable from the evaluation context and retain it for later promotion.
-                ExceptionVariable = context.LocalVariables[localVariableSlot];
+                ExceptionVariable = context.LocalVariables[MsilDecompiler.VariableIndex(instruction)];
                 // The name is set on the shared local, so every later reference to this slot also
                 // shows as "ex".
                 ExceptionVariable.Name = "ex";
@@ -59,6 +56,14 @@ namespace Melravik.PeInspector.Reflection.Disassembly.Flow
                 context.Stack.PopExpression();
                 // Suppress the instruction.
                 context.Advance();
+            }
+            // Roslyn uses a caught exception that it does not drop straight off the stack: the
+            // code reads the variable the catch declares.
+            else if (instruction.OpCode != OpCodes.Pop && context.Stack.ExpressionCount == 1 && context.Stack.PeekExpression() is ExceptionExpression)
+            {
+                ExceptionVariable = new LocalVariable("ex", new MsilDecompiler.AddedLocalInfo(ExceptionType));
+                context.Stack.PushStackEntry(new BoundVariableReferenceExpression(ExceptionVariable), context.Stack.PopStackEntry().ExpressionType);
+                base.AnalyzeInstruction();
             }
             else
                 base.AnalyzeInstruction();
