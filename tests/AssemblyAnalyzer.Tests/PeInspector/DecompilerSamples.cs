@@ -127,6 +127,24 @@ namespace AssemblyAnalyzer.Tests.PeInspector
             return grid[1, 2];
         }
 
+        public static string Either(string a, string b) => a ?? b;
+
+        public static int StoreAt(int[] items)
+        {
+            int i = 0;
+            items[i++] = 7;
+            return i;
+        }
+
+        public static int Next(int n) => n++;
+
+        public static DecompilerCell First()
+        {
+            var cell = new DecompilerCell();
+            cell.Row = 3;
+            return cell;
+        }
+
         /// <summary>
         /// __makeref compiles to mkrefany, which the decompiler does not express.
         /// </summary>
@@ -135,6 +153,11 @@ namespace AssemblyAnalyzer.Tests.PeInspector
             TypedReference reference = __makeref(x);
             return __refvalue(reference, int);
         }
+    }
+
+    public struct DecompilerCell
+    {
+        public int Row;
     }
 
     /// <summary>

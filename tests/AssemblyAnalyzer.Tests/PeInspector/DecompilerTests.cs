@@ -57,6 +57,34 @@ namespace AssemblyAnalyzer.Tests.PeInspector
         }
 
         /// <summary>
+        /// a ?? b keeps the tested copy (dup) when the other value replaces it.
+        /// </summary>
+        [Fact]
+        public void NullCoalescingIsATernary()
+        {
+            Assert.Contains("{ return a == null ? b : a; }", CSharp(Sample("Either")));
+        }
+
+        /// <summary>
+        /// i++ as a value: the copy waiting on the stack keeps the value from before the store.
+        /// </summary>
+        [Fact]
+        public void PostIncrementKeepsTheOldValue()
+        {
+            Assert.Contains("{ int $var0 = 0; int $var2 = $var0; $var0 = $var2 + 1; items[$var2] = 7; return $var0; }", CSharp(Sample("StoreAt")));
+            Assert.Contains("{ int $var0 = n; n = $var0 + 1; return $var0; }", CSharp(Sample("Next")));
+        }
+
+        /// <summary>
+        /// A local first set through its address by initobj is declared there.
+        /// </summary>
+        [Fact]
+        public void InitobjDeclaresTheLocal()
+        {
+            Assert.Contains("{ DecompilerCell $var0 = new DecompilerCell(); $var0.Row = 3; return $var0; }", CSharp(Sample("First")));
+        }
+
+        /// <summary>
         /// The list that the initializer fills (newobj; dup; ...) is made once.
         /// </summary>
         [Fact]

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Reflection.Emit;
 using Melravik.Lexical.Coding;
 using Melravik.Lexical.Expressions;
 using Melravik.Mirror.CliMetadata;
@@ -254,7 +255,17 @@ namespace Melravik.PeInspector.Reflection.Disassembly
                     // value type.
                     type = (Type)operand;
                     value = new UnboundNewObjectExpression(new BoundTypeReference(type), new Expression[0]);
-                    RecordStore(context, Dereference(Pop(context)), value, value);
+                    var address = Pop(context);
+                    // A local cleared through its address (ldloca) is stored as stloc stores it,
+                    // which declares it first.
+                    var local = address is BoundVariableReferenceExpression ? ((BoundVariableReferenceExpression)address).Variable as LocalVariable : null;
+                    if (local != null)
+                    {
+                        stack.PushStackEntry(value, type);
+                        StoreLocal(context, local);
+                    }
+                    else
+                        RecordStore(context, Dereference(address), value, value);
                     return;
                 case "ldobj": case "ldind.i1": case "ldind.u1": case "ldind.i2": case "ldind.u2": case "ldind.i4": case "ldind.u4": case "ldind.i8": case "ldind.i": case "ldind.r4": case "ldind.r8": case "ldind.ref":
                     entry = PopEntry(context);
@@ -352,7 +363,8 @@ namespace Melravik.PeInspector.Reflection.Disassembly
         }
 
         /// <summary>
-        /// True when dup may push the expression twice: a variable, this or a constant; an
+        /// True when dup may push the expression twice: a variable that nothing stores into while
+        /// the copy waits, this or a constant; an
         /// address (ldflda, ldsflda, ldelema), which a local of the value's type cannot hold; a
         /// value the next instruction stores, whose copy the store makes a read of its target; a
         /// new array that element stores fill in; and a delegate cache field, whose test the flow
@@ -363,11 +375,33 @@ namespace Melravik.PeInspector.Reflection.Disassembly
             var previous = context.GetInstructionJustBefore(context.CurrentOffset).OpCode.Name;
             var next = context.GetInstructionAt(context.CurrentInstruction.NextOffset).OpCode.Name;
             var field = expression as FieldReferenceExpression;
-            return expression is BoundVariableReferenceExpression || expression is InstanceReferenceExpression || expression is ConstantExpression
+            var reference = expression as BoundVariableReferenceExpression;
+            return (reference != null && !IsStoredWhileWaiting(context, reference)) || expression is InstanceReferenceExpression || expression is ConstantExpression
                 || previous == "ldflda" || previous == "ldsflda" || previous == "ldelema"
                 || next.StartsWith("stloc", StringComparison.Ordinal) || next.StartsWith("starg", StringComparison.Ordinal) || next == "stsfld"
                 || ((expression is NewArrayExpression || expression is NewImplicitArrayExpression) && next != "ldtoken")
                 || (field != null && ReflectionExtensions.IsAnonymousDelegateCacheField(field.Field));
+        }
+
+        /// <summary>
+        /// True when an instruction before the next branch stores into the duplicated local or
+        /// argument while the copy still waits below (x++ as a value: ldloc x; dup; ldc.i4.1; add;
+        /// stloc x), so that the copy would read the new value.
+        /// </summary>
+        private static bool IsStoredWhileWaiting(MsilDecompilationContext context, BoundVariableReferenceExpression reference)
+        {
+            MsilVariableReferenceType referenceType;
+            var above = 1;
+            for (var instruction = context.GetInstructionAt(context.CurrentInstruction.NextOffset); ; instruction = context.GetInstructionAt(instruction.NextOffset))
+            {
+                if (above > 0 && GetReferencedVariable(context, instruction, out referenceType) == reference.Variable && referenceType == MsilVariableReferenceType.Store)
+                    return true;
+                var flowControl = instruction.OpCode.FlowControl;
+                var popCount = GetPopCount(instruction);
+                if (popCount < 0 || popCount > above || flowControl == FlowControl.Branch || flowControl == FlowControl.Cond_Branch || flowControl == FlowControl.Return || flowControl == FlowControl.Throw)
+                    return false;
+                above += GetPushCount(instruction) - popCount;
+            }
         }
 
         /// <summary>

@@ -81,6 +81,15 @@ namespace Melravik.PeInspector.Reflection.Disassembly.Flow
                 // Tear down the now represented true and false blocks to prevent statements from also being emitted directly to these blocks.
                 ConditionStatement = null;
             }
+            // A block that only put another value in place of the one the branch keeps
+            // (dup; brtrue; pop; value, as a ?? b compiles) leaves one of the two.
+            else if (ConditionStatement.TrueStatements.Count == 0 && ConditionStatement.FalseStatements.Count == 0 && _branchStack.Length > 0
+                && Context.Stack.ExpressionCount == _branchStack.Length && Context.Stack.PeekExpression() != _branchStack[0].Expression)
+            {
+                var expression = new ConditionalExpression(Condition, Context.Stack.PopExpression(), _branchStack[0].Expression);
+                Context.Stack.PushStackEntry(expression, _branchStack[0].ExpressionType);
+                ConditionStatement = null;
+            }
         }
 
         /// <summary>Performs an operation on an inner branch instruction.</summary>
