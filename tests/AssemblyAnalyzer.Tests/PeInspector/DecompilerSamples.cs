@@ -145,6 +145,14 @@ namespace AssemblyAnalyzer.Tests.PeInspector
             return cell;
         }
 
+        public static int Made(int row)
+        {
+            var cell = new DecompilerCell(row);
+            return cell.Row + cell.Row;
+        }
+
+        public static long Product(int a, int b) => (long)a * b;
+
         /// <summary>
         /// __makeref compiles to mkrefany, which the decompiler does not express.
         /// </summary>
@@ -158,6 +166,11 @@ namespace AssemblyAnalyzer.Tests.PeInspector
     public struct DecompilerCell
     {
         public int Row;
+
+        public DecompilerCell(int row)
+        {
+            Row = row;
+        }
     }
 
     /// <summary>

@@ -19,7 +19,7 @@ namespace AssemblyAnalyzer.Tests.PeInspector
         private const BindingFlags Declared = BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
         private static readonly MirrorLoadContext Context = new MirrorLoadContext(Path.GetDirectoryName(typeof(object).Assembly.Location));
 
-        private static Type Mirrored(Type type) => Context.LoadAssemblyFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Path.GetFileName(typeof(DecompilerTests).Assembly.Location))).GetType(type.FullName);
+        private static Type Mirrored(Type type) => Context.LoadAssemblyFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Path.GetFileName(type.Assembly.Location))).GetType(type.FullName);
 
         private static MethodBase Sample(string name) => Mirrored(typeof(DecompilerSamples)).GetMethod(name, Declared);
 
@@ -82,6 +82,43 @@ namespace AssemblyAnalyzer.Tests.PeInspector
         public void InitobjDeclaresTheLocal()
         {
             Assert.Contains("{ DecompilerCell $var0 = new DecompilerCell(); $var0.Row = 3; return $var0; }", CSharp(Sample("First")));
+        }
+
+        /// <summary>
+        /// A local first set by a constructor called on its address is declared there.
+        /// </summary>
+        [Fact]
+        public void ConstructorOnALocalDeclaresTheLocal()
+        {
+            Assert.Contains("{ DecompilerCell $var0 = new DecompilerCell(row); return $var0.Row + $var0.Row; }", CSharp(Sample("Made")));
+        }
+
+        /// <summary>
+        /// A new array kept on the stack (newarr; dup) whose element store can't fold into an
+        /// initializer is held in a local, so that it is made once.
+        /// </summary>
+        [Fact]
+        public void UnfoldedArrayIsHeldInALocal()
+        {
+            Assert.Contains("{ int[] $var0 = new int[count]; $var0[0] = 1; return $var0; }", CSharp(Mirrored(typeof(OptimizedDecompilerSamples)).GetMethod("Filled")));
+        }
+
+        /// <summary>
+        /// A branch to a ret that two paths share returns the value waiting on the stack.
+        /// </summary>
+        [Fact]
+        public void BranchToASharedRetReturnsTheWaitingValue()
+        {
+            Assert.Contains("{ if (!first) { if (b != null) { return b; } return c; } return a; }", CSharp(Mirrored(typeof(OptimizedDecompilerSamples)).GetMethod("Pick")));
+        }
+
+        /// <summary>
+        /// A widening before arithmetic keeps its cast, so that the operation is done in the wider type.
+        /// </summary>
+        [Fact]
+        public void WideningBeforeArithmeticKeepsItsCast()
+        {
+            Assert.Contains("{ return (long)a * (long)b; }", CSharp(Sample("Product")));
         }
 
         /// <summary>

@@ -255,17 +255,7 @@ namespace Melravik.PeInspector.Reflection.Disassembly
                     // value type.
                     type = (Type)operand;
                     value = new UnboundNewObjectExpression(new BoundTypeReference(type), new Expression[0]);
-                    var address = Pop(context);
-                    // A local cleared through its address (ldloca) is stored as stloc stores it,
-                    // which declares it first.
-                    var local = address is BoundVariableReferenceExpression ? ((BoundVariableReferenceExpression)address).Variable as LocalVariable : null;
-                    if (local != null)
-                    {
-                        stack.PushStackEntry(value, type);
-                        StoreLocal(context, local);
-                    }
-                    else
-                        RecordStore(context, Dereference(address), value, value);
+                    StoreThroughAddress(context, Pop(context), value, type);
                     return;
                 case "ldobj": case "ldind.i1": case "ldind.u1": case "ldind.i2": case "ldind.u2": case "ldind.i4": case "ldind.u4": case "ldind.i8": case "ldind.i": case "ldind.r4": case "ldind.r8": case "ldind.ref":
                     entry = PopEntry(context);
@@ -347,6 +337,22 @@ namespace Melravik.PeInspector.Reflection.Disassembly
             return address is BoundVariableReferenceExpression || address is FieldReferenceExpression || address is IndexerExpression || address is InstanceReferenceExpression
                 ? address
                 : new IndirectExpression(address);
+        }
+
+        /// <summary>
+        /// Stores the value at the address. A local's address (ldloca) is stored as stloc stores
+        /// it, which declares the local first.
+        /// </summary>
+        private static void StoreThroughAddress(MsilDecompilationContext context, Expression address, Expression value, Type type)
+        {
+            var local = address is BoundVariableReferenceExpression ? ((BoundVariableReferenceExpression)address).Variable as LocalVariable : null;
+            if (local == null)
+            {
+                RecordStore(context, Dereference(address), value, value);
+                return;
+            }
+            context.Stack.PushStackEntry(value, type);
+            StoreLocal(context, local);
         }
 
         /// <summary>
@@ -493,7 +499,8 @@ namespace Melravik.PeInspector.Reflection.Disassembly
         /// <summary>
         /// An element store into a new array that is still on the stack (newarr; dup; index;
         /// value; stelem) fills in the array's initializer; the elements the IL leaves out keep
-        /// their default. Other element stores are assignments.
+        /// their default. Other element stores are assignments; one into a new array that is still
+        /// on the stack first holds that array in a local, so that it is made once.
         /// </summary>
         private static void StoreElement(MsilDecompilationContext context)
         {
@@ -519,6 +526,12 @@ namespace Melravik.PeInspector.Reflection.Disassembly
                     stack.PushStackEntry(new NewImplicitArrayExpression(elementType, elements), stack.PopStackEntry().ExpressionType);
                     return;
                 }
+            }
+            if (stack.ExpressionCount > 0 && stack.PeekExpression() == array && (newArray != null || initializedArray != null))
+            {
+                var held = HoldInLocal(context, stack.PopStackEntry());
+                stack.PushStackEntry(held);
+                array = held.Expression;
             }
 
             RecordStore(context, new IndexerExpression(array, new[] { index }), value, entry.Expression);
@@ -588,8 +601,7 @@ namespace Melravik.PeInspector.Reflection.Disassembly
             if (constructor != null)
             {
                 // A constructor called on an address initializes the value there.
-                var created = new BoundConstructorExpression(constructor, arguments);
-                RecordStore(context, Dereference(Pop(context)), created, created);
+                StoreThroughAddress(context, Pop(context), new BoundConstructorExpression(constructor, arguments), constructor.DeclaringType);
                 return;
             }
 
@@ -682,7 +694,9 @@ namespace Melravik.PeInspector.Reflection.Disassembly
 
         /// <summary>
         /// conv.*: a cast where source code needs one; none where the IL only widens or
-        /// normalizes a value that C# converts implicitly.
+        /// normalizes a value that C# converts implicitly. A widening of anything but a constant
+        /// keeps its cast unless it promotes to int, since C# would convert only after an
+        /// operation that the IL does in the wider type.
         /// </summary>
         private static void Convert(MsilDecompilationContext context, string name)
         {
@@ -707,7 +721,7 @@ namespace Melravik.PeInspector.Reflection.Disassembly
             var entry = PopEntry(context);
             var source = Array.IndexOf(ImplicitlyWidened, entry.ExpressionType.FullName);
             var implicitConversion = entry.ExpressionType.FullName == target.FullName
-                || (source >= 0 && Array.IndexOf(ImplicitlyWidened, target.FullName) > source)
+                || (source >= 0 && Array.IndexOf(ImplicitlyWidened, target.FullName) > source && (target.FullName == "System.Int32" || entry.Expression is ConstantExpression))
                 || target == SystemTypes.IntPtr || target == SystemTypes.UIntPtr;
             context.Stack.PushStackEntry(implicitConversion ? entry.Expression : new CastExpression(entry.Expression, target, false), target);
         }
