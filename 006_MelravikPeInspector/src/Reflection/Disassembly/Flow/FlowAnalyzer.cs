@@ -364,17 +364,19 @@ namespace Melravik.PeInspector.Reflection.Disassembly.Flow
                     // A jump to the very next instruction changes nothing, so no goto is emitted
                     // for it. A jump to a ret, taken while a value waits on the stack, returns
                     // that value; the conditional one leaves it to the code that falls through.
-                    MethodInfo method = context.Method as MethodInfo;
-                    if (method != null && context.Stack.ExpressionCount > 0 && branch.TargetOffset != context.CurrentInstruction.NextOffset
-                        && context.GetInstructionAt(branch.TargetOffset).OpCode.FlowControl == FlowControl.Return)
+                    if (branch.TargetOffset != context.CurrentInstruction.NextOffset)
                     {
-                        Expression value = branch.IsConditional ? context.Stack.PeekExpression() : context.Stack.PopExpression();
-                        context.RecordStatement(new ReturnStatement(MsilDecompiler.CoerceExpression(value, method.ReturnType, context)));
-                    }
-                    else if (branch.TargetOffset != context.CurrentInstruction.NextOffset)
-                    {
-                        Label label = Context.GetLabel(branch.TargetOffset);
-                        context.RecordStatement(new BranchStatement(label));
+                        MethodInfo method = context.Method as MethodInfo;
+                        if (method != null && context.Stack.ExpressionCount > 0 && context.GetInstructionAt(branch.TargetOffset).OpCode.FlowControl == FlowControl.Return)
+                        {
+                            Expression value = branch.IsConditional ? context.Stack.PeekExpression() : context.Stack.PopExpression();
+                            context.RecordStatement(new ReturnStatement(MsilDecompiler.CoerceExpression(value, method.ReturnType, context)));
+                        }
+                        else
+                        {
+                            Label label = Context.GetLabel(branch.TargetOffset);
+                            context.RecordStatement(new BranchStatement(label));
+                        }
                     }
                     
                     context.Advance();
