@@ -74,10 +74,9 @@ namespace Melravik.Lexical.Expressions
 				return false;
 			}
 
-			// The body is compared with its own Equals, so two bodies built as separate sequences
-			// with the same statements compare by that type's rules, while parameters compare
-			// element by element in order.
-			var result = lambda.Body.Equals(Body) && Parameters.SequenceEqual(lambda.Parameters);
+			// The body and the parameters are both compared element by element in order, so two
+			// bodies built as separate sequences with the same statements compare equal.
+			var result = Body.SequenceEqual(lambda.Body) && Parameters.SequenceEqual(lambda.Parameters);
 
 			return result;
         }
@@ -90,7 +89,7 @@ namespace Melravik.Lexical.Expressions
         {
             // Hashing only the body keeps this consistent with Equals, because equal expressions
             // always have equal bodies.
-            var result = Body.GetHashCode();
+            var result = Body.Aggregate(0, (hash, statement) => unchecked(hash * 31 + (statement == null ? 0 : statement.GetHashCode())));
 			return result;
         }
 
