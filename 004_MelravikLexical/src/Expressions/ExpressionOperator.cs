@@ -105,8 +105,8 @@ namespace Melravik.Lexical.Expressions
             // Division is paired with Multiplication the same way Subtraction is paired with
             // Addition, so this line must follow the Multiplication line.
             Division = new ExpressionOperator("/", ExpressionOperatorCategory.Arithmetic, ExpressionOperatorValence.Binary, ExpressionOperatorBehavior.None, Multiplication, one, "op_Division");
-            // Modulus and Exponential carry one as their identity but are given no inverse.
-            Modulus = new ExpressionOperator("%", ExpressionOperatorCategory.Arithmetic, ExpressionOperatorValence.Binary, ExpressionOperatorBehavior.None, null, one, "op_Modulus");
+            // Modulus carries no identity and Exponential carries one; neither is given an inverse.
+            Modulus = new ExpressionOperator("%", ExpressionOperatorCategory.Arithmetic, ExpressionOperatorValence.Binary, ExpressionOperatorBehavior.None, null, null, "op_Modulus");
             // Exponential uses "^", the same symbol as BitwiseExclusiveOr, so parsing or printing
             // by symbol alone is ambiguous; the method names differ, which keeps Equals apart.
             Exponential = new ExpressionOperator("^", ExpressionOperatorCategory.Arithmetic, ExpressionOperatorValence.Binary, ExpressionOperatorBehavior.None, null, one, "op_Exponential");
@@ -117,19 +117,19 @@ namespace Melravik.Lexical.Expressions
 
             // LogicalAnd is created with no inverse so that LogicalOr can claim it as its partner
             // below.
-            LogicalAnd = new ExpressionOperator("&&", ExpressionOperatorCategory.Logical, ExpressionOperatorValence.Binary, ExpressionOperatorBehavior.IsCommutativeAndAssociative, null, zero, "LogicalAnd");
+            LogicalAnd = new ExpressionOperator("&&", ExpressionOperatorCategory.Logical, ExpressionOperatorValence.Binary, ExpressionOperatorBehavior.IsCommutativeAndAssociative, null, one, "LogicalAnd");
             // This line also sets LogicalAnd.InverseOperator to LogicalOr.
             LogicalOr = new ExpressionOperator("||", ExpressionOperatorCategory.Logical, ExpressionOperatorValence.Binary, ExpressionOperatorBehavior.IsCommutativeAndAssociative, LogicalAnd, zero, "LogicalOr");
 
-            BitwiseAnd = new ExpressionOperator("&", ExpressionOperatorCategory.Bitwise, ExpressionOperatorValence.Binary, ExpressionOperatorBehavior.IsCommutativeAndAssociative, null, zero, "op_BitwiseAnd");
+            BitwiseAnd = new ExpressionOperator("&", ExpressionOperatorCategory.Bitwise, ExpressionOperatorValence.Binary, ExpressionOperatorBehavior.IsCommutativeAndAssociative, null, null, "op_BitwiseAnd");
             BitwiseOr = new ExpressionOperator("|", ExpressionOperatorCategory.Bitwise, ExpressionOperatorValence.Binary, ExpressionOperatorBehavior.IsCommutativeAndAssociative, null, zero, "op_BitwiseOr");
             // The shift operators are not commutative and have no inverse; each carries zero as
             // its identity.
             ShiftLeft = new ExpressionOperator("<<", ExpressionOperatorCategory.Bitwise, ExpressionOperatorValence.Binary, ExpressionOperatorBehavior.None, null, zero, "op_LeftShift");
             ShiftRight = new ExpressionOperator(">>", ExpressionOperatorCategory.Bitwise, ExpressionOperatorValence.Binary, ExpressionOperatorBehavior.None, null, zero, "op_RightShift");
             BitwiseComplement = new ExpressionOperator("~", ExpressionOperatorCategory.Bitwise, ExpressionOperatorValence.UnaryPrefix, ExpressionOperatorBehavior.None, null, zero, "op_OnesComplement");
-            // Unlike the other bitwise operators, BitwiseExclusiveOr gets one as its identity.
-            BitwiseExclusiveOr = new ExpressionOperator("^", ExpressionOperatorCategory.Bitwise, ExpressionOperatorValence.Binary, ExpressionOperatorBehavior.None, null, one, "op_ExclusiveOr");
+            // BitwiseExclusiveOr gets zero as its identity.
+            BitwiseExclusiveOr = new ExpressionOperator("^", ExpressionOperatorCategory.Bitwise, ExpressionOperatorValence.Binary, ExpressionOperatorBehavior.None, null, zero, "op_ExclusiveOr");
 
             // The comparison operators carry no identity.
             Equality = new ExpressionOperator("==", ExpressionOperatorCategory.Equality, ExpressionOperatorValence.Binary, ExpressionOperatorBehavior.IsCommutativeAndAssociative, null, null, "op_Equality");
@@ -138,13 +138,13 @@ namespace Melravik.Lexical.Expressions
             Inequality = new ExpressionOperator("!=", ExpressionOperatorCategory.Equality, ExpressionOperatorValence.Binary, ExpressionOperatorBehavior.IsCommutativeAndAssociative, Equality, null, "op_Inequality");
             // GreaterThan and GreaterThanOrEqualTo are created first so that LessThanOrEqualTo and
             // LessThan can claim them as inverses.
-            GreaterThan = new ExpressionOperator(">", ExpressionOperatorCategory.Relational, ExpressionOperatorValence.Binary, ExpressionOperatorBehavior.IsCommutativeAndAssociative, null, null, "op_GreaterThan");
-            GreaterThanOrEqualTo = new ExpressionOperator(">=", ExpressionOperatorCategory.Relational, ExpressionOperatorValence.Binary, ExpressionOperatorBehavior.IsCommutativeAndAssociative, null, null, "op_GreaterThanOrEqual");
+            GreaterThan = new ExpressionOperator(">", ExpressionOperatorCategory.Relational, ExpressionOperatorValence.Binary, ExpressionOperatorBehavior.None, null, null, "op_GreaterThan");
+            GreaterThanOrEqualTo = new ExpressionOperator(">=", ExpressionOperatorCategory.Relational, ExpressionOperatorValence.Binary, ExpressionOperatorBehavior.None, null, null, "op_GreaterThanOrEqual");
             // This pairs LessThan with GreaterThanOrEqualTo in both directions.
-            LessThan = new ExpressionOperator("<", ExpressionOperatorCategory.Relational, ExpressionOperatorValence.Binary, ExpressionOperatorBehavior.IsCommutativeAndAssociative, GreaterThanOrEqualTo, null, "op_LessThan");
+            LessThan = new ExpressionOperator("<", ExpressionOperatorCategory.Relational, ExpressionOperatorValence.Binary, ExpressionOperatorBehavior.None, GreaterThanOrEqualTo, null, "op_LessThan");
             // This pairs LessThanOrEqualTo with GreaterThan in both directions, so each comparison
             // is linked to its negation.
-            LessThanOrEqualTo = new ExpressionOperator("<=", ExpressionOperatorCategory.Relational, ExpressionOperatorValence.Binary, ExpressionOperatorBehavior.IsCommutativeAndAssociative, GreaterThan, null, "op_LessThanOrEqual");
+            LessThanOrEqualTo = new ExpressionOperator("<=", ExpressionOperatorCategory.Relational, ExpressionOperatorValence.Binary, ExpressionOperatorBehavior.None, GreaterThan, null, "op_LessThanOrEqual");
         }
 
         /// <summary>
