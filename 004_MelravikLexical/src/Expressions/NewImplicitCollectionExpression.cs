@@ -90,9 +90,11 @@ namespace Melravik.Lexical.Expressions
 
 				// emit the expression that provides that element that should be added to the instance above.
 				context.ExecuteSubexpression (subexpression);
-				// The emitted call expects the add method to return nothing. After every element
+				// Any value returned by the add method is popped. After every element
 				// is added, only the collection remains on the stack.
 				context.ILGenerator.Emit (opCode, AddMethod);
+				if (AddMethod.ReturnType != typeof (void))
+					context.ILGenerator.Emit (OpCodes.Pop);
 			}
 
 			return instanceType;
