@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using System.Runtime.InteropServices;
 using Melravik.Lexical.Coding;
 
 namespace Melravik.Lexical.Expressions
@@ -84,9 +83,8 @@ namespace Melravik.Lexical.Expressions
             if (context.Options.HasFlag(EvaluationOptions.TypeInfoOnly)) return new ExpressionResult(typeof(int), null);
 
             var type = Type.Resolve(context.Scope);
-            // Evaluation uses the marshaled (unmanaged) size, while Compile emits the IL sizeof
-            // opcode, which gives the managed size. The two results can differ for the same type.
-            var size = Marshal.SizeOf(type);
+            // Evaluation uses the IL sizeof opcode, as Compile does, so both give the managed size.
+            var size = GetManagedSize(type);
 
             return new ExpressionResult(typeof(int), size);
         }
@@ -105,6 +103,15 @@ namespace Melravik.Lexical.Expressions
             context.ILGenerator.Emit(System.Reflection.Emit.OpCodes.Sizeof, type);
 
             return typeof(int);
+        }
+
+        private static int GetManagedSize(System.Type type)
+        {
+            var method = new System.Reflection.Emit.DynamicMethod("SizeOf", typeof(int), new System.Type[0], typeof(SizeofExpression).Module, true);
+            var il = method.GetILGenerator();
+            il.Emit(System.Reflection.Emit.OpCodes.Sizeof, type);
+            il.Emit(System.Reflection.Emit.OpCodes.Ret);
+            return (int)method.Invoke(null, null);
         }
     }
 }
