@@ -51,9 +51,11 @@ namespace Melravik.Lexical.Expressions
         /// </returns>
         public override Type Compile(ExpressionCompileContext context)
         {
-            // The emitted branch consumes the operand value and pushes 1 if it is nonzero or
-            // non-null and 0 otherwise, giving an int used as bool.
-            context.ExecuteSubexpression(Operand);
+            // The emitted branch consumes the operand value and pushes 1 if it is a non-null
+            // instance of the expected type and 0 otherwise, giving an int used as bool.
+            var operandType = context.ExecuteSubexpression(Operand);
+            if (operandType.IsValueType) context.ILGenerator.Emit(OpCodes.Box, operandType);
+            context.ILGenerator.Emit(OpCodes.Isinst, Type);
 
             var failedTest = context.ILGenerator.DefineLabel();
             var completed = context.ILGenerator.DefineLabel();
