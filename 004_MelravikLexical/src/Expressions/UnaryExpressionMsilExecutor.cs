@@ -28,7 +28,7 @@ namespace Melravik.Lexical.Expressions
         {
             // The base executor takes an argument array whose length matches the one-element
             // parameter type list given in the constructor, so the single operand is wrapped.
-            return this.Execute(new object[] { operand });
+            return base.Execute(new object[] { operand });
         }
 
         /// <summary>
