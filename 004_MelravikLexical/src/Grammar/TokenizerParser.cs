@@ -31,8 +31,8 @@ namespace Melravik.Lexical.Grammar
 			// Matches one whitespace character per token; runs of whitespace give repeated skipped
 			// tokens.
 			defaultState.Patterns.Add(new RegexTokenPattern("whitespace", new Regex("\\s")) { Options = TokenPatternOptions.Skip });
-			// Quoted strings are skipped too, so no string_literal token reaches the grammar.
-			defaultState.Patterns.Add(new RegexTokenPattern("string_literal", new Regex("\"((\\\")|[^\"])*\"")) { Options = TokenPatternOptions.Skip });
+			// Quoted strings are kept, so string_literal tokens reach the grammar.
+			defaultState.Patterns.Add(new RegexTokenPattern("string_literal", new Regex("\"((\\\")|[^\"])*\"")));
 
 			tokenizer.States.Add(defaultState);
 
