@@ -635,6 +635,8 @@ namespace Melravik.Lexical
                 var errorToken = token as ErrorToken;
                 if (errorToken != null)
                 {
+                    throw new InvalidOperationException(
+                        string.Format("The grammar contains a syntax error near: {0}", errorToken.SourceText));
                 }
                 else
                 {
