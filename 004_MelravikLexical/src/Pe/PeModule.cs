@@ -219,7 +219,7 @@ namespace Melravik.Lexical.Pe {
                     Size = reader.ReadInt32(),
                     Name = stream.ReadAsciiZ(),
                 };
-                var padding = 4 - stream.Position % 4;
+                var padding = (4 - stream.Position % 4) % 4;
                 stream.Position += padding;
                 streamHeaders[i] = streamHeader;
             }
@@ -255,6 +255,8 @@ namespace Melravik.Lexical.Pe {
             var directory = new ImportDirectory(new IntPtr(importEntry.VirtualAddress), importEntry.Size);
 
             var reader = new BinaryReader(stream, Encoding.ASCII);
+            var is64 = this is PeModule64;
+            var ordinalFlag = is64 ? 0x8000000000000000UL : 0x80000000UL;
             foreach (var descriptorCurrent in descriptorList) {
                 descriptor = descriptorCurrent;
                 stream.Position = descriptor.Name;
@@ -270,12 +272,12 @@ namespace Melravik.Lexical.Pe {
 
                 stream.Position = (long)descriptor.OriginalFirstThunk;
                 while (true) {
-                    var next = reader.ReadUInt32();
+                    var next = is64 ? reader.ReadUInt64() : reader.ReadUInt32();
                     if (next == 0x00000000) {
                         break;
                     }
 
-                    var ordinal = (next & 0x80000000) != 0;
+                    var ordinal = (next & ordinalFlag) != 0;
                     if (ordinal) {
                         var ordinalHint = (UInt16)(next & 0x0000ffff);
                         var import = new Import(ordinalHint);
@@ -296,13 +298,13 @@ namespace Melravik.Lexical.Pe {
                 stream.Position = (long)descriptor.FirstThunk;
                 while (true) {
                     var address = stream.Position;
-                    var next = reader.ReadUInt32();
+                    var next = is64 ? reader.ReadUInt64() : reader.ReadUInt32();
                     if (next == 0x00000000) {
                         break;
                     }
-                    var ordinal = (next & 0x80000000) != 0;
+                    var ordinal = (next & ordinalFlag) != 0;
                     if (!ordinal) {
-                        var thunk = new ImportThunk(new IntPtr(address), new IntPtr(next));
+                        var thunk = new ImportThunk(new IntPtr(address), new IntPtr((long)next));
                         table.BoundThunks.Add(thunk);
                     }
                 }
