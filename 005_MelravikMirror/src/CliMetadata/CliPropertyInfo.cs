@@ -148,9 +148,10 @@ namespace Melravik.Mirror.CliMetadata
     {
       Type declaringType = CliReflector.Reflect(DeclaringType);
 
-      // The lookup is by name only, across static and instance, public and non-public members. If
-      // several properties share this name, GetProperty throws AmbiguousMatchException.
-      PropertyInfo property = declaringType.GetProperty(Name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+      // The lookup is by metadata token among the declared static and instance, public and
+      // non-public members, so properties sharing this name are told apart.
+      PropertyInfo property = declaringType.GetProperties(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+        .FirstOrDefault(p => p.MetadataToken == MetadataToken);
 
       return property;
     }
