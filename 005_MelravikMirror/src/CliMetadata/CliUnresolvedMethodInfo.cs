@@ -48,7 +48,7 @@ namespace Melravik.Mirror.CliMetadata {
 		}
 
 		public override System.Reflection.MethodImplAttributes GetMethodImplementationFlags() {
-			return MethodImplAttributes.ManagedMask;
+			return MethodImplAttributes.IL | MethodImplAttributes.Managed;
 		}
 	}
 }
