@@ -180,6 +180,6 @@ namespace Melravik.Mirror.CliMetadata
         /// <summary>
         /// The Queryable type.
         /// </summary>
-        public static readonly Type Queryable = System.Type.GetType("System.Linq.Queryable", false);
+        public static readonly Type Queryable = typeof(System.Linq.Queryable);
     }
 }
