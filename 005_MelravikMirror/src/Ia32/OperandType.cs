@@ -125,7 +125,7 @@ namespace Melravik.Mirror.Ia32
         d = Dword,
         dq = DQWord,
         p = OperandDwordOrFword,
-        pd = Dword,
+        pd = DoubleFloatingPoint,
         pq = Qword,
         /// <summary>
         /// Unlike the other size codes, pi also carries the Mmx semantic bits.
