@@ -41,19 +41,15 @@ namespace Melravik.Mirror.JavaMetadata
             assemblyPath = Path.GetFullPath(assemblyPath);
 
             JavaLooseAssembly assembly;
-            // This first lookup runs without the lock, so a cached folder returns fast.
-            if (_assemblyNameTable.TryGetValue(assemblyPath, out assembly))
-                return assembly;
-
             lock (_assemblyNameTable)
             {
-                // Checked again under the lock so that two threads can't both create and add the
+                // Looked up under the lock so that two threads can't both create and add the
                 // same folder.
                 if (_assemblyNameTable.TryGetValue(assemblyPath, out assembly))
                     return assembly;
 
-                // One loose assembly is built per folder, from the directory part of the path.
-                assembly = new JavaLooseAssembly(Path.GetDirectoryName(assemblyPath), this);
+                // One loose assembly is built per folder, from the folder path itself.
+                assembly = new JavaLooseAssembly(assemblyPath, this);
                 _assemblyNameTable.Add(assemblyPath, assembly);
                 _loadedAssemblies.Add(assembly);
 
