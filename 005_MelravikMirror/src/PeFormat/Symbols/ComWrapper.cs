@@ -34,6 +34,7 @@ namespace Melravik.Mirror.PeFormat.Symbols
 		{
 			get
 			{
+				T result;
 				lock (this)
 				{
 					// Thread affinity keeps the check and the possible re-wrap on one OS thread,
@@ -50,12 +51,12 @@ namespace Melravik.Mirror.PeFormat.Symbols
 						_threadID = currentThreadId;
 					}
 
+					result = _wrapper;
 					Thread.EndThreadAffinity();
 				}
 
-				// Read outside the lock, so another thread may replace the wrapper between the
-				// unlock and the return.
-				return _wrapper;
+				// Read inside the lock, so the caller gets the wrapper made for its own thread.
+				return result;
 			}
 		}
 
