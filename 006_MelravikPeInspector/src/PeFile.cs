@@ -172,7 +172,7 @@ namespace Melravik.PeInspector
         }
 
         public bool HasCor20Header {
-            get { return CliDirectory != null; }
+            get { DataDirectory dir = CliDirectory; return dir != null && dir.VirtualAddress != 0; }
         }
 
         [SerializedCondition("HasCor20Header"), SerializedOffset("CliDirectoryFileOffset")]
