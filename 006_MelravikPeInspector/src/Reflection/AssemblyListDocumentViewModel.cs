@@ -375,7 +375,7 @@ namespace Melravik.PeInspector.Reflection
                 if (favorite == null)
                     return;
 
-                assembly = (Assembly)favorite.Target;
+                assembly = favorite.Target as Assembly;
             }
 
             if (assembly == null)
