@@ -181,7 +181,7 @@ namespace Melravik.PeInspector.Reflection.Disassembly.Flow
                 // Change the current active body to the else block for the remainder of this branch.
                 BodyEndOffset = branch.TargetOffset;
                 // Check if the if block had any statements, that an expression isn't already offered up, and the condition isn't a switch case fallthrough.
-                if (ConditionStatement.TrueStatements.Count == 0 && Context.Stack.ExpressionCount > 0)
+                if (ConditionStatement.TrueStatements.Count == 0 && Context.Stack.ExpressionCount > 0 && TrueExpression == null && SwitchStatement == null)
                 {
                     // A value left on the stack with no statements recorded is the true result of
                     // a ternary; OnExitBlock pairs it with the false result.
