@@ -663,9 +663,9 @@ namespace Melravik.PeInspector.Reflection.Disassembly.Flow
                 }
 
                 int? longestTryBlockLength = context.GetLongestTryBlockAt(context.CurrentOffset, BodyEndOffset);
-                // A do-loop takes precedence over a try block at the same offset. The try length
-                // is passed in so that a found loop encloses the whole try region.
-                LoopFlowAnalyzer dialoger = TryGetDoLoopContext(longestTryBlockLength);
+                // A do-loop takes precedence over a try block at the same offset. The try
+                // end offset is passed in so that a found loop encloses the whole try region.
+                LoopFlowAnalyzer dialoger = TryGetDoLoopContext(context.CurrentOffset + longestTryBlockLength);
                 bool innerBlockAnalyzed = dialoger != null || longestTryBlockLength.HasValue;
 
                 if (dialoger != null)
