@@ -81,11 +81,13 @@ namespace Melravik.PeInspector.Reflection.Disassembly
                     int parameterCount = constructor.GetParameters().Length;
                     Expression[] parameters = new Expression[parameterCount];
                     // Arguments are popped last-first, so filling the array from the end restores
-                    // declaration order, and 'this' stays on the stack below them.
+                    // declaration order; 'this' below them is then popped as the call consumes it.
                     for (int n = parameterCount - 1; n >= 0; n--)
                     {
                         parameters[n] = context.PopExpression();
                     }
+
+                    context.PopExpression();
 
                     // Store the results, make sure to advance since we are otherwise running normally.
                     this.ConstructorArguments = parameters;
