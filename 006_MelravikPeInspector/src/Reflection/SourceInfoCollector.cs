@@ -110,6 +110,8 @@ namespace Melravik.PeInspector.Reflection
             // statement gets at most one point.
             if (_statement != null)
             {
+                _endLine = TextWriter.CurrentLineIndex + 1;
+                _endColumn = TextWriter.CurrentCharacterIndex;
                 _symbolMethodBuilder.DefineSequencePoint(
                     _statementStartCilOffset,
                     _startLine,
