@@ -121,7 +121,7 @@ namespace Melravik.PeInspector
                 if (listSource != null)
                     list = listSource.GetList();
                 else
-                    list = this.Table as IList;
+                    list = this.Table as IList ?? new object[] { this.Table };
 
                 // Get the properties
                 var typedList = list as ITypedList;
@@ -212,6 +212,13 @@ namespace Melravik.PeInspector
             }
         }
 
+        private static string QuoteField(string text, string delimiter)
+        {
+            if (text.Contains(delimiter) || text.Contains("\"") || text.Contains("\r") || text.Contains("\n"))
+                return "\"" + text.Replace("\"", "\"\"") + "\"";
+            return text;
+        }
+
         /// <summary>
         /// Writes one line per row and a header line of display names when there are columns. The
         /// delimiter goes before each field except the first. For example, 3 columns give
@@ -257,7 +264,7 @@ namespace Melravik.PeInspector
                             {
                                 var text = value.ToString();
                                 if (text != null)
-                                    writer.Write(text);
+                                    writer.Write(QuoteField(text, delimiter));
                             }
                         }
                         catch
