@@ -34,7 +34,7 @@ namespace Melravik.Controls
         {
             base.OnIsKeyboardFocusWithinChanged(e);
             var selector = ItemsControl.ItemsControlFromItemContainer(this) as System.Windows.Controls.Primitives.Selector;
-            if(selector != null)
+            if(selector != null && (bool)e.NewValue)
                 selector.SelectedItem = selector.ItemContainerGenerator.ItemFromContainer(this);
         }
 
