@@ -69,7 +69,7 @@ namespace Melravik.Controls {
                 // own, so an element with several parents is measured once.
                 if (DiagramPanel.GetDepth(c) == 0 && !measuredElements.Contains(c)) {
                     var branchSize = MeasureBranch(availableSize, c, 0, measuredElements);
-                    usedSize.Width += branchSize.Width;
+                    usedSize.Width += branchSize.Width + 12.0;
                     usedSize.Height = Math.Max(usedSize.Height, branchSize.Height);
                 }
             }
@@ -174,7 +174,7 @@ namespace Melravik.Controls {
             foreach (FrameworkElement c in this.Children) {
                 if (DiagramPanel.GetDepth(c) == 0 && !arrangedElements.Contains(c)) {
                     var branchSize = ArrangeBranch(arrangePoint, c, 0, arrangedElements);
-                    // Roots are spaced 12 apart, while MeasureOverride sums their widths without
+                    // Roots are spaced 12 apart, and MeasureOverride sums their widths with
                     // that spacing.
                     arrangePoint.X += branchSize.Width + branchSpacing.Width;
                     usedSize.Width += branchSize.Width + branchSpacing.Width;
