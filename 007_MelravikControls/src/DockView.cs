@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Windows;
@@ -50,6 +51,10 @@ namespace Melravik.Controls {
                         foreach (DockRegion region in e.OldItems) {
                             OnDockRegionRemoved(region);
                         }
+                    } else {
+                        foreach (DockRegion region in _attachedRegions.ToArray()) {
+                            if (!_regions.Contains(region)) OnDockRegionRemoved(region);
+                        }
                     }
                     break;
             }
@@ -58,6 +63,7 @@ namespace Melravik.Controls {
         protected virtual void OnDockRegionAdded(DockRegion region) {
             AddVisualChild(region);
             AddLogicalChild(region);
+            _attachedRegions.Add(region);
             // A region's size change, such as a splitter drag, rearranges the whole view.
             region.SizeChanged += new SizeChangedEventHandler(region_SizeChanged);
         }
@@ -69,6 +75,7 @@ namespace Melravik.Controls {
         protected virtual void OnDockRegionRemoved(DockRegion region) {
             RemoveVisualChild(region);
             RemoveLogicalChild(region);
+            _attachedRegions.Remove(region);
         }
 
         public Collection<DockRegion> Regions {
@@ -76,8 +83,8 @@ namespace Melravik.Controls {
         }
 
         protected override Visual GetVisualChild(int index) {
-            if (index == 0) return Child;
-            else return Regions[index - 1];
+            if (index == 0 && Child != null) return Child;
+            else return Regions[index - base.VisualChildrenCount];
         }
 
         protected override int VisualChildrenCount {
@@ -113,15 +120,17 @@ namespace Melravik.Controls {
             foreach (var region in Regions) {
                 // Caps each region so the child keeps its minimum: a layout 800 wide with MinWidth
                 // 300 and region Width 600 gives 500.
-                var actualWidth = Math.Min(region.Width, layout.Width - actualChildSize.Width);
-                var actualHeight = Math.Min(region.Height, layout.Height - actualChildSize.Height);
+                var actualWidth = Math.Max(0, Math.Min(region.Width, layout.Width - actualChildSize.Width));
+                var actualHeight = Math.Max(0, Math.Min(region.Height, layout.Height - actualChildSize.Height));
                 var dockRegionLayout = SplitRect(ref layout, region.Dock, actualWidth, actualHeight);
                 region.Arrange(dockRegionLayout);
             }
-            this.Child.Arrange(layout);
+            if (this.Child != null) this.Child.Arrange(layout);
             return size;
         }
 
         private ObservableCollection<DockRegion> _regions;
+
+        private readonly List<DockRegion> _attachedRegions = new List<DockRegion>();
     }
 }
