@@ -48,6 +48,8 @@ namespace Melravik.Controls
             ((DropPlaceholder)sender).OnDragging(e);
         }
 
+        private bool isDragSource;
+
         private void OnDragging(RoutedEventArgs e)
         {
             object content = this.Content;
@@ -57,7 +59,9 @@ namespace Melravik.Controls
             if (content != null && objectFormat != null)
             {
                 IDataObject dataObject = new DataObject(objectFormat, content);
+                isDragSource = true;
                 DragDropEffects result = DragDrop.DoDragDrop(this, dataObject, DragDropEffects.Move);
+                isDragSource = false;
                 // Content is cleared only when the target reported Move. A Copy or None result
                 // leaves it in place.
                 if (result == DragDropEffects.Move)
@@ -97,7 +101,11 @@ namespace Melravik.Controls
 
             if (!e.Handled)
             {
-                CompleteDrop(e.Data);
+                // A drop back onto the dragging placeholder, or one that stores nothing, reports None.
+                if (isDragSource || !CompleteDrop(e.Data))
+                {
+                    e.Effects = DragDropEffects.None;
+                }
                 // No DragLeave follows a drop, so the flag is reset here.
                 IsDropWithin = false;
 
