@@ -90,7 +90,7 @@ namespace Melravik.Controls
             var key = e.Key;
             if (key == Key.Return)
             {
-                EndEditing();
+                if (IsEditing) EndEditing();
                 e.Handled = true;
             }
             else if (key == Key.Escape)
