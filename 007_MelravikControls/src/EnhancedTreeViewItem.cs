@@ -226,7 +226,8 @@ namespace Melravik.Controls
 
             // The wait runs on a worker thread, so entering edit mode is marshalled to the
             // dispatcher. Invoke blocks the worker until EnterEditMode returns.
-            this.Dispatcher.Invoke(new Action(this.EnterEditMode));
+            if (!signaled)
+                this.Dispatcher.Invoke(new Action(this.EnterEditMode));
 
         }
 
@@ -260,6 +261,7 @@ namespace Melravik.Controls
             // after which IsSelected is always true and a first click could not be told from a
             // second.
             IsSelectedBeforeClick = IsSelected;
+            if (e.ClickCount == 1) this.CancelPendingEditEvent.Reset();
             base.OnMouseLeftButtonDown(e);
         }
 
@@ -300,6 +302,7 @@ namespace Melravik.Controls
         protected override void OnMouseDoubleClick(MouseButtonEventArgs e)
         {
             base.OnMouseDoubleClick(e);
+            this.CancelPendingEditEvent.Set();
 
             // Ancestor items also receive the double-click; the IsSelected check limits activation
             // to the selected item.
