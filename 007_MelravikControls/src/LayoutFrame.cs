@@ -40,14 +40,23 @@ namespace Melravik.Controls
 
         protected virtual void OnLayoutTargetChanged(FrameworkElement oldTarget, FrameworkElement newTarget)
         {
+            if (oldTarget != null)
+            {
+                oldTarget.LayoutUpdated -= OnTargetLayoutUpdated;
+            }
+
             if (newTarget != null)
             {
                 // LayoutUpdated fires after any layout pass, so the frame re-syncs each time.
-                newTarget.LayoutUpdated +=
-                    delegate(object sender, EventArgs e) { SyncLayoutWithTarget(); };
+                newTarget.LayoutUpdated += OnTargetLayoutUpdated;
             }
 
             // Syncs immediately, so a new target does not wait for its next layout pass.
+            SyncLayoutWithTarget();
+        }
+
+        private void OnTargetLayoutUpdated(object sender, EventArgs e)
+        {
             SyncLayoutWithTarget();
         }
 
