@@ -65,7 +65,7 @@ namespace Melravik.Controls
         {
             var host = Content;
 
-            // For null Content nothing is rebuilt and the part keeps its current items.
+            // For null Content nothing is rebuilt and the part's items are cleared.
             if (host != null)
             {
                 // TypeDescriptor includes descriptors added through custom type descriptors, not
@@ -96,6 +96,10 @@ namespace Melravik.Controls
                 {
                     PropertyListPart.ItemsSource = list;
                 }
+            }
+            else if (PropertyListPart != null)
+            {
+                PropertyListPart.ItemsSource = null;
             }
         }
 
