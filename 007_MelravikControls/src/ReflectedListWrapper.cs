@@ -109,7 +109,7 @@ namespace Melravik.Controls
             {
                 this._moveMethod.Invoke(this._itemsSource, new Object[] { sourceIndex, targetIndex });
             }
-            else
+            else if (this._indexerGetterMethod != null && this._removeAtMethod != null && this._insertMethod != null)
             {
                 // Without a Move method, the item is read, removed and reinserted. targetIndex
                 // applies to the list after removal, so moving index 1 to 3 in five items leaves
