@@ -72,15 +72,14 @@ namespace Melravik.Controls
                         {
                             DocumentItem container = (DocumentItem)containerGenerator.GenerateNext();
                             // The container's index is used to fetch its data item from
-                            // ItemsSource. ElementAt walks from the start, so each lookup costs
-                            // time linear in the position.
+                            // Items, the view the generator indexes into.
                             int index = this.ItemContainerGenerator.IndexFromContainer(container);
                             // The container is prepared before its Group is read, so a Group value
                             // set through the container style is already applied.
                             containerGenerator.PrepareItemContainer(container);
 
                             // Match the data context first.
-                            object item = this.ItemsSource.OfType<object>().ElementAt(index);
+                            object item = this.Items[index];
                             container.DataContext = item;
 
                             // Attach to the proper group.
