@@ -101,6 +101,11 @@ namespace Melravik.Controls
                 treeNode = treeNode.Parent;
             }
             treeNode = nodeStack.Pop();
+            StartFromRoot();
+        }
+
+        private void StartFromRoot()
+        {
             container = (TreeViewItem)treeView.ItemContainerGenerator.ContainerFromItem(treeNode);
             // The walk starts only when the root container exists and the target lies below the
             // root.
@@ -109,6 +114,25 @@ namespace Melravik.Controls
                 container.DispatchSetIsExpanded(true);
                 System.Threading.Tasks.Task.Factory.StartNew(this.Walk);
             }
+            else if (container != null)
+            {
+                treeView.OnSelectionComplete(container);
+            }
+            else if (treeView.ItemContainerGenerator.Status == GeneratorStatus.NotStarted ||
+                treeView.ItemContainerGenerator.Status == GeneratorStatus.GeneratingContainers)
+            {
+                treeView.ItemContainerGenerator.StatusChanged += this.TreeViewGenerator_StatusChanged;
+            }
+        }
+
+        private void TreeViewGenerator_StatusChanged(object sender, EventArgs e)
+        {
+            treeView.ItemContainerGenerator.StatusChanged -= this.TreeViewGenerator_StatusChanged;
+            if (_cancel)
+            {
+                return;
+            }
+            StartFromRoot();
         }
     }
 }
