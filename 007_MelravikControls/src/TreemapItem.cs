@@ -109,9 +109,13 @@ namespace Melravik.Controls
         public float BranchSize
         {
             get { return _branchSize; }
-            // Setting this does not notify the parent; parents pick up new sizes only through
-            // their own recalculation triggers.
-            private set { _branchSize = value; }
+            // Setting this asks the parent TreemapItem to re-sum so sizes propagate upward.
+            private set
+            {
+                _branchSize = value;
+                var parent = ItemsControlFromItemContainer(this);
+                if (parent is TreemapItem item) item.RecalculateBranchSize();
+            }
         }
         private static void OnBranchSizeChanged(DependencyObject target, DependencyPropertyChangedEventArgs e) => ((TreemapItem)target).OnBranchSizeChanged(e);
         /// <summary>
