@@ -243,7 +243,8 @@ namespace Melravik
 
             // EnterEditMode sets a dependency property and moves focus, which must happen on the
             // UI thread.
-            Dispatcher.Invoke(new Action(EnterEditMode));
+            if (!signalled)
+                Dispatcher.Invoke(new Action(EnterEditMode));
         }
 
         #endregion // CancelPendingEditEvent Property
@@ -290,7 +291,14 @@ namespace Melravik
             // Captured before the base handler selects the item. A click that only selects the
             // item therefore starts no edit.
             IsSelectedBeforeClick = IsSelected;
+            if (e.ClickCount == 1) CancelPendingEditEvent.Reset();
             base.OnMouseLeftButtonDown(e);
+        }
+
+        protected override void OnMouseDoubleClick(MouseButtonEventArgs e)
+        {
+            base.OnMouseDoubleClick(e);
+            CancelPendingEditEvent.Set();
         }
 
         protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)

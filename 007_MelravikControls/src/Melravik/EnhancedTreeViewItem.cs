@@ -156,7 +156,8 @@ namespace Melravik
             Boolean cancel = CancelPendingEditEvent.WaitOne(timeout);
             // Editing touches dependency properties and keyboard focus, which belong to the UI
             // thread, so the call is marshalled back through the Dispatcher.
-            Dispatcher.Invoke(new Action(EnterEditMode));
+            if (!cancel)
+                Dispatcher.Invoke(new Action(EnterEditMode));
         }
         #endregion
         public Boolean IsSelectedBeforeClick { get; private set; }
@@ -176,8 +177,14 @@ namespace Melravik
             // Recorded before the base call, because the base handler can select the entry and
             // would make every first click look like a click on a selected entry.
             IsSelectedBeforeClick = IsSelected;
+            if (e.ClickCount == 1) CancelPendingEditEvent.Reset();
 
             base.OnMouseLeftButtonDown(e);
+        }
+        protected override void OnMouseDoubleClick(MouseButtonEventArgs e)
+        {
+            base.OnMouseDoubleClick(e);
+            CancelPendingEditEvent.Set();
         }
         protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
         {
