@@ -731,9 +731,9 @@ namespace Melravik.PeInspector.Reflection.Disassembly
             longestTry = context.GetLongestTryBlockAt(context.CurrentRecord.Offset, BodyEndOffset);
 
             MsilLoopFlowAnalyzer doContext;
-            doContext = TryGetDoLoopContext(longestTry);
+            doContext = TryGetDoLoopContext(context.CurrentRecord.Offset + longestTry);
 
-            // Do loops are checked before try blocks at the same offset, and the try length limits
+            // Do loops are checked before try blocks at the same offset, and the try end limits
             // which back-edges count.
             if (doContext != null)
             {
