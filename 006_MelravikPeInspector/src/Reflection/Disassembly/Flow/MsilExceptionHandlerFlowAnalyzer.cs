@@ -50,11 +50,12 @@ namespace Melravik.PeInspector.Reflection.Disassembly.Flow
             // The first store of the lone pushed exception into a local names that local "ex" and
             // drops the expression, so no separate assignment statement is emitted.
             if (
-                   (currentRecord.OpCode == OpCodes.Stloc || currentRecord.OpCode == OpCodes.Stloc_S)
+                   (currentRecord.OpCode == OpCodes.Stloc || currentRecord.OpCode == OpCodes.Stloc_S ||
+                    (currentRecord.OpCode.Value >= OpCodes.Stloc_0.Value && currentRecord.OpCode.Value <= OpCodes.Stloc_3.Value))
                    && context.ExpressionCount == 1 && context.PeekExpression() is ExceptionExpression
             )
             {
-                this.ExceptionVariable = context.LocalVariables[(Int32)currentRecord.Operand];
+                this.ExceptionVariable = context.LocalVariables[currentRecord.Operand != null ? (Int32)currentRecord.Operand : currentRecord.OpCode.Value - OpCodes.Stloc_0.Value];
                 this.ExceptionVariable.Name = "ex";
                 context.PopExpression();
 
