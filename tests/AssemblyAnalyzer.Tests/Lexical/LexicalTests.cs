@@ -95,6 +95,28 @@ namespace AssemblyAnalyzer.Tests.Lexical
         }
 
         [Fact]
+        public void CompiledTypeChecksCollectionsAndSizesAgreeWithTheEvaluator()
+        {
+            T Run<T>(Expression expression)
+            {
+                var method = new DynamicMethod("compiled", typeof(T), Type.EmptyTypes);
+                var il = method.GetILGenerator();
+                new ExpressionCompiler(il, null, new Scope("x", 4), Operators).Execute(expression, out _);
+                il.Emit(OpCodes.Ret);
+                return ((Func<T>)method.CreateDelegate(typeof(Func<T>)))();
+            }
+
+            Assert.False(Run<bool>(new TypeCheckExpression(Int(4), typeof(string))));
+            Assert.True(Run<bool>(new TypeCheckExpression(Int(4), typeof(IComparable))));
+
+            var set = new NewImplicitCollectionExpression(new BoundConstructorExpression(typeof(HashSet<int>).GetConstructor(Type.EmptyTypes), new Expression[0]), new[] { Int(3) }, typeof(HashSet<int>).GetMethod("Add"));
+            Assert.Equal(new[] { 3 }, Run<HashSet<int>>(set));
+
+            var size = new SizeofExpression(new BoundTypeReference(typeof(bool)));
+            Assert.Equal(Run<int>(size), Evaluate(size));
+        }
+
+        [Fact]
         public void CSharpWriterWritesStatements()
         {
             var i = new LocalVariable("i", new DynamicMethod("m", null, null).GetILGenerator().DeclareLocal(typeof(int)));

@@ -72,6 +72,15 @@ namespace AssemblyAnalyzer.Tests.Mirror
         }
 
         [Fact]
+        public void PackedDoubleMemoryOperandsReadAQword()
+        {
+            var code = new byte[] { 0x0F, 0x5A, 0x00, 0xC3 }; // cvtps2pd xmm0, [eax]; ret
+
+            Assert.Equal(new[] { "cvtps2pd xmm0, qword ptr [eax]", "ret" },
+                IaDisassembler.Disassembler32.Disassemble(new MemoryStream(code), 0x401000).Instructions.Select(i => i.ToString()));
+        }
+
+        [Fact]
         public void ExportedProcedureOfNativeModuleDisassembles()
         {
             var module = PeModule.Open(PeModuleTests.NativeSamplePath);

@@ -213,6 +213,9 @@ namespace AssemblyAnalyzer.Tests.Mirror
                 Assert.Null(((IMirrorModuleInfo)copy.ManifestModule).ResolveAssemblyRef(xunit));
                 var test = copy.GetType(typeof(ReflectionTests).FullName).GetMethod(nameof(MissingFilesAndReferencesAreReported));
                 Assert.Empty(test.GetCustomAttributesData());
+                // A call to a method of the missing assembly is still managed IL.
+                var assertNull = CallTokens(typeof(ReflectionTests).GetMethod(nameof(MissingFilesAndReferencesAreReported))).First(t => Runtime.ManifestModule.ResolveMethod(t).Name == "Null");
+                Assert.Equal(MethodImplAttributes.Managed, copy.ManifestModule.ResolveMethod(assertNull).GetMethodImplementationFlags());
             }
             finally
             {
