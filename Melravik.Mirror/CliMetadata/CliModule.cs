@@ -1625,15 +1625,15 @@ namespace Melravik.Mirror.CliMetadata
                     if (m.Name != name)
                         continue;
                     var genericParamCount = 0;
-                    var mins = m as MethodInfo;
-                    if (mins != null && mins.IsGenericMethod)
-                        genericParamCount = mins.GetGenericArguments().Length;
+                    var methodInfo = m as MethodInfo;
+                    if (methodInfo != null && methodInfo.IsGenericMethod)
+                        genericParamCount = methodInfo.GetGenericArguments().Length;
                     // Generic arity must match before signatures are compared. This separates
                     // overloads such as M() and M<T>().
                     if (genericParamCount != methodSig.genericParameterCount)
                         continue;
 
-                    var cim = mins as CliImplementedMethodInfo;
+                    var cim = methodInfo as CliImplementedMethodInfo;
                     bool matched;
                     if (cim != null)
                     {

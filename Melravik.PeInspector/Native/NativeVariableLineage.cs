@@ -23,21 +23,21 @@ namespace Melravik.PeInspector.Native
 
         public Expression Value {
             get {
-                return _lineage;
+                return _value;
             }
             private set {
-                _lineage = value;
+                _value = value;
             }
         }
 
         public long InstructionOffset {
             get
             {
-                return _iloff;
+                return _instructionOffset;
             }
             private set
             {
-                _iloff = value;
+                _instructionOffset = value;
             }
         }
 
@@ -56,13 +56,13 @@ namespace Melravik.PeInspector.Native
         /// Hidden from the debugger so each value shows once, through its property.
         /// </summary>
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private Expression _lineage;
+        private Expression _value;
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private Type _type;
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private long _iloff;
+        private long _instructionOffset;
 
         public
         NativeVariableLineage[] Dependencies

@@ -24,7 +24,7 @@ namespace Melravik.PeInspector.Sandbox
             var memberRef = new MethodTokenRef()
             {
                 assemblyRef = AssemblyRef.FromAssembly(member.DeclaringType.Assembly),
-                tokenTypeRef = member.MetadataToken
+                token = member.MetadataToken
             };
             return memberRef;
         }
@@ -34,7 +34,7 @@ namespace Melravik.PeInspector.Sandbox
     internal class MethodTokenRef : MemberRef
     {
         internal AssemblyRef assemblyRef;
-        internal int tokenTypeRef;
+        internal int token;
 
         /// <summary>
         /// The token is resolved in the manifest module, so it only finds members declared in that
@@ -43,7 +43,7 @@ namespace Melravik.PeInspector.Sandbox
         internal override MemberInfo Resolve(IAssemblyLoadContext loadContext)
         {
             var asm = assemblyRef.Resolve(loadContext);
-            var member = asm.ManifestModule.ResolveMember(tokenTypeRef);
+            var member = asm.ManifestModule.ResolveMember(token);
             return member;
         }
     }

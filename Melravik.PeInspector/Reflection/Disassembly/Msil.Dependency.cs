@@ -31,11 +31,11 @@ namespace Melravik.PeInspector.Reflection.Disassembly {
    }
    public abstract class MsilMemberDependency : MsilDependency {
       [DebuggerBrowsable( DebuggerBrowsableState.Never )]
-      private int tg;
+      private int _metadataToken;
       protected MsilMemberDependency( Module targetModule, int metadataToken, int offset ) : base( targetModule, offset ) {
          MetadataToken = metadataToken;
       }
-      public int MetadataToken { get { return tg; } private set { tg = value; } }
+      public int MetadataToken { get { return _metadataToken; } private set { _metadataToken = value; } }
       /// <summary>
       /// Gets the <see cref="MemberInfo"/> dependency of the IL instruction.
       /// </summary>

@@ -161,10 +161,10 @@ namespace Melravik.PeInspector.Reflection.Disassembly
             MsilTransition precedingBranch;
             precedingBranch = context.GetTransitionJustBefore(context.CurrentRecord.Offset);
 
-            bool noConditionalBranchBefore;
-            noConditionalBranchBefore = (precedingBranch == null) || (BodyStartOffset == context.CurrentRecord.Offset) || (precedingBranch.Type == FlowControl.Cond_Branch);
+            bool canFallIntoBlock;
+            canFallIntoBlock = (precedingBranch == null) || (BodyStartOffset == context.CurrentRecord.Offset) || (precedingBranch.Type == FlowControl.Cond_Branch);
 
-            if (noConditionalBranchBefore)
+            if (canFallIntoBlock)
             {
                IEnumerable<MsilBranch> incomingBranches;
                incomingBranches = context.FindBranchesTo(context.CurrentRecord.Offset);
@@ -348,12 +348,12 @@ namespace Melravik.PeInspector.Reflection.Disassembly
             else
             {
                //  Since this wasn't a while statement, it's likely some sort of low-level branch
-               bool hopesToImmediateTarget;
+               bool jumpsToNextInstruction;
                // A jump to the very next instruction needs no goto. Either way the branch record
                // is consumed here.
-               hopesToImmediateTarget = (branch.TargetOffset == context.CurrentRecord.NextOffset);
+               jumpsToNextInstruction = (branch.TargetOffset == context.CurrentRecord.NextOffset);
 
-               if (!hopesToImmediateTarget)
+               if (!jumpsToNextInstruction)
                {
                   Label label;
                   label = Context.GetLabel(branch.TargetOffset);

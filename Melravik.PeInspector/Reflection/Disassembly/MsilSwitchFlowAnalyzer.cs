@@ -125,11 +125,11 @@ namespace Melravik.PeInspector.Reflection.Disassembly
 		{
 			// Advance until we hit the beginning of our first case analysis
 			int firstCaseOffset = CaseBlockOffsets[0];
-			MsilDisassemblyContext dusty = Context;
+			MsilDisassemblyContext context = Context;
 			// Records before the first case belong to the dispatch itself and produce no
 			// statements.
-			while(dusty.CurrentRecord.Offset < firstCaseOffset)
-				dusty.Advance();
+			while(context.CurrentRecord.Offset < firstCaseOffset)
+				context.Advance();
 
 			foreach(MsilCaseFlowAnalyzer caseAnalyzer in CaseFlows)
 				// base.Analyze() won't work here because our flow doesn't follow a

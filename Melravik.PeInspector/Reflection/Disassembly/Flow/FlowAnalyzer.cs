@@ -248,7 +248,7 @@ namespace Melravik.PeInspector.Reflection.Disassembly.Flow
 
                     if (earlyBranch != null)
                     {
-                        LoopStatement loopContext = new LoopStatement(null);
+                        LoopStatement loopStatement = new LoopStatement(null);
                         int blockStartOffset = context.CurrentOffset;
                         int blockEndOffset = context.GetBlockEnd(earlyBranch.SourceOffset);
                         int previousEndOffset = context.GetBlockStartBefore(earlyBranch.SourceOffset);
@@ -258,9 +258,9 @@ namespace Melravik.PeInspector.Reflection.Disassembly.Flow
                         // rather than as a statement in the body.
                         previousEndOffset = context.GetInstructionJustBefore(previousEndOffset).Offset;
 
-                        LoopFlowAnalyzer dialoguer = new LoopFlowAnalyzer(Context.CurrentFlow, loopContext, blockStartOffset, blockEndOffset, blockStartOffset, previousEndOffset);
+                        LoopFlowAnalyzer analyzer = new LoopFlowAnalyzer(Context.CurrentFlow, loopStatement, blockStartOffset, blockEndOffset, blockStartOffset, previousEndOffset);
 
-                        return dialoguer;
+                        return analyzer;
                     }
                 }
             }
@@ -576,11 +576,11 @@ namespace Melravik.PeInspector.Reflection.Disassembly.Flow
             MsilDecompilationContext context = Context;
 
             ActiveChild = inner;
-            FlowAnalyzer humanFlow = context.CurrentFlow;
+            FlowAnalyzer savedFlow = context.CurrentFlow;
 
             inner.Analyze();
 
-            context.CurrentFlow = humanFlow;
+            context.CurrentFlow = savedFlow;
             ActiveChild = null;
 
             foreach (LocalVariable var in inner.ExternalLocalReferences)
@@ -665,13 +665,13 @@ namespace Melravik.PeInspector.Reflection.Disassembly.Flow
                 int? longestTryBlockLength = context.GetLongestTryBlockAt(context.CurrentOffset, BodyEndOffset);
                 // A do-loop takes precedence over a try block at the same offset. The try
                 // end offset is passed in so that a found loop encloses the whole try region.
-                LoopFlowAnalyzer dialoger = TryGetDoLoopContext(context.CurrentOffset + longestTryBlockLength);
-                bool innerBlockAnalyzed = dialoger != null || longestTryBlockLength.HasValue;
+                LoopFlowAnalyzer doContext = TryGetDoLoopContext(context.CurrentOffset + longestTryBlockLength);
+                bool innerBlockAnalyzed = doContext != null || longestTryBlockLength.HasValue;
 
-                if (dialoger != null)
+                if (doContext != null)
                 {
-                    AnalyzeInnerBlock(dialoger);
-                    ActiveStatementBlock.Add(dialoger.LoopStatement);
+                    AnalyzeInnerBlock(doContext);
+                    ActiveStatementBlock.Add(doContext.LoopStatement);
                 }
                 else
                 {

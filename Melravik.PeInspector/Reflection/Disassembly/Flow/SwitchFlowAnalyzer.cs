@@ -42,10 +42,10 @@ namespace Melravik.PeInspector.Reflection.Disassembly.Flow
                       new PropertyTemplate<ConstantExpression>("Right", rightTemplate)
                  );
 
-            Boolean isInspected = conditionTemplate.Inspect(condition);
+            Boolean matched = conditionTemplate.Inspect(condition);
             Int32 adjust = 0;
 
-            if (isInspected)
+            if (matched)
             {
                 if (conditionTemplate.CapturedValue.Operator == ExpressionOperator.Addition)
                 {
