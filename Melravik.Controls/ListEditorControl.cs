@@ -227,10 +227,10 @@ namespace Melravik.Controls
 
                 if (dataObject.GetDataPresent(ListEditorItem.ObjectFormat))
                 {
-                    var oB = dataObject.GetData(ListEditorItem.ObjectFormat);
-                    if (oB != null)
+                    var draggedObject = dataObject.GetData(ListEditorItem.ObjectFormat);
+                    if (draggedObject != null)
                     {
-                        itemType = oB.GetType();
+                        itemType = draggedObject.GetType();
                     }
                 }
                 else

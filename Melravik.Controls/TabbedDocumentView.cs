@@ -124,8 +124,8 @@ namespace Melravik.Controls
                     break;
 
                 case System.Collections.Specialized.NotifyCollectionChangedAction.Remove:
-                    IItemContainerGenerator containerGenerator3 = (IItemContainerGenerator)sender;
-                    int index3 = e.Position.Index;
+                    IItemContainerGenerator removingGenerator = (IItemContainerGenerator)sender;
+                    int removedIndex = e.Position.Index;
                     break;
             }
         }

@@ -34,7 +34,7 @@ namespace Melravik.PeInspector.Sandbox
     public Type ObjectType { get; private set; }
 
     /// <summary>
-    /// Gets a reference to the <see cref="SandboxObjectRef"/>  that was cast to create this client-side sorgoet object. 
+    /// Gets a reference to the <see cref="SandboxObjectRef"/>  that was cast to create this client-side surrogate object. 
     /// </summary>
     public SandboxObjectRef ObjectRef { get; private set; }
 

@@ -431,7 +431,7 @@ namespace Melravik.PeInspector.Reflection.Disassembly
 		// captures are assigned to local variables and passed as constructor arguments to the
 		// closure's class constructor.
 		//
-		// In order to properly encode anonymous methods wiehin the AST the variable that receives
+		// In order to properly encode anonymous methods within the AST the variable that receives
 		// the new delegate (the 'target') must be removed and inserted into a set of pending
 		// ghosted assignments. The reference assigned to the closure's delegate field may be
 		// removed from the AST. The closure variables can be detected as the constructor's
