@@ -143,12 +143,12 @@ namespace Melravik.Mirror.CliMetadata
         public static readonly Type DateTime = typeof(DateTime);
 
         /// <summary>
-        /// The DLLImportAttribute type.
+        /// The DllImportAttribute type.
         /// </summary>
         public static readonly Type DllImportAttribute = typeof(System.Runtime.InteropServices.DllImportAttribute);
 
         /// <summary>
-        /// The GUIDAttribute type.
+        /// The GuidAttribute type.
         /// </summary>
         public static readonly Type GuidAttribute = typeof(System.Runtime.InteropServices.GuidAttribute);
 

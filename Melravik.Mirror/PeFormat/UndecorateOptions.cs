@@ -3,7 +3,7 @@ using System;
 namespace Melravik.Mirror.PeFormat
 {
     /// <summary>
-    /// Defines options for the UnDecorateSymbol method.
+    /// Defines options for the UnDecorateSymbolName function.
     /// </summary>
     [Flags]
     public enum UndecorateOptions

@@ -47,7 +47,7 @@ namespace Melravik.Lexical.Grammar.StubGeneration
 		/// Gets a <see cref="CodeTypeReference"/> for the specified type tag.
 		/// </summary>
 		/// <param name="tag">The tag.</param>
-		/// <returns>A CodeTypeDom blueprint for the type corresponsing to the given type tag, if it created by this class (e.g. it is an alias for an existent type, it will be that type).</returns>
+		/// <returns>A CodeDOM type reference for the type corresponsing to the given type tag, if it created by this class (e.g. it is an alias for an existent type, it will be that type).</returns>
 		public CodeTypeReference GetTypeReference(string tag)
 		{
 			ArgumentValidation.CheckNullArgument ("tag", tag);

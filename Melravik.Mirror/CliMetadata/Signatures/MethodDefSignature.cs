@@ -30,7 +30,7 @@ namespace Melravik.Mirror.CliMetadata.Signatures
     
     /// <summary>
     /// Start index (zero based) into parameters if 
-    /// <see cref="flags"/> has <see cref="SignatureFlags.VarArgs"/>.
+    /// <see cref="flags"/> has <see cref="SignatureFlags.VarArg"/>.
     /// </summary>
     public int? varArgStartIndex;
 
