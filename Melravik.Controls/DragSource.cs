@@ -36,7 +36,7 @@ namespace Melravik.Controls
 
         public Object Data
         {
-            get { return (Object)GetValue(DataProperty); }
+            get { return GetValue(DataProperty); }
             set { SetValue(DataProperty, value); }
         }
 

@@ -226,7 +226,7 @@ namespace Melravik.PeInspector
                 return null;
             // The sort key keeps only letters and digits, so decoration characters do not decide
             // the order: "?Foo@@YAXXZ" sorts as "FooYAXXZ" and "_main" sorts next to "main".
-            var publicSymbols = _moduleSymbols.GlobalScope.PublicSymbols.OrderBy(n => new string(((Symbol)n).PrincipalName.Where(char.IsLetterOrDigit).ToArray()));
+            var publicSymbols = _moduleSymbols.GlobalScope.PublicSymbols.OrderBy(n => new string(n.PrincipalName.Where(char.IsLetterOrDigit).ToArray()));
 
             List<TreeNodeViewModel> flatList = new List<TreeNodeViewModel>();
             var imageProvider = AssemblyAnalyzerEditor.MetadataIconProvider;
@@ -248,7 +248,7 @@ namespace Melravik.PeInspector
                         if (module.IsValidRva(sa))
                         {
                             NativeProcedureInfo proc = module.GetProcedureAtRva(sa);
-                            TreeNodeViewModel newNode = new TreeNodeViewModel(methodImage, UiString.FromString(((Symbol)sym).PrincipalName), proc);
+                            TreeNodeViewModel newNode = new TreeNodeViewModel(methodImage, UiString.FromString(sym.PrincipalName), proc);
                             flatList.Add(newNode);
                         }
                     }

@@ -224,7 +224,7 @@ namespace Melravik.Lexical.Expressions
             var handler = GetHandlerFor(expression.GetType());
 
             // Unsupported types go to the overridable hook, which by default throws.
-            var result = handler == null ? OnUnsupportedExpression(expression) : handler((Expression)expression, (TContext)context);
+            var result = handler == null ? OnUnsupportedExpression(expression) : handler(expression, (TContext)context);
 
             return result;
         }

@@ -330,7 +330,7 @@ namespace Melravik.Mirror.CliMetadata
                 {
                     MethodInfo interfaceMethod = interfaceMethods[i];
                     Type[] parameterTypes = Array.ConvertAll(interfaceMethod.GetParameters(), p => p.ParameterType);
-                    MethodInfo targetMethod = (MethodInfo)type.GetMethod(interfaceMethod.Name, parameterTypes);
+                    MethodInfo targetMethod = type.GetMethod(interfaceMethod.Name, parameterTypes);
                     targetMethods[i] = targetMethod;
                 }
             }

@@ -482,7 +482,7 @@ namespace Melravik.Mirror.PeFormat
 
 					// OffsetToData is handed over as stored, an RVA, not converted to a file
 					// offset here.
-					var dataDescriptor = new ResourceDataDescriptor(this, myPath, (uint)dataEntry.OffsetToData, dataEntry.Size, dataEntry.CodePage);
+					var dataDescriptor = new ResourceDataDescriptor(this, myPath, dataEntry.OffsetToData, dataEntry.Size, dataEntry.CodePage);
 
 					children.Add(dataDescriptor);
 				}

@@ -11,7 +11,7 @@ namespace Melravik.PeInspector.Reflection
 			if (eventInfo.EventHandlerType != null)
 			{
 				var handlerTypeInfo = MemberViewInfo.GetTypeViewInfo(eventInfo.EventHandlerType);
-				Summary.Details.Add(new SummaryDetailLinkItem(UiString.FromString(Messages.EventHandlerTypeLabel), UiString.FromString((string)handlerTypeInfo.LongHeading), navigationContext.NavigateToCommand, eventInfo.EventHandlerType) { IconKey = handlerTypeInfo.IconKey });
+				Summary.Details.Add(new SummaryDetailLinkItem(UiString.FromString(Messages.EventHandlerTypeLabel), UiString.FromString(handlerTypeInfo.LongHeading), navigationContext.NavigateToCommand, eventInfo.EventHandlerType) { IconKey = handlerTypeInfo.IconKey });
 			}
 			
 			// Events get only the source and IL tabs; unlike fields, they have no graph tab.

@@ -23,7 +23,7 @@ namespace Melravik.PeInspector.Reflection
 			if (field.FieldType != null)
 			{
 				var fieldTypeInfo = MemberViewInfo.GetTypeViewInfo(field.FieldType);
-				Summary.Details.Add(new SummaryDetailLinkItem(UiString.FromString(Messages.FieldTypeLabel), UiString.FromString((string)fieldTypeInfo.LongHeading), navigationContext.NavigateToCommand, field.FieldType) { IconKey = fieldTypeInfo.IconKey });
+				Summary.Details.Add(new SummaryDetailLinkItem(UiString.FromString(Messages.FieldTypeLabel), UiString.FromString(fieldTypeInfo.LongHeading), navigationContext.NavigateToCommand, field.FieldType) { IconKey = fieldTypeInfo.IconKey });
 			}
 			
 			Tabs.Add(new TabPageViewModel(UiString.FromString(Messages.SourceTitle), sourceDocumentViewModel, metadataIconProvider.GetImage(ImageKeys.CSharpCode)));
