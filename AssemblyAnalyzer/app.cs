@@ -45,8 +45,6 @@ public partial class App : EditorApplication
     public override Melravik.Environment.DocumentViewModel CreateNewDocument()
     {
         // AssemblyEditor is null until RegisterEditors has run.
-        var doc = AssemblyEditor.CreateNew();
-
-        return doc;
+        return AssemblyEditor.CreateNew();
     }
 }

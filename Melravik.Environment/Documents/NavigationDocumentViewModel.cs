@@ -67,9 +67,7 @@ namespace Melravik.Environment.Documents
 		/// </summary>
 		protected virtual DetailViewModel GetDetailViewModelFor(Object obj, NavigationContext navigationContext)
 		{
-			DetailViewModel retVal;
-			retVal = (obj as DetailViewModel);
-      return (retVal);
+			return obj as DetailViewModel;
 		}
 
 		/// <summary>

@@ -142,8 +142,7 @@ namespace Melravik.Mirror.CliMetadata
         {
             // Identity is the metadata token plus the module, since tokens are unique only within
             // one module.
-            bool result = other != null && other.MetadataToken == MetadataToken && other.Module == Module;
-            return result;
+            return other != null && other.MetadataToken == MetadataToken && other.Module == Module;
         }
 
         public bool Matches(object obj)

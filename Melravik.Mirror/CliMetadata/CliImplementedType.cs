@@ -28,8 +28,7 @@ namespace Melravik.Mirror.CliMetadata
       var comparison = ignoreCase ? StringComparison.InvariantCultureIgnoreCase : StringComparison.InvariantCulture;
       // SingleOrDefault throws if more than one interface has the name, such as generic interfaces
       // sharing a simple name; null is returned when none match.
-      var matching = interfaces.Where(t => String.Equals(name, t.Name, comparison)).SingleOrDefault();
-      return matching;
+      return interfaces.Where(t => String.Equals(name, t.Name, comparison)).SingleOrDefault();
     }
 
     /// <summary>

@@ -35,8 +35,7 @@ namespace Melravik.Mirror.Ia32
 				return false;
 
 			var other = (ModRM)obj;
-			var result = other.Value == Value;
-			return result;
+			return other.Value == Value;
 		}
 
 		public override int GetHashCode()
