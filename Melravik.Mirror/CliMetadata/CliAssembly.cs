@@ -75,7 +75,7 @@ namespace Melravik.Mirror.CliMetadata
         {
             var modules = new List<Module> { _manifestModule };
             for (int row = 1; row <= Metadata.FileTable.RowCount; row++)
-                if ((Metadata.FileTable[row - 1].Flags & 1) == (int)Tables.FileAttributes.ContainsMetaData)
+                if ((Metadata.FileTable[row - 1].Flags & (int)Tables.FileAttributes.ContainsNoMetaData) == (int)Tables.FileAttributes.ContainsMetaData)
                     modules.Add(LoadModule(row));
             return modules.ToArray();
         }

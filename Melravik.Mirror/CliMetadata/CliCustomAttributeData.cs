@@ -60,10 +60,10 @@ namespace Melravik.Mirror.CliMetadata
 			var memberName = reader.ReadSerString();
 			MemberInfo member;
 
-			// 0x54 introduces a property and 0x53 a field. Any other byte throws.
+			// A property or a field is named here. Any other byte throws.
 			switch (kind)
 			{
-				case 0x54:
+				case (byte)SignatureElementType.Property:
 					{
 						var property = attributeType.GetProperty(memberName, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
 						member = property;
@@ -71,7 +71,7 @@ namespace Melravik.Mirror.CliMetadata
 					}
 					break;
 
-				case 0x53:
+				case (byte)SignatureElementType.Field:
 					{
 						var field = attributeType.GetField(memberName, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
 						member = field;

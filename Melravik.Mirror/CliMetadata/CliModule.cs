@@ -1790,7 +1790,7 @@ namespace Melravik.Mirror.CliMetadata
         {
             // The top byte must mark the user-string heap, and the low 24 bits are the heap
             // offset. For example, 0x70000001 reads the string at offset 1.
-            if ((metadataToken & 0xFF00_0000L) != 0x7000_0000)
+            if ((metadataToken & 0xFF00_0000L) != (long)MetadataTokenType.String)
                 throw new ArgumentException("Not a valid string token", "metadataToken");
 
             string s = this._metadata.GetUserString(metadataToken & 0x00FF_FFFF);

@@ -118,10 +118,10 @@ namespace Melravik.Mirror.CliMetadata
         }
         protected override TypeCode GetTypeCodeImpl() { return base.GetTypeCodeImpl(); }
         public override bool ContainsGenericParameters { get { return false; } }
-        public override Type MakeByRefType() { return new CliByRefType(new CliMemberBasicInfo(CliModule, 0x02000000), this); }
-        public override Type MakePointerType() { return new CliPointerType(new CliMemberBasicInfo(CliModule, 0x02000000), this); }
-        public override Type MakeArrayType() { return new CliArrayType(new CliMemberBasicInfo(basicInfo.module, 0x02000000), this, 1); }
-        public override Type MakeArrayType(int rank) { return new CliArrayType(new CliMemberBasicInfo(basicInfo.module, 0x02000000), this, rank); }
+        public override Type MakeByRefType() { return new CliByRefType(new CliMemberBasicInfo(CliModule, (uint)MetadataTokenType.TypeDef), this); }
+        public override Type MakePointerType() { return new CliPointerType(new CliMemberBasicInfo(CliModule, (uint)MetadataTokenType.TypeDef), this); }
+        public override Type MakeArrayType() { return new CliArrayType(new CliMemberBasicInfo(basicInfo.module, (uint)MetadataTokenType.TypeDef), this, 1); }
+        public override Type MakeArrayType(int rank) { return new CliArrayType(new CliMemberBasicInfo(basicInfo.module, (uint)MetadataTokenType.TypeDef), this, rank); }
 
         /// <summary>
         /// The result lists declared members first, then each base's members, nearest base first.

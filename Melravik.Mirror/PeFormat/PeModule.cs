@@ -499,9 +499,9 @@ namespace Melravik.Mirror.PeFormat
 
 			using (var stream = this.GetStream())
 			{
-				// Index 2 is the resource directory, the same entry ResourceDataDirectoryEntry
+				// The resource directory is the same entry ResourceDataDirectoryEntry
 				// checked above.
-				var dataDirEntry = this.OptionalHeader.DataDirectory[2]; // resource directory
+				var dataDirEntry = this.OptionalHeader.DataDirectory[(int)DataDirectoryNumber.ResourceDirectory];
 				var absoluteOffset = this.RvaToFileOffset(dataDirEntry.VirtualAddress)!.Value!;
 				stream.Position = absoluteOffset;
 

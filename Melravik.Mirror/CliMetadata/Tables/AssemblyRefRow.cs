@@ -37,7 +37,7 @@ namespace Melravik.Mirror.CliMetadata.Tables
             name.Version = new Version(MajorVersion, MinorVersion, BuildNumber, RevisionNumber);
             name.CultureInfo = new CultureInfo(container.GetString(Culture) ?? string.Empty);
             byte[] key = container.GetBlob(PublicKeyOrToken) ?? new byte[0];
-            if ((Flags & 0x1) != 0)
+            if ((Flags & (uint)AssemblyNameFlags.PublicKey) != 0)
                 name.SetPublicKey(key);
             else
                 name.SetPublicKeyToken(key);
