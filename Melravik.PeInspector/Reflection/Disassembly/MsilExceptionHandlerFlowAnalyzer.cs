@@ -30,30 +30,16 @@ namespace Melravik.PeInspector.Reflection.Disassembly
 			// A store of the lone exception value into a local declares the catch variable. The
 			// local is renamed "ex", and the store produces no statement.
 			if ((currentRecord.OpCode == OpCodes.Stloc || currentRecord.OpCode == OpCodes.Stloc_S ||
-				currentRecord.OpCode == OpCodes.Stloc_0 || currentRecord.OpCode == OpCodes.Stloc_1 ||
-				currentRecord.OpCode == OpCodes.Stloc_2 || currentRecord.OpCode == OpCodes.Stloc_3) &&
+				(currentRecord.OpCode.Value >= OpCodes.Stloc_0.Value && currentRecord.OpCode.Value <= OpCodes.Stloc_3.Value)) &&
 				context.ExpressionCount == 1 && context.PeekExpression() is ExceptionExpression)
 			{
-				ExceptionVariable = context.LocalVariables[GetStoredLocalIndex(currentRecord.OpCode, currentRecord.Operand)];
+				ExceptionVariable = context.LocalVariables[currentRecord.Operand != null ? (int)currentRecord.Operand : currentRecord.OpCode.Value - OpCodes.Stloc_0.Value];
 				ExceptionVariable.Name = "ex";
 				context.PopExpression();
 				context.Advance();
 			}
 			else
 				base.AnalyzeRecord();
-		}
-
-		private static int GetStoredLocalIndex(OpCode opCode, object operand)
-		{
-			if (opCode == OpCodes.Stloc_0)
-				return 0;
-			if (opCode == OpCodes.Stloc_1)
-				return 1;
-			if (opCode == OpCodes.Stloc_2)
-				return 2;
-			if (opCode == OpCodes.Stloc_3)
-				return 3;
-			return (int)operand;
 		}
 
 		protected override void OnEnterBlock()
