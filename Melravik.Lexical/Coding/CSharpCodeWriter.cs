@@ -3,6 +3,7 @@ namespace Melravik.Lexical.Coding
     using Melravik.Lexical.Expressions;
     using System;
     using System.Collections.Generic;
+    using System.Globalization;
     using System.IO;
 
     /// <summary>
@@ -308,7 +309,7 @@ namespace Melravik.Lexical.Coding
 
         protected void WriteDoubleConstantExpression(DoubleConstantExpression expression)
         {
-            this.Write(expression.TypedValue.ToString());
+            this.Write(expression.TypedValue.ToString(CultureInfo.InvariantCulture));
         }
 
         protected void WriteBoundFunctionCallExpression(BoundFunctionCallExpression expression)

@@ -202,8 +202,13 @@ namespace Melravik.Mirror.CliMetadata
 
         public override PropertyInfo SelectProperty(BindingFlags bindingAttr, PropertyInfo[] match, Type returnType, Type[] indexes, ParameterModifier[] modifiers)
         {
-            // Always takes the first candidate; it throws when match is empty.
-            return match[0];
+            // Without index types the first candidate is taken; it throws when match is empty.
+            // With them, the property whose getter SelectMethod picks for those types is taken.
+            if (indexes == null)
+                return match[0];
+            var getters = match.Select(p => (MethodBase)p.GetGetMethod(true)).ToArray();
+            var getter = SelectMethod(bindingAttr, getters.Where(g => g != null).ToArray(), indexes, modifiers);
+            return getter == null ? null : match[Array.IndexOf(getters, getter)];
         }
     }
 }

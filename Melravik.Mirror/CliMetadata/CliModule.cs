@@ -1196,8 +1196,9 @@ namespace Melravik.Mirror.CliMetadata
         {
             MethodBase method = null;
             WeakReference wref;
-            if (this._implementedMethodCache.TryGetValue(methodDefNumber, out wref))
-                method = (MethodBase)wref.Target;
+            lock (this._implementedMethodCache)
+                if (this._implementedMethodCache.TryGetValue(methodDefNumber, out wref))
+                    method = (MethodBase)wref.Target;
             return method;
         }
 
@@ -1580,7 +1581,9 @@ namespace Melravik.Mirror.CliMetadata
                 ModuleMemberReference cached;
                 // The cache holds a module/token reference, not the MethodBase, so each hit
                 // reloads the method through its owning module.
-                if (this._methodRefCache.TryGetValue(methodRefRowNumber, out cached))
+                lock (this._methodRefCache)
+                    this._methodRefCache.TryGetValue(methodRefRowNumber, out cached);
+                if (cached != null)
                     return cached.LoadMethod();
             }
 
@@ -1757,7 +1760,9 @@ namespace Melravik.Mirror.CliMetadata
 
             // The cache is keyed by blob heap offset and held weakly. On a hit nothing else is
             // needed, and a collected entry is parsed again.
-            if (this._signatureTable.TryGetValue(signatureRef.HeapIndex, out wref) && (value = (Signature)wref.Target) != null)
+            lock (this._signatureTable)
+                this._signatureTable.TryGetValue(signatureRef.HeapIndex, out wref);
+            if (wref != null && (value = (Signature)wref.Target) != null)
             {
             }
             else

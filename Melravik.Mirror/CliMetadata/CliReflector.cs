@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 
@@ -31,7 +32,7 @@ namespace Melravik.Mirror.CliMetadata
 
       // Arguments are passed in declaration order; ctor.Invoke throws if their count or types do
       // not fit the chosen constructor.
-      var ctorParams = attributeData.ConstructorArguments.Select(a => a.Value).ToArray();
+      var ctorParams = attributeData.ConstructorArguments.Select(ReflectValue).ToArray();
       var instance = ctor.Invoke(ctorParams);
       var attributeType = ctor.DeclaringType;
 
@@ -44,15 +45,28 @@ namespace Melravik.Mirror.CliMetadata
         // without any error.
         if (member is FieldInfo)
         {
-          ((FieldInfo)member).SetValue(instance, arg.TypedValue.Value);
+          ((FieldInfo)member).SetValue(instance, ReflectValue(arg.TypedValue));
         }
         else if (member is PropertyInfo)
         {
-          ((PropertyInfo)member).SetValue(instance, arg.TypedValue.Value, null);
+          ((PropertyInfo)member).SetValue(instance, ReflectValue(arg.TypedValue), null);
         }
       }
 
       return instance;
+    }
+
+    /// <summary>
+    /// Returns the argument's value; an array, which attribute data holds as a list of typed
+    /// elements, is made again as an array of the runtime element type.
+    /// </summary>
+    static object ReflectValue(CustomAttributeTypedArgument argument)
+    {
+      var elements = argument.Value as IList<CustomAttributeTypedArgument>;
+      if (elements == null) return argument.Value;
+      var array = Array.CreateInstance(argument.ArgumentType.GetElementType().Reflect(), elements.Count);
+      for (int i = 0; i < elements.Count; i++) array.SetValue(ReflectValue(elements[i]), i);
+      return array;
     }
 
     public static Assembly Reflect(this Assembly assembly)

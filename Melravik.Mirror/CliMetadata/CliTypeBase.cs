@@ -289,7 +289,7 @@ namespace Melravik.Mirror.CliMetadata
             var properties = GetProperties(bindingAttr).Where(p => p.Name == name).ToArray();
             if (properties.Length == 0) return null;
             if (binder == null) binder = CliBinder.Instance;
-            var selected = binder.SelectProperty(bindingAttr, properties, returnType, Type.EmptyTypes, modifiers);
+            var selected = binder.SelectProperty(bindingAttr, properties, returnType, types, modifiers);
             return selected;
         }
         #endregion

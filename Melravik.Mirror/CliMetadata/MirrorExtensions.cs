@@ -48,8 +48,8 @@ namespace Melravik.Mirror.CliMetadata
 
                 if (type.IsArray)
                 {
-                    // Passing the rank keeps a one-dimensional array as a vector; MakeArrayType(1)
-                    // would give a multidimensional array of rank one.
+                    // A mirrored array of rank one is a vector (see CliArrayType), so passing the
+                    // rank keeps a one-dimensional array as a vector.
                     return (TMember)(object)type.GetElementType().Mirror(loadContext).MakeArrayType(type.GetArrayRank());
                 }
                 

@@ -128,6 +128,16 @@ namespace Melravik.PeInspector.Reflection
             EnvironmentServices.TaskScheduler.StartNewTask(() => TypeTreeViewModel.FindTargetNode(target), priority: TaskPriority.Low);
         }
 
+        /// <summary>
+        /// The AppDomain resolve handlers are removed, so a closed document resolves nothing more.
+        /// </summary>
+        protected override void OnClosed()
+        {
+            base.OnClosed();
+            AppDomain.CurrentDomain.AssemblyResolve -= AppDomain_AssemblyResolve;
+            AppDomain.CurrentDomain.ReflectionOnlyAssemblyResolve -= AppDomain_AssemblyResolve;
+        }
+
         protected override void OnSaving(string fileName)
         {
             var assemblyList = AssemblyList;

@@ -52,9 +52,9 @@ namespace Melravik.PeInspector.Sandbox
                 {
                     _selectedMethod = value;
                     OnPropertyChanged("SelectedMethod");
-                    _executeCommand.OnCanExecuteChanged();
 
                     PopulateArguments();
+                    _executeCommand.OnCanExecuteChanged();
                 }
             }
         }

@@ -94,10 +94,11 @@ namespace Melravik.Mirror.CliMetadata.Signatures
       if(minfo != null) {
         ParameterInfo returnParameter = minfo.ReturnParameter;
           
-        // When a return value is expected, only the presence of a return parameter is checked
-        // here; its type is not compared.
+        // When a return value is expected, the return parameter must be present and of the
+        // signature's return type.
         if (this.HasReturnValue ()) {
-          if (returnParameter == null) {
+          if (returnParameter == null || !this.returnType.Matches (returnParameter,
+            module, genericTypeArguments, genericMethodArguments)) {
             return false;
           }
         }

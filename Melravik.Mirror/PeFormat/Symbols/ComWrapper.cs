@@ -30,6 +30,12 @@ namespace Melravik.Mirror.PeFormat.Symbols
 			_threadID = Thread.CurrentThread.ManagedThreadId;
 		}
 
+		~ComWrapper()
+		{
+			// The IUnknown reference added in the constructor is released with the wrapper.
+			Marshal.Release(_pUnk);
+		}
+
 		public T Object
 		{
 			get

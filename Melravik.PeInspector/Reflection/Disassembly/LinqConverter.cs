@@ -423,30 +423,30 @@ namespace Melravik.PeInspector.Reflection.Disassembly
 
         private static Expression ConvertCallExpression(LinqConversionContext context, Expression instance, MethodInfo method, IList<Expression> arguments)
         {
-            // Instance-method calls keep the instance as the call target, and the static overloads
-            // further down pass null instead.
-            var expression = new BoundFunctionCallExpression(new BoundMethodCallFunction(method.Name, method, instance), arguments);
+            // Instance-method calls keep the instance as the call target. A static method, given a
+            // null instance here, has no target, as in the static overloads further down.
+            var expression = new BoundFunctionCallExpression(new BoundMethodCallFunction(method.Name, method, method.IsStatic ? null : instance), arguments);
 
             return expression;
         }
 
         private static Expression ConvertCallExpression(LinqConversionContext context, Expression instance, MethodInfo method, Expression arg0, Expression arg1, Expression arg2)
         {
-            var expression = new BoundFunctionCallExpression(new BoundMethodCallFunction(method.Name, method, instance), new Expression[]{ arg0, arg1, arg2 });
+            var expression = new BoundFunctionCallExpression(new BoundMethodCallFunction(method.Name, method, method.IsStatic ? null : instance), new Expression[]{ arg0, arg1, arg2 });
 
             return expression;
         }
 
         private static Expression ConvertCallExpression(LinqConversionContext context, Expression instance, MethodInfo method, Expression arg0, Expression arg1)
         {
-            var expression = new BoundFunctionCallExpression(new BoundMethodCallFunction(method.Name, method, instance), new Expression[] { arg0, arg1 });
+            var expression = new BoundFunctionCallExpression(new BoundMethodCallFunction(method.Name, method, method.IsStatic ? null : instance), new Expression[] { arg0, arg1 });
 
             return expression;
         }
 
         private static Expression ConvertCallExpression(LinqConversionContext context, Expression instance, MethodInfo method)
         {
-            var expression = new BoundFunctionCallExpression(new BoundMethodCallFunction(method.Name, method, instance), new Expression[0]);
+            var expression = new BoundFunctionCallExpression(new BoundMethodCallFunction(method.Name, method, method.IsStatic ? null : instance), new Expression[0]);
 
             return expression;
         }
@@ -1011,13 +1011,13 @@ namespace Melravik.PeInspector.Reflection.Disassembly
                         return null;
 
                     var collectionRangeVariable = collectionSelector.Parameters[0];
-                    var resultRangeVariable = resultSelector.Parameters[0];
+                    var resultRangeVariable = resultSelector.Parameters[1];
 
                     QueryClause source2 = GetSourceClause(source, collectionRangeVariable);
 
                     var selectManyClause = new SelectManyClause(source2, collectionSelector.Body, resultRangeVariable);
 
-                    // When the result selector only returns its first parameter, no select clause
+                    // When the result selector only returns the collection element, no select clause
                     // is needed and the query continues with that variable. Any other body becomes
                     // a projection.
                     if (Equals(resultSelector.Body, new BoundVariableReferenceExpression(resultRangeVariable)))

@@ -142,7 +142,7 @@ namespace Melravik.PeInspector.Reflection.Disassembly
                 // list and routed to the finally statements instead.
                 if (tryHandler != this.FinallyFlow)
                 {
-                    CatchBlock catchBlock = new CatchBlock(tryHandler.ExceptionVariable);
+                    CatchBlock catchBlock = new CatchBlock(tryHandler.ExceptionVariable) { ExceptionType = tryHandler.ExceptionType };
                     catchBlock.Statements.AddRange(tryHandler.CatchStatements);
                     this.TryBlock.CatchBlocks.Add(catchBlock);
                 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Reflection.Emit;
 using Melravik.Lexical.Coding;
@@ -170,6 +171,12 @@ namespace AssemblyAnalyzer.Tests.Lexical
             Assert.Equal("a[1, 2]", Write(w => w.WriteExpression(new IndexerExpression(a, new[] { Int(1), Int(2) }))));
             Assert.Equal("s.Substring(1)", Write(w => w.WriteExpression(new BoundFunctionCallExpression(new BoundMethodCallFunction("Substring", substring, s), new[] { Int(1) }))));
             Assert.Equal("s.Substring(1)", Write(w => w.WriteExpression(new BoundFunctionCallExpression(new BoundMethodCallFunction("Substring", substring), new[] { s, Int(1) }))));
+
+            // A fractional constant keeps its point whatever the machine's culture.
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try { Assert.Equal("1.5", Write(w => w.WriteExpression(new DoubleConstantExpression(1.5)))); }
+            finally { CultureInfo.CurrentCulture = culture; }
         }
 
         [Fact]

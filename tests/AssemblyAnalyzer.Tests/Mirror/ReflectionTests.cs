@@ -116,6 +116,11 @@ namespace AssemblyAnalyzer.Tests.Mirror
             var getter = (IMirrorMethodInfo)mirrored.GetProperty("Value").GetGetMethod(true);
             Assert.Equal(MethodSemanticsAttributes.Getter, getter.Semantics);
             Assert.Equal("Value", getter.Property.Name);
+
+            // Overloaded indexers are told apart by their index types.
+            var collection = Context.LoadAssembly(typeof(Uri).Assembly.GetName()).GetType("System.Collections.Specialized.NameValueCollection");
+            foreach (var index in new[] { typeof(int), typeof(string) })
+                Assert.Equal(index.FullName, collection.GetProperty("Item", new[] { index }).GetIndexParameters().Single().ParameterType.FullName);
         }
 
         [Fact]
@@ -130,6 +135,11 @@ namespace AssemblyAnalyzer.Tests.Mirror
             Assert.Equal(CustomAttributeData.GetCustomAttributes(typeof(Sample<,>)).Select(Describe), mirrored.GetCustomAttributesData().Select(Describe));
             Assert.True(mirrored.IsDefined(typeof(SampleAttribute), false));
             Assert.False(mirrored.IsDefined(typeof(ObsoleteAttribute), false));
+
+            // Reflected, the data makes the attribute, with its array arguments as arrays.
+            var attribute = (SampleAttribute)mirrored.GetCustomAttributesData().First(a => a.Constructor.DeclaringType.FullName == typeof(SampleAttribute).FullName).Reflect(typeof(SampleAttribute));
+            Assert.Equal(("n", 3), (attribute.Name, attribute.Values.Length));
+            Assert.Equal(new[] { SampleKind.Last }, attribute.Kinds);
         }
 
         [Fact]
@@ -167,6 +177,11 @@ namespace AssemblyAnalyzer.Tests.Mirror
                 Assert.NotEmpty(tokens);
                 Assert.Equal(tokens.Select(t => Resolve(method, t)), tokens.Select(t => Resolve(mirrored, t)));
             }
+
+            // A reflected method matches a signature only if its return type does too.
+            var toInt = (CliImplementedMethodInfo)Context.GetType(TypeCode.Decimal).GetMethods().Single(m => m.Name == "op_Explicit" && m.ReturnType.Name == "Int32");
+            var casts = typeof(decimal).GetMethods().Where(m => m.Name == "op_Explicit" && m.GetParameters()[0].ParameterType == typeof(decimal));
+            Assert.Equal(new[] { "Int32" }, casts.Where(m => toInt.GetSignature().Matches(m, toInt.Module, null, null)).Select(m => m.ReturnType.Name));
 
             // A method of a generic instance keeps its instance when resolved again, after the
             // first result is gone.

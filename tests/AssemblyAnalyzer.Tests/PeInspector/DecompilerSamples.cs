@@ -109,6 +109,8 @@ namespace AssemblyAnalyzer.Tests.PeInspector
 
         public static IQueryable<int> Query(IQueryable<int> source) => from x in source where x > 10 select x * 2;
 
+        public static IQueryable<int> QueryMany(IQueryable<int> source) => from x in source from y in Enumerable.Range(0, x) select x + y;
+
         public static List<int> Initialized(int n) => new List<int> { n, n + 1 };
 
         public static string Required(string text) => text ?? throw new ArgumentNullException("text");

@@ -230,6 +230,7 @@ namespace AssemblyAnalyzer.Tests.PeInspector
         public void ExpressionTreeOperatorsMakeAQuery()
         {
             Assert.Contains("{ return from x in source where x > 10 select x * 2; }", CSharp(Sample("Query")));
+            Assert.Contains("{ return from x in source from y in System.Linq.Enumerable.Range(0, x) select x + y; }", CSharp(Sample("QueryMany")));
         }
 
         [Fact]
