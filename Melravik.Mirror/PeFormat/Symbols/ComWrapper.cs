@@ -32,8 +32,10 @@ namespace Melravik.Mirror.PeFormat.Symbols
 
 		~ComWrapper()
 		{
-			// The IUnknown reference added in the constructor is released with the wrapper.
-			Marshal.Release(_pUnk);
+			// The IUnknown reference added in the constructor is released with the wrapper; there is
+			// none when the constructor threw.
+			if (_pUnk != IntPtr.Zero)
+				Marshal.Release(_pUnk);
 		}
 
 		public T Object

@@ -1017,9 +1017,9 @@ namespace Melravik.PeInspector.Reflection.Disassembly
 
                     var selectManyClause = new SelectManyClause(source2, collectionSelector.Body, resultRangeVariable);
 
-                    // When the result selector only returns the collection element, no select clause
-                    // is needed and the query continues with that variable. Any other body becomes
-                    // a projection.
+                    // When the result selector only returns the collection element, no select
+                    // clause is needed and the query continues with that variable. Any other body
+                    // becomes a projection.
                     if (Equals(resultSelector.Body, new BoundVariableReferenceExpression(resultRangeVariable)))
                         newExpression = new QueryExpression(selectManyClause, resultRangeVariable);
                     else
